@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+namespace ALVERIX.VketCloudSDK.FileManagement
+{
+    /// <summary>
+    /// Builds a ReflectionProbe object for each probe record, using a baked cubemap made from six
+    /// PNG faces.
+    /// </summary>
+    [Serializable]
+    public class HEOProbeInfoReader : IDisposable
+    {
+        /// <summary>CubeMap用のテクスチャ</summary>
+        private List<Texture2D> _texs;
+
+        /// <summary>ReflectionObject</summary>
+        [SerializeField] private List<GameObject> _refObjs;
+
+        private readonly HEOObjectPreviewType _type;
+
+        public IEnumerable<GameObject> ReflectionProbes
+        {
+            get => _refObjs;
+        }
+
+        public HEOProbeInfoReader(HEOObjectPreviewType type)
+        {
+            _type = type;
+        }
+
+        /// <summary>
+        /// Each record holds a box-projection flag, center, size, resolution, four skipped bytes
+        /// and a NUL-terminated folder name.
+        /// </summary>
+        public void Read(BinaryReader reader, GameObject parent, string srcFolder)
+        {
+            _refObjs = new List<GameObject>();
+            var probeCount = reader.ReadInt32();
+            for (int probIndex = 0; probIndex < probeCount; probIndex++)
+            {
+                var gObj = new GameObject(string.Format("Prob_{0}", probIndex));
+                gObj.transform.SetParent(parent.transform);
+                gObj.transform.localPosition = Vector3.zero;
+                // DontSave keeps the probes out of the saved scene, but they stay visible in the
+                // hierarchy.
+                gObj.hideFlags = HideFlags.DontSave;
+
+                var prob = gObj.AddComponent<ReflectionProbe>();
+                prob.boxProjection = reader.ReadInt32() == 1;
+                prob.center = StreamHelper.ReadVector3(reader);
+                prob.size = StreamHelper.ReadVector3(reader);
+
+                var resolution = reader.ReadInt32();
+                reader.ReadBytes(4);
+                var pNameRaw = StreamHelper.ReadNullTerminatedString(reader);
+                // The list is replaced on every probe, so Dispose frees only the last probe's face
+                // textures.
+                _texs = new List<Texture2D>();
+                for (CubemapFace i = 0; i <= CubemapFace.NegativeZ; i++)
+                {
+                    _texs.Add(GetCubeMap(srcFolder, pNameRaw, i));
+                }
+
+                // The face size comes from the first PNG. The resolution value from the file goes
+                // in as the mip count argument.
+                var cube = new Cubemap(_texs[0].width, TextureFormat.RGBA32, resolution);
+                for (CubemapFace i = 0; i <= CubemapFace.NegativeZ; i++)
+                {
+                    var ind = (int) i;
+                    var tex = _texs[ind];
+                    var colors = GetColors(tex);
+                    cube.SetPixels(colors, i);
+                }
+
+                cube.Apply();
+                prob.bakedTexture = cube;
+                _refObjs.Add(gObj);
+            }
+        }
+
+        private static Texture2D GetCubeMap(string folder, string pName, CubemapFace index)
+        {
+            var path = Path.Combine(folder, "tex_reflection_cube", pName,
+                string.Format("reflection_cube_{0}.png", (int) index));
+            var tex = BinaryHelper.GetTexture(path);
+
+            return tex;
+        }
+
+        /// <summary>
+        /// Flips a square face vertically to fit Cubemap.SetPixels row order. For width 4, the
+        /// pixel at row 0, column 1 moves to index 13.
+        /// </summary>
+        private static Color[] GetColors(Texture2D tex)
+        {
+            var colors = tex.GetPixels();
+            var newColors = new Color[colors.Length];
+
+            var wid = tex.width;
+            for (int x = 0; x < wid; x++)
+            {
+                for (int y = 0; y < wid; y++)
+                {
+                    newColors[(wid - x - 1) * wid + y] = colors[x * wid + y];
+                }
+            }
+
+            return newColors;
+        }
+
+        /// <summary>
+        /// Destroys the probe objects and the face textures that are still held.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_refObjs != null)
+            {
+                foreach (var f in _refObjs)
+                {
+                    UnityEngine.Object.DestroyImmediate(f);
+                }
+            }
+
+            if (_texs != null)
+            {
+                foreach (var f in _texs)
+                {
+                    UnityEngine.Object.DestroyImmediate(f);
+                }
+            }
+        }
+
+        public GameObject GetObject(int index)
+        {
+            return _refObjs[index];
+        }
+
+        public int GetObjectsCount()
+        {
+            return _refObjs.Count;
+        }
+    }
+}

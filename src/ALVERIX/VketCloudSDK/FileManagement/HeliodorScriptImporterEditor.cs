@@ -1,0 +1,13 @@
+using UnityEditor.AssetImporters;
+
+namespace ALVERIX.VketCloudSDK.FileManagement
+{
+    public class HeliodorScriptImporterEditor : ScriptedImporterEditor
+    {
+        public override void OnInspectorGUI()
+        {
+            // Shows only the Apply and Revert buttons, since the importer has no settings.
+            ApplyRevertGUI();
+        }
+    }
+}
