@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HEMExporter.Core;
 using HEOExporter;
-using ALVERIX.VketCloudSDK.Runtime;
 using UnityEditor;
 using UnityEngine;
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEditor.Animations;
 // ReSharper disable InconsistentNaming
 // ReSharper disable UnusedMember.Local

@@ -33,6 +33,17 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         HEO_350 = 35,
         HEO_370 = 37,
         HEO_390 = 39,
+
+        /// <summary>
+        /// The first versions that carry each optional field. The version where a field first
+        /// appeared is known only for the shadow flags; the others are placed at the newest
+        /// versions, and every field is present in HEO_390.
+        /// </summary>
+        VKET_MODEL_EXPORTER_SHADOW = HEO_330,
+        VKET_MODEL_EXPORTER_SHADOW_AND_LIGHTPROBE = HEO_340,
+        COMPATIBLE_COLLIDER_INT32_TYPE_4_BITS = HEO_370,
+        VKET_MODEL_EXPORTER_ALPHA_ANIM = HEO_390,
+        Vket = HEO_390,
     }
 
     /// <summary>

@@ -24,6 +24,16 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             get => getBinFolderPath();
         }
 
+        /// <summary>
+        /// The folders of the icons and script templates that ship with the kit, beside its
+        /// compiled code. The icon folder ends in a separator, so a file name can be appended.
+        /// </summary>
+        public static string GetIconFolderPath => Path.Combine(ResourceFolderPath, "Icons") + "/";
+
+        public static string GetTemplateFolderPath => Path.Combine(ResourceFolderPath, "Templates");
+
+        private static string ResourceFolderPath => Path.GetDirectoryName(typeof(PathManager).Assembly.Location);
+
         private static string getBinFolderPath()
         {
             // The result is cached after the first lookup, so a moved folder is not noticed until

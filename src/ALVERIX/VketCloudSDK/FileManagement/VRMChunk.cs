@@ -10,7 +10,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
     public class VRMChunk
     {
         public List<Accessors> accessors = new List<Accessors>();
-        public List<Animation> animations = new List<Animation>();
+        public List<AnimationChunk> animations = new List<AnimationChunk>();
         public Asset asset = new Asset();
         public List<Buffer> buffers = new List<Buffer>();
         public List<BufferView> bufferViews = new List<BufferView>();

@@ -41,7 +41,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         }
     }
 
-    public class Animation
+    public class AnimationChunk
     {
         public string name;
         public List<Channel> channels;

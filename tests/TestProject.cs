@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A fresh project folder for a test, and the host run on it with its output captured.</summary>
+public class TestProject
+{
+    public readonly string Folder = Path.Combine(Path.GetTempPath(), "project-" + Guid.NewGuid().ToString("N"));
+
+    public TestProject()
+    {
+        Directory.CreateDirectory(Path.Combine(Folder, "Assets"));
+        Directory.SetCurrentDirectory(Folder);
+    }
+
+    public string File(string path) => Path.Combine(Folder, path);
+
+    public void Write(string path, byte[] bytes)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(File(path)));
+        System.IO.File.WriteAllBytes(File(path), bytes);
+    }
+
+    /// <summary>Runs the host with the given answers on standard input; its standard output.</summary>
+    public string HostAnswering(string input, params string[] args)
+    {
+        var output = new StringWriter();
+        var (oldOut, oldIn) = (Console.Out, Console.In);
+        Console.SetOut(output);
+        Console.SetIn(new StringReader(input));
+        try
+        {
+            Assert.Equal(0, global::Host.Run(new[] { Folder }.Concat(args).ToArray()));
+        }
+        finally
+        {
+            Console.SetOut(oldOut);
+            Console.SetIn(oldIn);
+        }
+        return output.ToString();
+    }
+
+    public string Host(params string[] args) => HostAnswering("", args);
+}
