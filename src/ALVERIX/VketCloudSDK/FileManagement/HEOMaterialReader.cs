@@ -11,133 +11,133 @@ using Newtonsoft.Json.Linq;
 namespace ALVERIX.VketCloudSDK.FileManagement
 {
     /// <summary>
+    /// Flat record of one material as read from the stream or from VRM JSON. The
+    /// shader-specific blocks below are always allocated, so only the block matching Type holds
+    /// read values; the others keep their defaults.
+    /// </summary>
+    public class MaterialData
+    {
+        public string Name;
+        public ShaderType Type;
+        public BlendMode BlendMode;
+        public float CutOff;
+        public bool CullMode;
+        public bool UsingLightScattering;
+        public bool UsingVertexColor;
+        public Color MainColor;
+        public Color EmissionColor;
+        /// <summary>
+        /// -1 means "no texture"; SetTexture returns without touching the material for this
+        /// value.
+        /// </summary>
+        public int TextureIndex0 = -1;
+        public int TextureIndex1 = -1;
+        public int TextureIndex2 = -1;
+        public int TextureIndex3 = -1;
+        public int TextureIndex4 = -1;
+        public int TextureIndex5 = -1;
+        public int TextureIndex6 = -1;
+        public Vector2 Texture0Scale = Vector2.one;
+        public Vector2 Texture0Offset;
+        public Vector2 Texture1Scale = Vector2.one;
+        public Vector2 Texture1Offset;
+        public float MetallicFactor;
+        public float RoughnessFactor;
+        /// <summary>
+        /// -1 means "no scroller data". Setup adds the material to the scroller list only when
+        /// this is above 0, so a stored wait time of exactly 0 also gets no scroller.
+        /// </summary>
+        public float WaitTime = -1;
+        public float ScrollTime;
+        public List<Vector2> StepUVList;
+        public class StandardAndAutodesk
+        {
+            public float Metallic;
+            public float GlossMapScale;
+            public float Glossiness;
+        }
+        public class MToonType
+        {
+            public float ShadeShift;
+            public float ShadeToony;
+            public Color RimColor;
+            public float RimLightingMix;
+            public float RimFresnelPower;
+            public float RimLift;
+            public OutlineWidthType OutlineWidthType;
+            public Color OutlineColor;
+            public float OutlineWidth;
+            public float UVAnimScrollX;
+            public float UVAnimScrollY;
+            public float WaitTime = -1;
+            public float ScrollTime;
+        }
+        public class UTSType
+        {
+            public Color FirstColor;
+            public float BaseColorStep;
+            public float BaseShadeFeather;
+            public Color SecondShadeColor;
+            public float ShadeColorStep;
+            public float ShadesFeather1st2nd;
+            public float OutlineWidth;
+            public Color OutlineColor;
+        }
+        public class WaterPlane
+        {
+            public Color AddColor;
+            public Color SpecuColor;
+            public float SpecPower;
+            public float WaveMagX;
+            public float WaveMagY;
+            public float WaveSpeed;
+            public float WaveSize;
+        }
+        public class Fur
+        {
+            public float FurLength;
+            public float NumofLayer;
+        }
+        public StandardAndAutodesk StandardData = new StandardAndAutodesk();
+        public MToonType MToon = new MToonType();
+        public UTSType UTS = new UTSType();
+        public WaterPlane Water = new WaterPlane();
+        public Fur FurType = new Fur();
+    }
+    public enum BlendMode
+    {
+        Opaque,
+        Cutout,
+        Fade,
+        Transparent,
+    }
+    public enum OutlineWidthType
+    {
+        None,
+        WorldCoordinate,
+        ScreenCoordinate,
+    }
+    public enum ShaderType
+    {
+        None = -1,
+        Standard,
+        MToon,
+        UTS,
+        WaterPlane,
+        Empty0,
+        Unlit,
+        Fur,
+        AutodeskInteractive,
+        UnlitWF,
+    }
+
+    /// <summary>
     /// Builds preview materials from binary object data or from VRM JSON and owns every material it
     /// creates; Dispose destroys them, so any reference handed out by Materials or GetMaterial
     /// becomes invalid afterwards.
     /// </summary>
     public class HEOMaterialReader : IDisposable
     {
-        /// <summary>
-        /// Flat record of one material as read from the stream or from VRM JSON. The
-        /// shader-specific blocks below are always allocated, so only the block matching Type holds
-        /// read values; the others keep their defaults.
-        /// </summary>
-        private class MaterialData
-        {
-            public string Name;
-            public ShaderType Type;
-            public BlendMode BlendMode;
-            public float CutOff;
-            public bool CullMode;
-            public bool UsingLightScattering;
-            public bool UsingVertexColor;
-            public Color MainColor;
-            public Color EmissionColor;
-            /// <summary>
-            /// -1 means "no texture"; SetTexture returns without touching the material for this
-            /// value.
-            /// </summary>
-            public int TextureIndex0 = -1;
-            public int TextureIndex1 = -1;
-            public int TextureIndex2 = -1;
-            public int TextureIndex3 = -1;
-            public int TextureIndex4 = -1;
-            public int TextureIndex5 = -1;
-            public int TextureIndex6 = -1;
-            public Vector2 Texture0Scale = Vector2.one;
-            public Vector2 Texture0Offset;
-            public Vector2 Texture1Scale = Vector2.one;
-            public Vector2 Texture1Offset;
-            public float MetallicFactor;
-            public float RoughnessFactor;
-            /// <summary>
-            /// -1 means "no scroller data". Setup adds the material to the scroller list only when
-            /// this is above 0, so a stored wait time of exactly 0 also gets no scroller.
-            /// </summary>
-            public float WaitTime = -1;
-            public float ScrollTime;
-            public List<Vector2> StepUVList;
-            public class StandardAndAutodesk
-            {
-                public float Metallic;
-                public float GlossMapScale;
-                public float Glossiness;
-            }
-            public class MToonType
-            {
-                public float ShadeShift;
-                public float ShadeToony;
-                public Color RimColor;
-                public float RimLightingMix;
-                public float RimFresnelPower;
-                public float RimLift;
-                public OutlineWidthType OutlineWidthType;
-                public Color OutlineColor;
-                public float OutlineWidth;
-                public float UVAnimScrollX;
-                public float UVAnimScrollY;
-                public float WaitTime = -1;
-                public float ScrollTime;
-            }
-            public class UTSType
-            {
-                public Color FirstColor;
-                public float BaseColorStep;
-                public float BaseShadeFeather;
-                public Color SecondShadeColor;
-                public float ShadeColorStep;
-                public float ShadesFeather1st2nd;
-                public float OutlineWidth;
-                public Color OutlineColor;
-            }
-            public class WaterPlane
-            {
-                public Color AddColor;
-                public Color SpecuColor;
-                public float SpecPower;
-                public float WaveMagX;
-                public float WaveMagY;
-                public float WaveSpeed;
-                public float WaveSize;
-            }
-            public class Fur
-            {
-                public float FurLength;
-                public float NumofLayer;
-            }
-            public StandardAndAutodesk StandardData = new StandardAndAutodesk();
-            public MToonType MToon = new MToonType();
-            public UTSType UTS = new UTSType();
-            public WaterPlane Water = new WaterPlane();
-            public Fur FurType = new Fur();
-        }
-        private enum BlendMode
-        {
-            Opaque,
-            Cutout,
-            Fade,
-            Transparent,
-        }
-        private enum OutlineWidthType
-        {
-            None,
-            WorldCoordinate,
-            ScreenCoordinate,
-        }
-        private enum ShaderType
-        {
-            None = -1,
-            Standard,
-            MToon,
-            UTS,
-            WaterPlane,
-            Empty0,
-            Unlit,
-            Fur,
-            AutodeskInteractive,
-            UnlitWF,
-        }
-
         private readonly HEOObjectPreviewType _type;
 
         /// <summary>
@@ -475,6 +475,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         if (data.TextureIndex3 != -1)
                         {
                             SetMaterialFloatProperty(mat, "_GlossMapScale", data.StandardData.GlossMapScale);
+                        }
+                        else
+                        {
                             SetMaterialFloatProperty(mat, "_Glossiness", data.StandardData.Glossiness);
                         }
                         break;
