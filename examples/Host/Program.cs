@@ -83,6 +83,14 @@ public static class Host
         return icon == null ? text : $"{text}\n(icon {icon.name} {icon.width}x{icon.height})";
     }
 
+    /// <summary>Loads a model through the preview reader as the open scene (the user's scene); its top object.</summary>
+    private static GameObject LoadScene(string path)
+    {
+        var top = new GameObject(Path.GetFileNameWithoutExtension(path));
+        if (!new ALVERIX.VketCloudSDK.FileManagement.HEOPreview(true).ReadHEOFile(top, path)) throw new InvalidDataException($"cannot read {path}");
+        return top;
+    }
+
     private static void Menu(string path)
     {
         var item = Methods<MenuItemAttribute>().FirstOrDefault(m => m.GetCustomAttribute<MenuItemAttribute>().menuItem == path);
