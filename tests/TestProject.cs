@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using ALVERIX.VketCloudSDK.FileManagement;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -44,4 +46,32 @@ public class TestProject
     }
 
     public string Host(params string[] args) => HostAnswering("", args);
+
+    /// <summary>Runs an editor action whose dialogs read the given answers.</summary>
+    public static T Answering<T>(string input, Func<T> action)
+    {
+        var oldIn = Console.In;
+        Console.SetIn(new StringReader(input));
+        try
+        {
+            return action();
+        }
+        finally
+        {
+            Console.SetIn(oldIn);
+        }
+    }
+
+    /// <summary>Reads a model with its colliders under a new object, as the preview does.</summary>
+    public static GameObject Load(string path, out HEOPreview preview)
+    {
+        var parent = new GameObject(Path.GetFileNameWithoutExtension(path));
+        preview = new HEOPreview(true);
+        Assert.True(preview.ReadHEOFile(parent, path));
+        return parent;
+    }
+
+    /// <summary>A private field's value, for what a reader keeps but does not show.</summary>
+    public static object Field(object obj, string name) =>
+        obj.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(obj);
 }

@@ -22,7 +22,8 @@ public static class Host
         {
             Console.Error.WriteLine("usage: Host <unity-project-folder> <command> ...\n" +
                                     "  import <Assets/...> ...\n" +
-                                    "  menu \"<menu path>\"");
+                                    "  menu \"<menu path>\"\n" +
+                                    "  export-heo <Assets/model> <out.heo>");
             return 2;
         }
         Directory.SetCurrentDirectory(args[0]);
@@ -32,6 +33,7 @@ public static class Host
         {
             case "import": Import(rest); break;
             case "menu": Menu(rest[0]); break;
+            case "export-heo": ExportHeo(rest[0], rest[1]); break;
             default: Console.Error.WriteLine($"unknown command: {args[1]}"); return 2;
         }
         return 0;
@@ -89,6 +91,52 @@ public static class Host
         var top = new GameObject(Path.GetFileNameWithoutExtension(path));
         if (!new ALVERIX.VketCloudSDK.FileManagement.HEOPreview(true).ReadHEOFile(top, path)) throw new InvalidDataException($"cannot read {path}");
         return top;
+    }
+
+    /// <summary>Textures in the scene that are not assets are saved as PNG assets beside the model, as the user's project has them.</summary>
+    private static void SaveTextures(GameObject top, string model)
+    {
+        var folder = Path.Combine(Path.GetDirectoryName(model), Path.GetFileNameWithoutExtension(model) + "_textures");
+        foreach (var material in top.GetComponentsInChildren<Renderer>(true).SelectMany(r => r.sharedMaterials).Where(m => m != null))
+        {
+            foreach (var property in material.GetTexturePropertyNames())
+            {
+                if (!(material.GetTexture(property) is Texture2D texture) || AssetDatabase.GetAssetPath(texture) != "") continue;
+                Directory.CreateDirectory(folder);
+                var path = Path.Combine(folder, texture.name + ".png").Replace('\\', '/');
+                File.WriteAllBytes(path, texture.EncodeToPNG());
+                AssetDatabase.ImportAsset(path);
+                var asset = AssetDatabase.LoadAssetAtPath<Texture2D>(path);
+                asset.wrapMode = texture.wrapMode;
+                material.SetTexture(property, asset);
+            }
+        }
+    }
+
+    /// <summary>Runs an editor action whose save dialog is answered with the given path.</summary>
+    private static T Answering<T>(string answer, Func<T> action)
+    {
+        var input = Console.In;
+        Console.SetIn(new StringReader(answer + "\n" + ""));
+        try
+        {
+            return action();
+        }
+        finally
+        {
+            Console.SetIn(input);
+        }
+    }
+
+    /// <summary>Exports the model's root as a .heo: the model is the open scene, its root is selected.</summary>
+    private static void ExportHeo(string model, string output)
+    {
+        var top = LoadScene(model);
+        SaveTextures(top, model);
+        Selection.activeObject = top.transform.childCount == 1 ? top.transform.GetChild(0).gameObject : top;
+        var path = Answering(Path.GetFullPath(output), ALVERIX.VketCloudSDK.FileManagement.HEOExporter.Export);
+        Settle();
+        Console.WriteLine(path == null ? "cancelled" : $"exported {path}");
     }
 
     private static void Menu(string path)

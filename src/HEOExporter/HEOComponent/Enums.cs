@@ -32,9 +32,12 @@ namespace HEOExporter.HEOComponent
         Normal,
     }
 
+    /// <summary>
+    /// Written as the node's probe usage, where 1 blends the reflection probes.
+    /// </summary>
     public enum EHEOReflectionProbeDetectType
     {
-        Default,
+        Default = 1,
     }
 
     public enum LODLevel

@@ -117,3 +117,41 @@ namespace HEOExporter.HEOComponent
     {
     }
 }
+
+namespace HEOExporter.HEOComponent
+{
+    /// <summary>
+    /// The human bones in the engine's order, 0 to 54.
+    /// </summary>
+    public enum HEOHumanBodyBones
+    {
+        Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck, Head,
+        LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand,
+        LeftToes, RightToes, LeftEye, RightEye, Jaw,
+        LeftThumbProximal, LeftThumbIntermediate, LeftThumbDistal, LeftIndexProximal, LeftIndexIntermediate, LeftIndexDistal,
+        LeftMiddleProximal, LeftMiddleIntermediate, LeftMiddleDistal, LeftRingProximal, LeftRingIntermediate, LeftRingDistal,
+        LeftLittleProximal, LeftLittleIntermediate, LeftLittleDistal,
+        RightThumbProximal, RightThumbIntermediate, RightThumbDistal, RightIndexProximal, RightIndexIntermediate, RightIndexDistal,
+        RightMiddleProximal, RightMiddleIntermediate, RightMiddleDistal, RightRingProximal, RightRingIntermediate, RightRingDistal,
+        RightLittleProximal, RightLittleIntermediate, RightLittleDistal,
+        UpperChest,
+    }
+
+    /// <summary>
+    /// The root's animation: its clips, and the nodes that stand for the human bones.
+    /// </summary>
+    public interface IHEOAnimatorComponent : IHEOComponent
+    {
+        List<HEMExporter.HEM.IHEMClip> hemClipList { get; set; }
+        Dictionary<HEOHumanBodyBones, CHEOGameObject> heoBoneList { get; set; }
+        Dictionary<string, (int, bool)> heoNonHumanBoneList { get; set; }
+        Dictionary<int, List<(Vector3, float)>> heoColliderGroups { get; set; }
+        bool hasSpringBone { get; set; }
+        bool isHuman { get; set; }
+        float stiffnessForce { get; set; }
+        float gravityPower { get; set; }
+        float dragForce { get; set; }
+        float hitRadius { get; set; }
+        CHEOGameObject heoGameObject { get; set; }
+    }
+}
