@@ -23,7 +23,8 @@ public static class Host
             Console.Error.WriteLine("usage: Host <unity-project-folder> <command> ...\n" +
                                     "  import <Assets/...> ...\n" +
                                     "  menu \"<menu path>\"\n" +
-                                    "  export-heo <Assets/model> <out.heo>");
+                                    "  export-heo <Assets/model> <out.heo>\n" +
+                                    "  export-hem <Assets/model> <Assets/anim.hem> <out.hem>");
             return 2;
         }
         Directory.SetCurrentDirectory(args[0]);
@@ -34,6 +35,7 @@ public static class Host
             case "import": Import(rest); break;
             case "menu": Menu(rest[0]); break;
             case "export-heo": ExportHeo(rest[0], rest[1]); break;
+            case "export-hem": ExportHem(rest[0], rest[1], rest[2]); break;
             default: Console.Error.WriteLine($"unknown command: {args[1]}"); return 2;
         }
         return 0;
@@ -133,10 +135,33 @@ public static class Host
     {
         var top = LoadScene(model);
         SaveTextures(top, model);
-        Selection.activeObject = top.transform.childCount == 1 ? top.transform.GetChild(0).gameObject : top;
+        Selection.activeObject = Root(top);
         var path = Answering(Path.GetFullPath(output), ALVERIX.VketCloudSDK.FileManagement.HEOExporter.Export);
         Settle();
         Console.WriteLine(path == null ? "cancelled" : $"exported {path}");
+    }
+
+    /// <summary>The model's root: the one object under the top, or the top itself.</summary>
+    private static GameObject Root(GameObject top) => top.transform.childCount == 1 ? top.transform.GetChild(0).gameObject : top;
+
+    /// <summary>
+    /// Exports the root's animation as a .hem: the first clip of anim.hem is saved as a clip asset
+    /// and put on an Animation component on the root (the user's part), the root is selected.
+    /// </summary>
+    private static void ExportHem(string model, string hem, string output)
+    {
+        var root = Root(LoadScene(model));
+        var clip = ALVERIX.VketCloudSDK.FileManagement.DecodeHEM.GetAnimationClips(hem).First();
+        clip.legacy = true;
+        AssetDatabase.CreateAsset(clip, Path.Combine(Path.GetDirectoryName(hem), clip.name + ".anim").Replace('\\', '/'));
+        var animation = root.AddComponent<Animation>();
+        animation.AddClip(clip, clip.name);
+        animation.clip = clip;
+        Selection.activeObject = root;
+        Answering(Path.GetFullPath(output), () => { ALVERIX.VketCloudSDK.FileManagement.HEMExporter.Export(); return 0; });
+        Settle();
+        Console.WriteLine(File.Exists(output) ? $"exported {Path.GetFullPath(output)}" : "nothing exported");
+        Console.WriteLine($"animation clip: {AssetDatabase.GetAssetPath(animation.clip)}");
     }
 
     private static void Menu(string path)

@@ -12,6 +12,8 @@ namespace HEOExporter.Common
         TextureNotFound,
         UnknownShader,
         BoneNotExported,
+        NoAnimator,
+        TrackNotExported,
     }
 
     /// <summary>

@@ -30,6 +30,15 @@ namespace ALVERIX.VketCloudSDK.Core
             { "AssetNameValidator_RenameAll", "Rename all" },
             { "DebugLogSystem_CrunchCompression", "Crunch compressed textures are not converted." },
             { "Dialog_ConvertTexture", "Convert the imported images to PNG?\\nThe original files are deleted." },
+            { "Exported", "Exported" },
+            { "InitializeFailed", "A component could not be prepared for the export" },
+            { "FileWriteFailed", "The file could not be written" },
+            { "MaterialSlotEmpty", "A submesh has no material" },
+            { "TextureNotFound", "A texture file was not found" },
+            { "UnknownShader", "The shader is not supported; the material is written as Standard" },
+            { "BoneNotExported", "A bone is outside the exported objects" },
+            { "NoAnimator", "The object has no animation to export" },
+            { "TrackNotExported", "This animated property cannot be written" },
             { "HEOMirror_Error_MissingQuad", "The mirror needs a Renderer (a Quad) on the same object." },
         };
 

@@ -71,11 +71,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         {
             // 対象のクリップ毎にキーフレーム参照用カウント用変数
             var keyFrame = 0;
-            // Frames run from 0 to totalFrame-1; e.g. a 1 s clip at 30 fps gives 30 keys at 0 to
-            // 29/30 s.
+            // Frames run from 0 to totalFrame, both ends included; e.g. a 1 s clip at 30 fps gives
+            // 31 keys at 0 to 30/30 s.
             var totalFrame = Mathf.CeilToInt(clip.length * clip.frameRate);
             var newCurve = new AnimationCurve();
-            for (int frame = 0; frame < totalFrame; frame++)
+            for (int frame = 0; frame <= totalFrame; frame++)
             {
                 float lerpTime = frame / clip.frameRate;
                 // Exact float match; a key counts as a source key only when its time lands exactly

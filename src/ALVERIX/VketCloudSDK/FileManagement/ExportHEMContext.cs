@@ -10,7 +10,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// <summary>
         /// This must match the folder ReplotAllFrame writes to, or the folder is left behind.
         /// </summary>
-        private const string s_replottedClipDirectoryName = "fullframe";
+        private const string s_replottedClipDirectoryName = "allframe";
 
         public GameObject GameObject { get; private set; }
 
@@ -67,7 +67,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var filePath = HEMExportPathUtils.GetDirectoryPathWithAlternativeSeparator(assetDeletePath);
 
                 // Assetディレクトリパスからフルフレームディレクトリパスに差し替え
-                var dirPath = filePath + "/" + s_replottedClipDirectoryName;
+                var dirPath = HEMExportPathUtils.GetDirectoryPathWithAlternativeSeparator(filePath) + "/" + s_replottedClipDirectoryName;
 
                 // フルフレームアニメーション格納用のディレクトリを削除する
                 if (UnityEditor.AssetDatabase.IsValidFolder(dirPath)) UnityEditor.AssetDatabase.DeleteAsset(dirPath);

@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ALVERIX.VketCloudSDK.FileManagement;
+using UnityEditor;
+using UnityEngine;
+using Xunit;
+
+public class AnimationExportTests
+{
+    private static byte[] Wave() => Hem.Write(new Hem.Clip
+    {
+        Name = "Wave",
+        Positions = { [""] = new[] { (0f, 1f, 2f, 3f), (0.5f, 1f, 3f, 3f), (1f, 1f, 2f, 3f) } },
+        Rotations = { ["Child"] = new[] { (0f, 0f, 0f, 0.7071068f, 0.7071068f), (1f, 0f, 0f, 0f, 1f) } }
+    });
+
+    [Fact]
+    public void ExportedHemReadsBackWithTheSameKeys()
+    {
+        var project = new TestProject();
+        Models.WriteHeo(project, "Assets/model.heo");
+        project.Write("Assets/wave.hem", Wave());
+
+        var output = project.Host("export-hem", "Assets/model.heo", "Assets/wave.hem", "Assets/copy.hem");
+
+        Assert.Contains("animation clip: Assets/Wave.anim", output);
+        Assert.False(Directory.Exists(project.File("Assets/allframe")));
+        Assert.Contains("Assets/copy.hem: TextAsset\nHEM Information\nWave: 1\n", project.Host("import", "Assets/copy.hem"));
+        var source = DecodeHEM.GetAnimationClips("Assets/wave.hem").Single();
+        var exported = DecodeHEM.GetAnimationClips("Assets/copy.hem").Single();
+        Assert.Equal(7, AnimationUtility.GetCurveBindings(source).Length);
+        foreach (var binding in AnimationUtility.GetCurveBindings(source))
+        {
+            var keys = AnimationUtility.GetEditorCurve(exported, binding).keys;
+            foreach (var key in AnimationUtility.GetEditorCurve(source, binding).keys)
+                Assert.Contains(keys, k => System.Math.Abs(k.time - key.time) < 1e-4 && System.Math.Abs(k.value - key.value) < 1e-4);
+        }
+    }
+
+    [Fact]
+    public void WithoutAnAnimationComponentNothingIsWritten()
+    {
+        var project = new TestProject();
+        Selection.activeObject = new GameObject("Still");
+        var warnings = new List<string>();
+        Application.LogCallback log = (text, _, type) => { if (type == LogType.Warning) warnings.Add(text); };
+        Application.logMessageReceived += log;
+
+        TestProject.Answering(project.File("Assets/still.hem") + "\n", () => { ALVERIX.VketCloudSDK.FileManagement.HEMExporter.Export(); return 0; });
+
+        Application.logMessageReceived -= log;
+        Assert.Equal(new[] { "No Animation component found." }, warnings);
+        Assert.False(File.Exists(project.File("Assets/still.hem")));
+    }
+
+    [Fact]
+    public void DecodedClipsPlayOnTheModelAndDisposeRestoresIt()
+    {
+        var project = new TestProject();
+        Models.WriteHeo(project, "Assets/model.heo");
+        project.Write("Assets/wave.hem", Wave());
+        var root = TestProject.Load("Assets/model.heo", out _).transform.Find("Root");
+        var child = root.Find("Child");
+        var pose = (child.localPosition, child.localRotation, root.localPosition);
+
+        var decode = new DecodeHEM(root.gameObject);
+        decode.CreateAnimator(root.gameObject, "Assets/wave.hem");
+        (child.localPosition, child.localRotation, root.localPosition) = (Vector3.one, Quaternion.identity, Vector3.zero);
+        var clips = root.GetComponentInChildren<Animator>().runtimeAnimatorController.animationClips;
+        decode.Dispose();
+
+        Assert.Equal(new[] { "Wave" }, clips.Select(c => c.name));
+        Assert.Equal(pose, (child.localPosition, child.localRotation, root.localPosition));
+    }
+
+    [Fact]
+    public void ReplotKeysEveryFrameUpToTheEnd()
+    {
+        var project = new TestProject();
+        var clip = new AnimationClip { frameRate = 10 };
+        clip.SetCurve("", typeof(Transform), "m_LocalPosition.x", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 2)));
+        AssetDatabase.CreateAsset(clip, "Assets/slide.anim");
+
+        var keys = AnimationUtility.GetEditorCurve(AnimationClipProcessor.ReplotAllFrame(clip), AnimationUtility.GetCurveBindings(clip)[0]).keys;
+
+        Assert.Equal(Enumerable.Range(0, 11).Select(i => i / 10f), keys.Select(k => k.time));
+        Assert.Equal(2, keys.Last().value);
+        Assert.True(File.Exists(project.File("Assets/allframe/slide.anim")));
+    }
+
+    [Fact]
+    public void ReplacingAClipKeepsItsPlace()
+    {
+        var animation = new GameObject("Dancer").AddComponent<Animation>();
+        var clips = new[] { "A", "B", "C" }.Select(n => new AnimationClip { name = n }).ToArray();
+        foreach (var clip in clips) animation.AddClip(clip, clip.name);
+        var replacement = new AnimationClip { name = "B" };
+
+        AnimationClipProcessor.ReplaceAnimationClip(animation, clips[1], replacement);
+
+        Assert.Equal(new[] { clips[0], replacement, clips[2] }, AnimationUtility.GetAnimationClips(animation.gameObject));
+    }
+
+    [Fact]
+    public void OnlyPathsUnderAssetsBecomeAssetPaths()
+    {
+        new TestProject();
+
+        Assert.Equal("Assets/Anim", HEMExportPathUtils.AbsoluteToRelativePath(Directory.GetCurrentDirectory() + "/Assets/Anim"));
+        Assert.Null(HEMExportPathUtils.AbsoluteToRelativePath(Path.GetTempPath()));
+    }
+}
