@@ -1,5 +1,6 @@
 using heliodor;
 using ALVERIX.VketCloudSDK.AssetGenerator;
+using ALVERIX.VketCloudSDK.FileManagement;
 using UnityEditor;
 using UnityEngine;
 

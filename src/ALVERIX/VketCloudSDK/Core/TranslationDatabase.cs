@@ -23,6 +23,7 @@ namespace ALVERIX.VketCloudSDK.Core
             { "HEMAnimationConverter_SelectAnimationWarning", "The model has no Animator." },
             { "HEMAnimationConverter_SavePathWarning", "The animation could not be saved there." },
             { "AlphaAnimationPreview_Worning_NotColor", "The material has no _Color property, so its alpha cannot be previewed." },
+            { "AssetNameValidator_Title", "File name" },
             { "AssetNameValidator_InputNewFileName", "Enter a new file name" },
             { "AssetNameValidator_ProhibitedName", "\"{0}\" has characters other than a-z, A-Z, 0-9, -, _, ., ( ) and space. Rename it?" },
             { "AssetNameValidator_Rename", "Rename" },
