@@ -295,7 +295,15 @@ namespace UnityEditor
         {
             assetPath = path;
             assetImporter = importer;
-            GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(this, null);
+            // As in the editor, a hook that throws is logged and the import goes on.
+            try
+            {
+                GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(this, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogError($"{GetType().Name}.{message} failed for {path}: {e.InnerException.GetType().Name}: {e.InnerException.Message}");
+            }
         }
     }
 
