@@ -14,6 +14,8 @@ public class TestProject
     {
         Directory.CreateDirectory(Path.Combine(Folder, "Assets"));
         Directory.SetCurrentDirectory(Folder);
+        // The folder override processor caches its settings per editor session; each project starts anew.
+        ALVERIX.VketCloudSDK.FileManagement.FolderTextireImportSettingOverrideProcessor.settings = null;
     }
 
     public string File(string path) => Path.Combine(Folder, path);
