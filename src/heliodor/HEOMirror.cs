@@ -11,7 +11,7 @@ namespace heliodor
     /// Mirror flag plus an in-scene preview driven by the main camera.
     /// </summary>
     [AddComponentMenu("VKC Node/VKC Node Mirror")]
-    public class HEOMirror : MonoBehaviour, IHEOMirrorComponent
+    public class HEOMirror : MonoBehaviour, IHEOMirrorComponent, IScenePreviewHandler
     {
         /// <summary>
         /// The variable represents a flag indicating whether the mirror is enabled or not.
@@ -38,6 +38,41 @@ namespace heliodor
         /// </summary>
         public void Initialize()
         {
+        }
+        #endregion
+
+        #region IScenePreviewHandler methodes
+
+        /// <summary>
+        /// True from Start (or CreateScenePreviewIfNeeded) until DestroyScenePreview.
+        /// </summary>
+        public bool Drawing => _preview != null;
+
+        /// <summary>
+        /// Creates the preview if it is not drawing, then updates it as Update does.
+        /// </summary>
+        public void ForceDrawScenePreview()
+        {
+            CreateScenePreviewIfNeeded();
+            Update();
+        }
+
+        /// <summary>
+        /// Tears the preview down as OnDestroy does and forgets it, so Drawing turns false.
+        /// </summary>
+        public void DestroyScenePreview()
+        {
+            if (!Drawing) return;
+            OnDestroy();
+            _preview = null;
+        }
+
+        /// <summary>
+        /// Creates the preview as Start does, unless it is already drawing.
+        /// </summary>
+        public void CreateScenePreviewIfNeeded()
+        {
+            if (!Drawing) Start();
         }
         #endregion
 
