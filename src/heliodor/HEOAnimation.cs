@@ -30,7 +30,7 @@ namespace heliodor
 
         private void Update()
         {
-             gameObject.transform.rotation =Quaternion.Euler(_m_rotatePerSec * Time.deltaTime) * gameObject.transform.rotation ;
+             gameObject.transform.rotation =Quaternion.Euler(RotatePerSec * Time.deltaTime) * gameObject.transform.rotation ;
         }
 
         private void Reset()
