@@ -1,11 +1,14 @@
 // The host example: it plays the editor's part for the editor code, on a project folder.
 //   Host <unity-project-folder> <command> ...
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEditor;
+using UnityEditor.SceneManagement;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
 public static class Host
@@ -22,7 +25,9 @@ public static class Host
         {
             Console.Error.WriteLine("usage: Host <unity-project-folder> <command> ...\n" +
                                     "  import <Assets/...> ...\n" +
-                                    "  menu \"<menu path>\"");
+                                    "  menu \"<menu path>\"\n" +
+                                    "  play <Assets/model> <frames>\n" +
+                                    "  save-scene <Assets/model>");
             return 2;
         }
         Directory.SetCurrentDirectory(args[0]);
@@ -32,6 +37,8 @@ public static class Host
         {
             case "import": Import(rest); break;
             case "menu": Menu(rest[0]); break;
+            case "play": Play(rest[0], int.Parse(rest[1])); break;
+            case "save-scene": SaveScene(rest[0]); break;
             default: Console.Error.WriteLine($"unknown command: {args[1]}"); return 2;
         }
         return 0;
@@ -97,5 +104,119 @@ public static class Host
         if (item == null) throw new ArgumentException($"no menu item \"{path}\"");
         item.Invoke(null, null);
         Settle();
+    }
+
+    /// <summary>
+    /// The user's scene for play and save-scene: a main camera and the model, with a mirror on its
+    /// first mesh when it has none (the user adds one), as the editor holds them in edit mode.
+    /// </summary>
+    private static GameObject[] UserScene(string path)
+    {
+        var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+        camera.transform.position = new Vector3(0, 1, -10);
+        var top = LoadScene(path);
+        if (top.GetComponentInChildren<heliodor.HEOMirror>() == null)
+            top.GetComponentsInChildren<MeshRenderer>().FirstOrDefault(r => r.GetComponent<MeshFilter>() != null)?.gameObject.AddComponent<heliodor.HEOMirror>();
+        // The editor sends Reset to a component added in edit mode; the stand-in's AddComponent does
+        // not (the rotate animation's Reset is the sign-in gate), so the alpha previews that the
+        // reader added get it here: it sets up their material.
+        Send(top.GetComponentsInChildren<ALVERIX.VketCloudSDK.FileManagement.AlphaAnimationPreview>(), "Reset");
+        return new[] { camera, top };
+    }
+
+    /// <summary>Sends a message to every live, enabled script that declares it, as the engine does.</summary>
+    private static void Send(MonoBehaviour[] scripts, string message)
+    {
+        foreach (var script in scripts.Where(s => s && s.isActiveAndEnabled))
+            script.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(script, null);
+    }
+
+    /// <summary>
+    /// Plays the scene: Start on its scripts, Update once per frame of a fixed Time.deltaTime, then
+    /// OnDestroy as play ends; prints what each step changed.
+    /// </summary>
+    private static void Play(string path, int frames)
+    {
+        var scene = UserScene(path);
+        var scripts = scene.SelectMany(g => g.GetComponentsInChildren<MonoBehaviour>()).ToArray();
+        var state = Snapshot(scene);
+        Application.isPlaying = true;
+        Time.deltaTime = 0.02f;
+        try
+        {
+            Send(scripts, "Start");
+            state = Report("Start", scene, state);
+            for (var i = 0; i < frames; i++) Send(scripts, "Update");
+            state = Report($"{frames} frames of {Time.deltaTime} s", scene, state);
+            Send(scripts, "OnDestroy");
+            Report("OnDestroy", scene, state);
+        }
+        finally
+        {
+            Application.isPlaying = false;
+            foreach (var go in scene) Object.DestroyImmediate(go);
+        }
+    }
+
+    /// <summary>Saves the scene (EditorSceneManager.sceneSaved is raised) and prints what changed.</summary>
+    private static void SaveScene(string path)
+    {
+        var scene = UserScene(path);
+        try
+        {
+            var state = Snapshot(scene);
+            EditorSceneManager.SaveScene(SceneManager.GetActiveScene());
+            Report("saved", scene, state);
+        }
+        finally
+        {
+            foreach (var go in scene) Object.DestroyImmediate(go);
+        }
+    }
+
+    /// <summary>Each object's components and transform, its materials' _MainTex offset and colour, and its property block.</summary>
+    private static Dictionary<string, string> Snapshot(GameObject[] scene)
+    {
+        var state = new Dictionary<string, string>();
+        void Add(Transform t, string path)
+        {
+            state[path] = string.Join(", ", t.GetComponents<Component>().Skip(1).Select(c => c.GetType().Name));
+            state[path + " position"] = t.localPosition.ToString();
+            state[path + " rotation"] = t.localEulerAngles.ToString();
+            state[path + " scale"] = t.localScale.ToString();
+            var renderer = t.GetComponent<Renderer>();
+            if (renderer != null)
+            {
+                var materials = renderer.sharedMaterials;
+                for (var i = 0; i < materials.Length; i++)
+                {
+                    if (materials[i] == null) continue;
+                    state[$"{path} material {i}"] = materials[i].name;
+                    if (materials[i].HasProperty("_MainTex")) state[$"{path} material {i} _MainTex offset"] = materials[i].GetTextureOffset("_MainTex").ToString();
+                    if (materials[i].HasProperty("_Color")) state[$"{path} material {i} _Color"] = materials[i].color.ToString();
+                }
+                var block = new MaterialPropertyBlock();
+                renderer.GetPropertyBlock(block);
+                var texture = block.GetTexture("_MainTex");
+                state[path + " block _MainTex"] = texture == null ? "none" : $"{texture.GetType().Name} {texture.width}x{texture.height}, _MainTex_ST {block.GetVector("_MainTex_ST")}";
+            }
+            foreach (Transform child in t) Add(child, path + "/" + child.name);
+        }
+        foreach (var go in scene) Add(go.transform, go.name);
+        return state;
+    }
+
+    /// <summary>Prints the entries that came, went or changed since the last snapshot; the new snapshot.</summary>
+    private static Dictionary<string, string> Report(string step, GameObject[] scene, Dictionary<string, string> before)
+    {
+        var after = Snapshot(scene);
+        Console.WriteLine(step + ":");
+        foreach (var pair in after)
+        {
+            if (!before.TryGetValue(pair.Key, out var old)) Console.WriteLine($"  + {pair.Key}: {pair.Value}");
+            else if (old != pair.Value) Console.WriteLine($"  {pair.Key}: {old} -> {pair.Value}");
+        }
+        foreach (var key in before.Keys.Where(k => !after.ContainsKey(k))) Console.WriteLine($"  - {key}");
+        return after;
     }
 }
