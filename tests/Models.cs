@@ -81,8 +81,21 @@ public static class Models
         project.Write(Path.Combine(Path.GetDirectoryName(path), "tex/brick.png"), Png(2, 2, 200, 50, 50));
     }
 
+    private const string TriNode = "[{\"name\":\"Tri\",\"mesh\":0,\"translation\":[0,1,0],\"rotation\":[0,0,0,1]}]";
+
+    /// <summary>
+    /// A humanoid VRM: Hips, Spine, Head and a thumb bone under Hips, with the triangle on "Body".
+    /// </summary>
+    public static byte[] HumanoidVrm() => Glb(
+        "[" + string.Join(",", new[] { ("Hips", "[0,1,0]", "[1,3]"), ("Spine", "[0,0.2,0]", "[2]"), ("Head", "[0,0.5,0]", "[]"), ("Thumb", "[0.3,0,0]", "[]") }
+            .Select(n => $"{{\"name\":\"{n.Item1}\",\"translation\":{n.Item2},\"rotation\":[0,0,0,1],\"children\":{n.Item3}}}")) +
+        ",{\"name\":\"Body\",\"mesh\":0,\"rotation\":[0,0,0,1]}]",
+        ",\"skins\":[{\"joints\":[0,1,2,3]}],\"extensions\":{\"VRM\":{\"humanoid\":{\"armStretch\":0.05,\"feetSpacing\":0,\"legStretch\":0.05," +
+        "\"lowerArmTwist\":0.5,\"lowerLegTwist\":0.5,\"upperArmTwist\":0.5,\"upperLegTwist\":0.5,\"hasTranslationDoF\":false,\"humanBones\":[" +
+        "{\"bone\":\"hips\",\"node\":0},{\"bone\":\"spine\",\"node\":1},{\"bone\":\"head\",\"node\":2},{\"bone\":\"leftThumbProximal\",\"node\":3}]}}}");
+
     /// <summary>A glTF binary: node "Tri" with a three-vertex mesh and the material "Green" with a 2x2 texture.</summary>
-    public static byte[] Glb()
+    public static byte[] Glb(string nodes = TriNode, string extra = "")
     {
         var views = new MemoryStream();
         var offsets = new System.Collections.Generic.List<(int Offset, int Length)>();
@@ -94,14 +107,14 @@ public static class Models
         View(new ushort[] { 0, 1, 2 }.SelectMany(BitConverter.GetBytes).ToArray());
         View(Png(2, 2, 10, 200, 10));
         var json = "{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[0]}]," +
-                   "\"nodes\":[{\"name\":\"Tri\",\"mesh\":0,\"translation\":[0,1,0],\"rotation\":[0,0,0,1]}]," +
+                   "\"nodes\":" + nodes + "," +
                    "\"meshes\":[{\"name\":\"TriMesh\",\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"TEXCOORD_0\":2},\"indices\":3,\"material\":0}]}]," +
                    "\"materials\":[{\"name\":\"Green\",\"pbrMetallicRoughness\":{\"baseColorFactor\":[1,1,1,1],\"baseColorTexture\":{\"index\":0}}}]," +
                    "\"textures\":[{\"source\":0}],\"images\":[{\"bufferView\":4,\"mimeType\":\"image/png\",\"name\":\"green\"}]," +
                    "\"accessors\":[" + string.Join(",", new[] { (0, 5126, "VEC3"), (1, 5126, "VEC3"), (2, 5126, "VEC2"), (3, 5123, "SCALAR") }
                        .Select(a => $"{{\"bufferView\":{a.Item1},\"byteOffset\":0,\"componentType\":{a.Item2},\"count\":3,\"type\":\"{a.Item3}\"}}")) + "]," +
                    "\"bufferViews\":[" + string.Join(",", offsets.Select(o => $"{{\"buffer\":0,\"byteOffset\":{o.Offset},\"byteLength\":{o.Length}}}")) + "]," +
-                   $"\"buffers\":[{{\"byteLength\":{views.Length}}}]}}";
+                   $"\"buffers\":[{{\"byteLength\":{views.Length}}}]" + extra + "}";
         var js = Encoding.ASCII.GetBytes(json.PadRight((json.Length + 3) / 4 * 4));
         var bin = views.ToArray();
         var w = new Writer();

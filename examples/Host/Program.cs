@@ -1,6 +1,7 @@
 // The host example: it plays the editor's part for the editor code, on a project folder.
 //   Host <unity-project-folder> <command> ...
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -29,7 +30,9 @@ public static class Host
                                     "  export-heo <Assets/model> <out.heo>\n" +
                                     "  export-hem <Assets/model> <Assets/anim.hem> <out.hem>\n" +
                                     "  play <Assets/model> <frames>\n" +
-                                    "  save-scene <Assets/model>");
+                                    "  save-scene <Assets/model>\n" +
+                                    "  hem2anim <Assets/model> <outputFolder> <prefix> <suffix> <Assets/a.hem> ...\n" +
+                                    "  bake <Assets/model> <Assets/clip.anim> ...");
             return 2;
         }
         Directory.SetCurrentDirectory(args[0]);
@@ -43,6 +46,8 @@ public static class Host
             case "export-hem": ExportHem(rest[0], rest[1], rest[2]); break;
             case "play": Play(rest[0], int.Parse(rest[1])); break;
             case "save-scene": SaveScene(rest[0]); break;
+            case "hem2anim": Hem2Anim(rest[0], rest[1], rest[2], rest[3], rest.Skip(4).ToArray()); break;
+            case "bake": Bake(rest[0], rest.Skip(1).ToArray()); break;
             default: Console.Error.WriteLine($"unknown command: {args[1]}"); return 2;
         }
         return 0;
@@ -177,6 +182,57 @@ public static class Host
         if (item == null) throw new ArgumentException($"no menu item \"{path}\"");
         item.Invoke(null, null);
         Settle();
+    }
+
+    /// <summary>
+    /// Drives an editor coroutine to its end as the editor does: each yielded instruction or nested
+    /// coroutine runs until it is done. The coroutine's last yielded value.
+    /// </summary>
+    private static object Drive(IEnumerator routine)
+    {
+        while (routine.MoveNext())
+            if (routine.Current is IEnumerator inner) Drive(inner);
+        return routine.Current;
+    }
+
+    /// <summary>
+    /// Converts .hem files to .anim clips on the model, whose root carries an Animator as an
+    /// imported model's does; lists the files in the output folder afterwards.
+    /// </summary>
+    private static void Hem2Anim(string model, string outputFolder, string prefix, string suffix, string[] hems)
+    {
+        var root = Root(LoadScene(model));
+        if (root.GetComponent<Animator>() == null) root.AddComponent<Animator>();
+        foreach (var hem in hems) AssetDatabase.ImportAsset(hem);
+        var assets = hems.Select(AssetDatabase.LoadAssetAtPath<TextAsset>).ToList();
+        Drive(ALVERIX.VketCloudSDK.FileManagement.HEMConverter.Convert2Anim(assets, root, ModelImporterAnimationType.Generic, outputFolder, prefix, suffix));
+        Settle();
+        foreach (var file in Directory.GetFiles(outputFolder, "*", SearchOption.AllDirectories).OrderBy(f => f)) Console.WriteLine(file.Replace('\\', '/'));
+    }
+
+    /// <summary>
+    /// Bakes humanoid clips on the model into transform clips, with the converter's fields set as
+    /// its window sets them; prints each clip's curves and their key counts.
+    /// </summary>
+    private static void Bake(string model, string[] clips)
+    {
+        var top = LoadScene(model);
+        var converter = new ALVERIX.VketCloudSDK.FileManagement.HEMAnimationConverter
+        {
+            Root = top.transform,
+            HumanoidObj = top,
+            TargetAnimations = clips.Select(AssetDatabase.LoadAssetAtPath<AnimationClip>).ToArray(),
+            EnableIKs = clips.Select(_ => new[] { false, false }).ToList(),
+        };
+        var baked = (List<AnimationClip>)Drive(converter.ConvertAnimation());
+        Settle();
+        foreach (var clip in baked)
+        {
+            Console.WriteLine($"{clip.name}: {clip.length} s, legacy {clip.legacy}");
+            foreach (var binding in AnimationUtility.GetCurveBindings(clip))
+                Console.WriteLine($"  {binding.path} {binding.propertyName}: {AnimationUtility.GetEditorCurve(clip, binding).length} keys");
+        }
+        Console.WriteLine(File.Exists("Assets/test.controller") ? "temporary controller left" : "temporary controller removed");
     }
 
     /// <summary>

@@ -219,6 +219,7 @@ namespace UnityEngine
 
         public Avatar avatar { get; set; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public float humanScale => 1f;
 
         /// <summary>The transform named by the avatar's human description for this bone.</summary>
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)
