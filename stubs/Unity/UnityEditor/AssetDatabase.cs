@@ -338,8 +338,6 @@ namespace UnityEditor
     public class TextureImporterPlatformSettings
     {
         public string name;
-        public bool overridden;
-        public int maxTextureSize = 2048;
 
         internal TextureImporterPlatformSettings Copy() => (TextureImporterPlatformSettings)MemberwiseClone();
     }

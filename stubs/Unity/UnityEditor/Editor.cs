@@ -77,7 +77,6 @@ namespace UnityEditor
         public static void CopySerialized(Object source, Object dest)
         {
             if (source is AnimationClip from && dest is AnimationClip to) to.CopyFrom(from);
-            else if (source is Material m && dest is Material d) d.CopyFrom(m);
             dest.name = source.name;
         }
     }

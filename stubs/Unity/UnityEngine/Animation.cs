@@ -49,7 +49,6 @@ namespace UnityEngine
         }
 
         public int length => _keys.Count;
-        public Keyframe this[int index] => _keys[index];
 
         /// <summary>Adds a key with smooth tangents; -1 when a key already stands at that time.</summary>
         public int AddKey(float time, float value)
@@ -186,7 +185,6 @@ namespace UnityEngine
         }
 
         public void RemoveClip(AnimationClip clip) => States.RemoveAll(s => s.clip == clip);
-        public int GetClipCount() => States.Count;
         public AnimationState this[string name] => States.FirstOrDefault(s => s.name == name);
         public IEnumerator GetEnumerator() => States.ToList().GetEnumerator();
 
@@ -249,7 +247,6 @@ namespace UnityEngine
     public class Avatar : Object
     {
         public bool isHuman { get; internal set; }
-        public bool isValid => true;
         public HumanDescription humanDescription { get; internal set; }
     }
 

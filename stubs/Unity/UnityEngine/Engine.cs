@@ -50,26 +50,18 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         private readonly string _text;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { _text = text ?? ""; }
         public string text => _text;
-        public byte[] bytes => Encoding.UTF8.GetBytes(_text);
-    }
-
-    public class CustomYieldInstruction : IEnumerator
-    {
-        public virtual bool keepWaiting => false;
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
     }
 
     /// <summary>Waits until the predicate holds; the editor asks again each frame.</summary>
-    public sealed class WaitUntil : CustomYieldInstruction
+    public sealed class WaitUntil : IEnumerator
     {
         private readonly Func<bool> _predicate;
         public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => !_predicate();
+        public object Current => null;
+        public bool MoveNext() => !_predicate();
+        public void Reset() { }
     }
 
     public enum TextAnchor

@@ -8,10 +8,8 @@ namespace UnityEngine
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 one => new Vector2(1, 1);
         public static Vector2 right => new Vector2(1, 0);
-        public float this[int i] { get => i == 0 ? x : y; set { if (i == 0) x = value; else y = value; } }
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
@@ -125,16 +123,14 @@ namespace UnityEngine
 
         public static Quaternion Euler(float x, float y, float z) => Euler(new Vector3(x, y, z));
 
-        public static Quaternion LookRotation(Vector3 forward, Vector3 up)
+        public static Quaternion LookRotation(Vector3 forward)
         {
             var f = forward.normalized;
-            var r = Vector3.Cross(up, f).normalized;
+            var r = Vector3.Cross(Vector3.up, f).normalized;
             if (r.magnitude < 1e-5f) r = Vector3.right;
             var u = Vector3.Cross(f, r);
             return Matrix4x4.FromBasis(r, u, f).rotation;
         }
-
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
         public Vector3 eulerAngles
         {
@@ -248,11 +244,6 @@ namespace UnityEngine
             this[1, 0] * p.x + this[1, 1] * p.y + this[1, 2] * p.z + this[1, 3],
             this[2, 0] * p.x + this[2, 1] * p.y + this[2, 2] * p.z + this[2, 3]);
 
-        public Vector3 MultiplyVector(Vector3 p) => new Vector3(
-            this[0, 0] * p.x + this[0, 1] * p.y + this[0, 2] * p.z,
-            this[1, 0] * p.x + this[1, 1] * p.y + this[1, 2] * p.z,
-            this[2, 0] * p.x + this[2, 1] * p.y + this[2, 2] * p.z);
-
         public Matrix4x4 inverse
         {
             get
@@ -313,11 +304,6 @@ namespace UnityEngine
                 return q;
             }
         }
-
-        public Vector3 lossyScale => new Vector3(
-            new Vector3(this[0, 0], this[1, 0], this[2, 0]).magnitude,
-            new Vector3(this[0, 1], this[1, 1], this[2, 1]).magnitude,
-            new Vector3(this[0, 2], this[1, 2], this[2, 2]).magnitude);
     }
 
     [Serializable]
@@ -326,7 +312,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1, 1, 1, 1);
-        public static Color black => new Color(0, 0, 0, 1);
         public static Color clear => new Color(0, 0, 0, 0);
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
         public static implicit operator Color32(Color c) => new Color32(B(c.r), B(c.g), B(c.b), B(c.a));
@@ -361,8 +346,6 @@ namespace UnityEngine
         public static float Clamp01(float v) => Clamp(v, 0, 1);
         public static float Max(float a, float b) => a > b ? a : b;
         public static float Min(float a, float b) => a < b ? a : b;
-        public static int Max(int a, int b) => a > b ? a : b;
-        public static int Min(int a, int b) => a < b ? a : b;
     }
 
     [Serializable]

@@ -60,8 +60,6 @@ namespace UnityEngine
             obj._destroyed = true;
         }
 
-        public static void Destroy(Object obj) => DestroyImmediate(obj);
-
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
         public static Object Instantiate(Object original)
@@ -92,14 +90,12 @@ namespace UnityEngine
             return (Object[])array;
         }
 
-        public static T[] FindObjectsOfType<T>() where T : Object => (T[])FindObjectsOfType(typeof(T));
     }
 
     public class GameObject : Object
     {
         internal static readonly List<GameObject> Live = new List<GameObject>();
         internal readonly List<Component> Components = new List<Component>();
-        private bool _activeSelf = true;
 
         /// <summary>True for objects that belong to an asset (not to the open scene).</summary>
         internal bool IsAsset;
@@ -121,9 +117,7 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool isStatic { get; set; }
         public int layer { get; set; }
-        public bool activeSelf => _activeSelf;
-        public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public void SetActive(bool value) => _activeSelf = value;
+        public bool activeInHierarchy => true;
         public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -163,15 +157,14 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var result = new List<T>();
-            Collect(this, result, includeInactive);
+            Collect(this, result);
             return result.ToArray();
         }
 
-        private static void Collect<T>(GameObject go, List<T> result, bool includeInactive)
+        private static void Collect<T>(GameObject go, List<T> result)
         {
-            if (!includeInactive && !go.activeInHierarchy) return;
             result.AddRange(go.Alive.OfType<T>());
-            foreach (var child in go.transform.Children) Collect(child.gameObject, result, includeInactive);
+            foreach (var child in go.transform.Children) Collect(child.gameObject, result);
         }
 
         internal override void OnDestroyed()
@@ -198,7 +191,7 @@ namespace UnityEngine
         {
             var go = new GameObject(source.name)
             {
-                tag = source.tag, isStatic = source.isStatic, layer = source.layer, hideFlags = source.hideFlags, _activeSelf = source._activeSelf
+                tag = source.tag, isStatic = source.isStatic, layer = source.layer, hideFlags = source.hideFlags
             };
             map[source] = go;
             map[source.transform] = go.transform;
@@ -361,7 +354,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-        public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint(p);
 
         public void LookAt(Vector3 worldPosition)
         {

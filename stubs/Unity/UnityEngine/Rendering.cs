@@ -32,7 +32,6 @@ namespace UnityEngine
         private class BlendShape
         {
             public string Name;
-            public float Weight;
             public Vector3[] Vertices, Normals, Tangents;
         }
 
@@ -146,7 +145,7 @@ namespace UnityEngine
             if (deltaVertices.Length != _vertices.Length) throw new ArgumentException("Mesh.AddBlendShapeFrame: wrong length of deltaVertices array.");
             _blendShapes.Add(new BlendShape
             {
-                Name = shapeName, Weight = frameWeight,
+                Name = shapeName,
                 Vertices = (Vector3[])deltaVertices.Clone(),
                 Normals = deltaNormals == null ? new Vector3[_vertices.Length] : (Vector3[])deltaNormals.Clone(),
                 Tangents = deltaTangents == null ? new Vector3[_vertices.Length] : (Vector3[])deltaTangents.Clone()
@@ -338,13 +337,11 @@ namespace UnityEngine
         public void DisableKeyword(string keyword) => Keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => Keywords.Contains(keyword);
         public void SetOverrideTag(string tag, string value) => Tags[tag] = value;
-        public string GetTag(string tag, bool searchFallbacks) => Tags.TryGetValue(tag, out var v) ? v : "";
     }
 
     public class MaterialPropertyBlock
     {
         private Dictionary<string, object> _values = new Dictionary<string, object>();
-        public bool isEmpty => _values.Count == 0;
         public void SetTexture(string name, Texture value) => _values[name] = value;
         public void SetVector(string name, Vector4 value) => _values[name] = value;
         public Texture GetTexture(string name) => _values.TryGetValue(name, out var v) ? v as Texture : null;
@@ -365,15 +362,10 @@ namespace UnityEngine
     {
         internal Color32[] Pixels;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        public Texture2D(int width, int height)
         {
             Resize(width, height);
-            format = textureFormat;
         }
-
-        public TextureFormat format { get; private set; }
 
         private void Resize(int w, int h)
         {
