@@ -39,6 +39,36 @@ public class AnimationExportTests
     }
 
     [Fact]
+    public void HumanBoneKeysAreStoredAgainstTheRestPoseThatDecodingAddsBack()
+    {
+        var project = new TestProject();
+        project.Write("Assets/human.vrm", Models.HumanoidVrm());
+        var top = TestProject.Load("Assets/human.vrm", out _);
+        var spine = top.transform.Find("Hips/Spine");
+        spine.localRotation = Quaternion.Euler(0, 0, 30);
+        var (position, rotation) = (new Vector3(0.1f, 0.3f, 0), Quaternion.Euler(20, 0, 0));
+        var clip = new AnimationClip { name = "Nod", legacy = true };
+        for (var i = 0; i < 4; i++)
+        {
+            if (i < 3) clip.SetCurve("Hips/Spine", typeof(Transform), "m_LocalPosition." + "xyz"[i], new AnimationCurve(new Keyframe(0, position[i])));
+            clip.SetCurve("Hips/Spine", typeof(Transform), "m_LocalRotation." + "xyzw"[i], new AnimationCurve(new Keyframe(0, rotation[i])));
+        }
+        top.AddComponent<Animation>().AddClip(clip, clip.name);
+
+        TestProject.Answering(project.File("Assets/nod.hem") + "\n", () => ALVERIX.VketCloudSDK.FileManagement.HEMExporter.ExportPublic(top));
+
+        using var reader = new BinaryReader(File.OpenRead(project.File("Assets/nod.hem")));
+        reader.ReadNullTerminatedString();
+        reader.ReadInt32();
+        reader.ReadInt32();
+        var info = (HEMFieldInfo)typeof(DecodeHEM).GetMethod("GetClipInfo", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, new object[] { reader });
+        var bone = info.Bones.Single();
+        Assert.Equal((HumanBodyBones.Spine, 0, 0), (bone.BodyBones, info.PositionData.Count, info.RotationData.Count));
+        Assert.True(Vector3.Distance(position, spine.localRotation * (bone.Positions[0] + spine.localPosition)) < 1e-5);
+        Assert.True(spine.localRotation * bone.Rotations[0] == rotation);
+    }
+
+    [Fact]
     public void WithoutAnAnimationComponentNothingIsWritten()
     {
         var project = new TestProject();

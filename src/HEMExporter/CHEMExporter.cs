@@ -150,14 +150,7 @@ namespace HEMExporter
                 foreach (var (t, v) in keys) { w.Write(t); w.Write(v[0] / 100f); }
             }
 
-            w.Write(positions.Count);
-            foreach (var path in positions.Keys)
-            {
-                Str(w, path);
-                var keys = Vectors(positions, path, Zero);
-                w.Write(keys.Count);
-                foreach (var (t, v) in keys) { w.Write(t); w.Write(v[0]); w.Write(v[1]); w.Write(v[2]); }
-            }
+            WriteVectorTracks(w, positions, Zero);
             var rotationPaths = rotations.Keys.Union(eulers.Keys).ToList();
             w.Write(rotationPaths.Count);
             foreach (var path in rotationPaths)
@@ -167,13 +160,18 @@ namespace HEMExporter
                 w.Write(keys.Count);
                 foreach (var (t, q) in keys) { w.Write(t); Q(w, q); }
             }
-            w.Write(scales.Count);
-            foreach (var path in scales.Keys)
+            WriteVectorTracks(w, scales, new[] { 1f, 1, 1 });
+        }
+
+        private static void WriteVectorTracks(BinaryWriter w, Dictionary<string, Track> tracks, float[] defaults)
+        {
+            w.Write(tracks.Count);
+            foreach (var path in tracks.Keys)
             {
                 Str(w, path);
-                var keys = Vectors(scales, path, new[] { 1f, 1, 1 });
+                var keys = Vectors(tracks, path, defaults);
                 w.Write(keys.Count);
-                foreach (var (t, v) in keys) { w.Write(t); w.Write(v[0]); w.Write(v[1]); w.Write(v[2]); }
+                foreach (var (t, v) in keys) { w.Write(t); V3(w, new Vector3(v[0], v[1], v[2])); }
             }
         }
 
@@ -187,8 +185,9 @@ namespace HEMExporter
         {
             if (!tracks.TryGetValue(path, out var track)) return new List<(float, float[])>();
             var curves = track.Curves.Take(defaults.Length).ToArray();
+            var engineCurves = curves.Select(c => c == null ? null : EngineCurve(c)).ToArray();
             var times = curves.Where(c => c != null).SelectMany(c => c.Keyframes.Select(k => k.Time)).Distinct().OrderBy(t => t);
-            return times.Select(t => (t, curves.Select((c, i) => c == null ? defaults[i] : Evaluate(c, t)).ToArray())).ToList();
+            return times.Select(t => (t, engineCurves.Select((c, i) => c == null ? defaults[i] : c.Evaluate(t)).ToArray())).ToList();
         }
 
         private static List<(float Time, Quaternion Value)> Rotations(Dictionary<string, Track> rotations, Dictionary<string, Track> eulers, string path)
@@ -198,27 +197,16 @@ namespace HEMExporter
             return Vectors(eulers, path, Zero).Select(k => (k.Time, Euler(k.Value[0], k.Value[1], k.Value[2]))).ToList();
         }
 
-        /// <summary>Rotation by Euler angles in degrees, applied z, then x, then y.</summary>
+        /// <summary>The rotation by Euler angles in degrees, as the engine turns them.</summary>
         private static Quaternion Euler(float x, float y, float z)
         {
-            const float rad = MathF.PI / 180f;
-            return Quaternion.CreateFromAxisAngle(Vector3.UnitY, y * rad) * Quaternion.CreateFromAxisAngle(Vector3.UnitX, x * rad) * Quaternion.CreateFromAxisAngle(Vector3.UnitZ, z * rad);
+            var q = UnityEngine.Quaternion.Euler(x, y, z);
+            return new Quaternion(q.x, q.y, q.z, q.w);
         }
 
-        /// <summary>Hermite interpolation between the keys around time, held flat outside them.</summary>
-        private static float Evaluate(CHEMCurve curve, float time)
-        {
-            var keys = curve.Keyframes.OrderBy(k => k.Time).ToList();
-            if (time <= keys[0].Time) return keys[0].Value;
-            if (time >= keys[^1].Time) return keys[^1].Value;
-            var i = keys.FindIndex(k => k.Time > time) - 1;
-            CHEMKeyframe a = keys[i], b = keys[i + 1];
-            if (float.IsInfinity(a.OutTangent) || float.IsInfinity(b.InTangent)) return a.Value;
-            var dt = b.Time - a.Time;
-            var s = (time - a.Time) / dt;
-            float s2 = s * s, s3 = s2 * s;
-            return (2 * s3 - 3 * s2 + 1) * a.Value + (s3 - 2 * s2 + s) * dt * a.OutTangent + (-2 * s3 + 3 * s2) * b.Value + (s3 - s2) * dt * b.InTangent;
-        }
+        /// <summary>The curve as the engine evaluates it.</summary>
+        private static UnityEngine.AnimationCurve EngineCurve(CHEMCurve curve) =>
+            new UnityEngine.AnimationCurve(curve.Keyframes.Select(k => new UnityEngine.Keyframe(k.Time, k.Value, k.InTangent, k.OutTangent)).ToArray());
 
         private static void Str(BinaryWriter w, string s)
         {
