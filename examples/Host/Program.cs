@@ -131,7 +131,7 @@ public static class Host
     private static T Answering<T>(string answer, Func<T> action)
     {
         var input = Console.In;
-        Console.SetIn(new StringReader(answer + "\n" + ""));
+        Console.SetIn(new StringReader(answer + "\n"));
         try
         {
             return action();
