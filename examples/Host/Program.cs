@@ -83,7 +83,7 @@ public static class Host
         foreach (var path in paths) AssetDatabase.ImportAsset(path);
         AssetDatabase.StopAssetEditing();
         Settle();
-        foreach (var path in paths) Console.WriteLine($"{path}: {Describe(AssetDatabase.LoadAssetAtPath(path, typeof(Object)))}");
+        foreach (var path in paths) Console.WriteLine($"{path}: {(File.Exists(path) ? Describe(AssetDatabase.LoadAssetAtPath(path, typeof(Object))) : "(removed)")}");
     }
 
     private static string Describe(Object asset)
