@@ -98,7 +98,7 @@ namespace HEOExporter
             private readonly List<HELStatus> _warnings;
             private readonly List<Mesh> _meshes = new List<Mesh>();
             private readonly List<Material> _materials = new List<Material>();
-            private readonly List<string> _textures = new List<string>();
+            private readonly List<(string File, EHEOTextureWrapMode WrapMode)> _textures = new List<(string, EHEOTextureWrapMode)>();
             private readonly Dictionary<string, int> _textureIndex = new Dictionary<string, int>();
             private readonly List<IHEOReflectionProbeComponent> _probes = new List<IHEOReflectionProbeComponent>();
             private BinaryWriter _w;
@@ -199,14 +199,11 @@ namespace HEOExporter
                 }
                 var name = Path.GetFileNameWithoutExtension(texture.AssetPath);
                 var file = name + ".png";
-                for (var n = 1; _textures.Contains(file); n++) file = $"{name}_{n}.png";
+                for (var n = 1; _textures.Any(t => t.File == file); n++) file = $"{name}_{n}.png";
                 File.Copy(texture.AssetPath, Path.Combine(_folder, "tex", file), true);
                 _textureIndex[texture.AssetPath] = _textures.Count;
-                _textures.Add(file);
-                _wrapModes.Add(texture.WrapMode);
+                _textures.Add((file, texture.WrapMode));
             }
-
-            private readonly List<EHEOTextureWrapMode> _wrapModes = new List<EHEOTextureWrapMode>();
 
             private int TextureIndex(CHEOMaterial material, string slot) =>
                 slot != null && material.Textures.TryGetValue(slot, out var t) && _textureIndex.TryGetValue(t.AssetPath ?? "", out var i) ? i : -1;
@@ -214,10 +211,10 @@ namespace HEOExporter
             private void WriteTextures()
             {
                 _w.Write(_textures.Count);
-                for (var i = 0; i < _textures.Count; i++)
+                foreach (var (file, wrapMode) in _textures)
                 {
-                    Str(_textures[i]);
-                    _w.Write(_wrapModes[i] == EHEOTextureWrapMode.Clamp ? 1 : 0);
+                    Str(file);
+                    _w.Write(wrapMode == EHEOTextureWrapMode.Clamp ? 1 : 0);
                     _w.Write(0);
                 }
             }
