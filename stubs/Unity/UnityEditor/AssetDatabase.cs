@@ -79,7 +79,7 @@ namespace UnityEditor
             path = Norm(path);
             if (s_assets.TryGetValue(path, out var objects) && objects.All(o => o)) return objects;
             if (!File.Exists(path)) return null;
-            Import(path, GetAtPath(path));
+            Import(path, ImporterFor(path));
             return s_assets.TryGetValue(path, out objects) ? objects : null;
         }
 
@@ -190,8 +190,6 @@ namespace UnityEditor
             return importer;
         }
 
-        private static AssetImporter GetAtPath(string path) => ImporterFor(path);
-
         private static Type ImporterType(string path)
         {
             var ext = Path.GetExtension(path).ToLowerInvariant();
@@ -230,8 +228,8 @@ namespace UnityEditor
             path = Norm(path);
             if (path == null || !File.Exists(path)) return;
             var processors = Postprocessors();
-            foreach (var p in processors) p.Send("OnPreprocessAsset", path, GetAtPath(path));
-            var importer = GetAtPath(path);
+            foreach (var p in processors) p.Send("OnPreprocessAsset", path, ImporterFor(path));
+            var importer = ImporterFor(path);
             foreach (var p in processors)
             {
                 if (importer is TextureImporter) p.Send("OnPreprocessTexture", path, importer);
