@@ -115,7 +115,8 @@ public static class Models
                        .Select(a => $"{{\"bufferView\":{a.Item1},\"byteOffset\":0,\"componentType\":{a.Item2},\"count\":3,\"type\":\"{a.Item3}\"}}")) + "]," +
                    "\"bufferViews\":[" + string.Join(",", offsets.Select(o => $"{{\"buffer\":0,\"byteOffset\":{o.Offset},\"byteLength\":{o.Length}}}")) + "]," +
                    $"\"buffers\":[{{\"byteLength\":{views.Length}}}]" + extra + "}";
-        var js = Encoding.ASCII.GetBytes(json.PadRight((json.Length + 3) / 4 * 4));
+        var js = Encoding.UTF8.GetBytes(json);
+        js = js.Concat(Enumerable.Repeat((byte)' ', -js.Length & 3)).ToArray();
         var bin = views.ToArray();
         var w = new Writer();
         w.B(Encoding.ASCII.GetBytes("glTF")).I(2, 12 + 8 + js.Length + 8 + bin.Length);
@@ -123,10 +124,10 @@ public static class Models
         return w.Bytes;
     }
 
-    /// <summary>The glTF binary in the encrypted layout under the given title, with the keys that HLTFLoader holds.</summary>
-    public static byte[] Hltf(string title)
+    /// <summary>The glTF binary (by default Glb()) in the encrypted layout under the given title, with the keys that HLTFLoader holds.</summary>
+    public static byte[] Hltf(string title, byte[] glb = null)
     {
-        var glb = Glb();
+        glb ??= Glb();
         var jsonLength = BitConverter.ToInt32(glb, 12);
         byte[] key = Encoding.ASCII.GetBytes("<DECRYPTION_KEY>"), jsonKey = Encoding.ASCII.GetBytes("<JSON_KEY>");
         for (var i = 0; i < 4; i++) glb[i] ^= key[i];

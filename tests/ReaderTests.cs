@@ -43,13 +43,16 @@ public class ReaderTests
     }
 
     [Theory]
-    [InlineData("tri.glb"), InlineData("tri.hltf"), InlineData("tri.hrm")]
+    [InlineData("tri.glb"), InlineData("tri.hltf"), InlineData("tri.hrm"), InlineData("bare.glb"), InlineData("named.hltf")]
     public void ReadsGltfAndItsEncryptedForms(string file)
     {
         var project = new TestProject();
         project.Write("Assets/tri.glb", Models.Glb());
         project.Write("Assets/tri.hltf", Models.Hltf("HLTF"));
         project.Write("Assets/tri.hrm", Models.Hltf("HRM."));
+        // Without the optional zero byte offsets; with a name outside ASCII in the encrypted JSON.
+        project.Write("Assets/bare.glb", Encoding.Latin1.GetBytes(Encoding.Latin1.GetString(Models.Glb()).Replace("\"byteOffset\":0,", new string(' ', 15))));
+        project.Write("Assets/named.hltf", Models.Hltf("HLTF", Models.Glb(extra: ",\"extras\":{\"author\":\"Zoë\"}")));
         var parent = new GameObject("Parent");
         var preview = new HEOPreview();
 

@@ -336,7 +336,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             compType = (WebComponentType)componentType;
             byteLength *= TypeLength(type) * ComponentTypeLength(compType);
             var bufferView = (json.GetProperty("bufferViews") as Newtonsoft.Json.Linq.JArray)[buffer];
-            var bufferByteOffset = bufferView["byteOffset"].Value<int>();
+            var bufferByteOffset = bufferView["byteOffset"]?.Value<int>() ?? 0;
             var bufferBuffer = bufferView["buffer"].Value<int>();
             var binaryChunk = core.GetChunk<BinaryChunk>(bufferBuffer + 1);
             var goalBytes = binaryChunk.binaryData;
@@ -353,7 +353,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var json = core.GetJSONChunk();
 
             var bufferView = (json.GetProperty("bufferViews") as Newtonsoft.Json.Linq.JArray)[index];
-            var byteOffset = bufferView["byteOffset"].Value<int>();
+            var byteOffset = bufferView["byteOffset"]?.Value<int>() ?? 0;
             var buffer = bufferView["buffer"].Value<int>();
             var byteLength = bufferView["byteLength"].Value<int>();
 

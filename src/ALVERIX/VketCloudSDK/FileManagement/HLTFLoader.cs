@@ -119,7 +119,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var c = _reader.ReadByte();
                 // The key repeats over the JSON length. For example, a 16-character key reuses
                 // position 0 at byte 16.
-                var value = (char) (c ^ s_jsonKeyBase[i % s_jsonKeyBase.Length]);
+                var value = (byte) (c ^ s_jsonKeyBase[i % s_jsonKeyBase.Length]);
                 _writer.Write(value);
             }
 
