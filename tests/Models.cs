@@ -94,26 +94,32 @@ public static class Models
         "\"lowerArmTwist\":0.5,\"lowerLegTwist\":0.5,\"upperArmTwist\":0.5,\"upperLegTwist\":0.5,\"hasTranslationDoF\":false,\"humanBones\":[" +
         "{\"bone\":\"hips\",\"node\":0},{\"bone\":\"spine\",\"node\":1},{\"bone\":\"head\",\"node\":2},{\"bone\":\"leftThumbProximal\",\"node\":3}]}}}");
 
-    /// <summary>A glTF binary: node "Tri" with a three-vertex mesh and the material "Green" with a 2x2 texture.</summary>
-    public static byte[] Glb(string nodes = TriNode, string extra = "")
+    private const string TriMesh = "[{\"name\":\"TriMesh\",\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"TEXCOORD_0\":2},\"indices\":3,\"material\":0}]}]";
+
+    /// <summary>
+    /// A glTF binary: node "Tri" with a three-vertex mesh and the material "Green" with a 2x2 texture.
+    /// Each of more adds a view (with its byteStride when over 0) and a three-element accessor, from index 4 on.
+    /// </summary>
+    public static byte[] Glb(string nodes = TriNode, string extra = "", string meshes = TriMesh, params (byte[] Data, int Type, string Shape, int Stride)[] more)
     {
         var views = new MemoryStream();
-        var offsets = new System.Collections.Generic.List<(int Offset, int Length)>();
-        void View(byte[] d) { offsets.Add(((int)views.Length, d.Length)); views.Write(d); while (views.Length % 4 != 0) views.WriteByte(0); }
+        var offsets = new System.Collections.Generic.List<(int Offset, int Length, int Stride)>();
+        void View(byte[] d, int stride = 0) { offsets.Add(((int)views.Length, d.Length, stride)); views.Write(d); while (views.Length % 4 != 0) views.WriteByte(0); }
         byte[] Floats(params float[] v) => v.SelectMany(BitConverter.GetBytes).ToArray();
         View(Floats(0, 0, 0, 1, 0, 0, 0, 1, 0));
         View(Floats(0, 0, 1, 0, 0, 1, 0, 0, 1));
         View(Floats(0, 0, 1, 0, 0, 1));
         View(new ushort[] { 0, 1, 2 }.SelectMany(BitConverter.GetBytes).ToArray());
         View(Png(2, 2, 10, 200, 10));
+        foreach (var m in more) View(m.Data, m.Stride);
         var json = "{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[0]}]," +
                    "\"nodes\":" + nodes + "," +
-                   "\"meshes\":[{\"name\":\"TriMesh\",\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"TEXCOORD_0\":2},\"indices\":3,\"material\":0}]}]," +
+                   "\"meshes\":" + meshes + "," +
                    "\"materials\":[{\"name\":\"Green\",\"pbrMetallicRoughness\":{\"baseColorFactor\":[1,1,1,1],\"baseColorTexture\":{\"index\":0}}}]," +
                    "\"textures\":[{\"source\":0}],\"images\":[{\"bufferView\":4,\"mimeType\":\"image/png\",\"name\":\"green\"}]," +
-                   "\"accessors\":[" + string.Join(",", new[] { (0, 5126, "VEC3"), (1, 5126, "VEC3"), (2, 5126, "VEC2"), (3, 5123, "SCALAR") }
+                   "\"accessors\":[" + string.Join(",", new[] { (0, 5126, "VEC3"), (1, 5126, "VEC3"), (2, 5126, "VEC2"), (3, 5123, "SCALAR") }.Concat(more.Select((m, i) => (i + 5, m.Type, m.Shape)))
                        .Select(a => $"{{\"bufferView\":{a.Item1},\"byteOffset\":0,\"componentType\":{a.Item2},\"count\":3,\"type\":\"{a.Item3}\"}}")) + "]," +
-                   "\"bufferViews\":[" + string.Join(",", offsets.Select(o => $"{{\"buffer\":0,\"byteOffset\":{o.Offset},\"byteLength\":{o.Length}}}")) + "]," +
+                   "\"bufferViews\":[" + string.Join(",", offsets.Select(o => $"{{\"buffer\":0,\"byteOffset\":{o.Offset},\"byteLength\":{o.Length}" + (o.Stride > 0 ? $",\"byteStride\":{o.Stride}}}" : "}"))) + "]," +
                    $"\"buffers\":[{{\"byteLength\":{views.Length}}}]" + extra + "}";
         var js = Encoding.UTF8.GetBytes(json);
         js = js.Concat(Enumerable.Repeat((byte)' ', -js.Length & 3)).ToArray();

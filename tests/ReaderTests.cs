@@ -66,6 +66,18 @@ public class ReaderTests
         Assert.Equal("Green(Unlit/Texture)", preview.GetModelProperties()["Material_0"]);
     }
 
+    [Fact]
+    public void ReadsVertexColoursOfThreeBytesFromAStridedView()
+    {
+        var project = new TestProject();
+        var colours = (new byte[] { 255, 0, 0, 0, 0, 255, 0, 0, 0, 0, 255, 0 }, 5121, "VEC3", 4);
+        project.Write("Assets/tri.glb", Models.Glb(meshes: "[{\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"COLOR_0\":4},\"indices\":3}]}]", more: colours));
+
+        var mesh = TestProject.Load("Assets/tri.glb", out _).transform.Find("Tri").GetComponent<MeshFilter>().sharedMesh;
+
+        Assert.Equal(new[] { new Color(1, 0, 0, 1), new Color(0, 1, 0, 1), new Color(0, 0, 1, 1) }, mesh.colors);
+    }
+
     [Theory]
     [InlineData("HEO\0", 36, "HEO_360")]
     [InlineData("ABCD", 39, "ABCD00")]

@@ -334,9 +334,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             type = accessor.type;
             var componentType = accessor.componentType;
             compType = (WebComponentType)componentType;
-            byteLength *= TypeLength(type) * ComponentTypeLength(compType);
+            var elementLength = TypeLength(type) * ComponentTypeLength(compType);
+            byteLength *= elementLength;
             var bufferView = (json.GetProperty("bufferViews") as Newtonsoft.Json.Linq.JArray)[buffer];
             var bufferByteOffset = bufferView["byteOffset"]?.Value<int>() ?? 0;
+            var byteStride = bufferView["byteStride"]?.Value<int>() ?? elementLength;
             var bufferBuffer = bufferView["buffer"].Value<int>();
             var binaryChunk = core.GetChunk<BinaryChunk>(bufferBuffer + 1);
             var goalBytes = binaryChunk.binaryData;
@@ -344,7 +346,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
 
             var ret = new byte[byteLength];
-            Array.Copy(goalBytes, offset, ret, 0, byteLength);
+            for (var i = 0; i < accessor.count; i++)
+            {
+                Array.Copy(goalBytes, offset + i * byteStride, ret, i * elementLength, elementLength);
+            }
             return ret;
         }
 
@@ -434,19 +439,21 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             return ret;
         }
 
-        public static List<Color> ToColors(this byte[] bytes, WebComponentType type)
+        public static List<Color> ToColors(this byte[] bytes, WebComponentType type, string accessorType)
         {
-            if (type == WebComponentType.UnsignedShort)
+            var size = TypeLength(accessorType);
+            if (type == WebComponentType.UnsignedShort || type == WebComponentType.UnsignedByte)
             {
-                var uint16s = bytes.ToUInt16List();
+                var uint16s = type == WebComponentType.UnsignedShort ? bytes.ToUInt16List() : bytes.Select(b => (UInt16)b).ToList();
+                var max = type == WebComponentType.UnsignedShort ? 65535f : 255f;
                 var colors = new List<Color>();
-                for (var i = 0; i < uint16s.Count; i += 4)
+                for (var i = 0; i < uint16s.Count; i += size)
                 {
-                    var rx = uint16s[i] / 65535f;
-                    var ry = uint16s[i + 1] / 65535f;
-                    var rz = uint16s[i + 2] / 65535f;
+                    var rx = uint16s[i] / max;
+                    var ry = uint16s[i + 1] / max;
+                    var rz = uint16s[i + 2] / max;
                     
-                    var rw = uint16s[i + 3] / 65535f;
+                    var rw = size == 4 ? uint16s[i + 3] / max : 1f;
                    
                     colors.Add(new Color(rx, ry, rz,rw));
                 }
@@ -456,14 +463,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             if (type == WebComponentType.Float)
             {
-                var vec4Lists = bytes.ToVector4List();
                 var colors = new List<Color>();
-                for (var i = 0; i < vec4Lists.Count; i++)
+                for (var i = 0; i < bytes.Length; i += size * sizeof(float))
                 {
-                    var rx = vec4Lists[i].x;
-                    var ry = vec4Lists[i].y;
-                    var rz = vec4Lists[i].z;
-                    var rw = vec4Lists[i].w;
+                    var rx = BitConverter.ToSingle(bytes, i);
+                    var ry = BitConverter.ToSingle(bytes, i + 4);
+                    var rz = BitConverter.ToSingle(bytes, i + 8);
+                    var rw = size == 4 ? BitConverter.ToSingle(bytes, i + 12) : 1f;
                     colors.Add(new Color(rx, ry, rz, rw));
                 }
 

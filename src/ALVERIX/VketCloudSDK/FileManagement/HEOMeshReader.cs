@@ -130,7 +130,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 			var meshes = jsonChunk.GetProperty("meshes") as JArray;
 			foreach (var meshChunk in meshes)
 			{
-				var mesh = new Mesh { name = meshChunk["name"].Value<string>() };
+				var mesh = new Mesh { name = meshChunk["name"]?.Value<string>() };
 				// The mesh is added before its data is built. If TryCreateMeshData returns false,
 				// the mesh stays in _meshes with no vertices and no material entry.
 				_meshes.Add(mesh);
@@ -214,7 +214,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 				
 				if (COLOR_0 != -1)
 				{
-					var color = BinaryHelper.ToColors(BinaryHelper.GetBytesByAccessors(core, COLOR_0, out var _, out var colorType), colorType);
+					var color = BinaryHelper.ToColors(BinaryHelper.GetBytesByAccessors(core, COLOR_0, out var colorShape, out var colorType), colorType, colorShape);
 					colors.AddRange(color);
 				}
 				else
