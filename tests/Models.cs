@@ -50,13 +50,16 @@ public static class Models
     /// Root (box collider, rotate animation) with a child "Child" holding a textured quad; the
     /// texture tex/brick.png is written beside it. version is the number after the magic; alpha
     /// flags Child for alpha animation; a scrollWait over 0 gives the material a UV scroller that
-    /// steps by (0.25, 0) after each wait.
+    /// steps by (0.25, 0) after each wait. missingTexture lists a texture file that is not there
+    /// before brick.png; colliderUVs gives Child a mesh collider of one triangle with UVs.
     /// </summary>
-    public static void WriteHeo(TestProject project, string path, int version = 39, bool boneTable = true, bool alpha = false, float scrollWait = 0)
+    public static void WriteHeo(TestProject project, string path, int version = 39, bool boneTable = true, bool alpha = false, float scrollWait = 0, bool missingTexture = false, bool colliderUVs = false)
     {
         var w = new Writer();
         w.B((byte)'H', (byte)'E', (byte)'O', 0).I(version, 0);
-        w.I(1).S("brick.png").I(1, 0);                 // textures
+        w.I(missingTexture ? 2 : 1);
+        if (missingTexture) w.S("gone.png").I(0, 0);
+        w.S("brick.png").I(1, 0);                      // textures
         w.I(0);                                        // probes
         w.I(0).I(0, 0);                                // lightmaps
         w.I(0).I(390).I(0, 0, 0, 0).I(0, 0, 0, 0);
@@ -65,14 +68,20 @@ public static class Models
         w.I(1).I(1, 3, 1, 0, 1).F(2.5f, 0.5f).I(0).F(0.75f, 1).I(0).F(0, 0.5f, 0).F(1, 2, 3);
         w.I(1).F(0, 90, 0).I(0).I(-1, -1).F(1, 1, 0, 0).I(1).I(1, 1, 0, 0);
         w.S("Child").F(0, 1, 0).F(0, 0, 0.7071068f, 0.7071068f).F(2, 2, 2).I(0, 0);
-        w.I(0);
+        if (colliderUVs)
+        {
+            w.I(3).I(0, 0).I(0).F(0, 0).I(0).F(0, 0, 0).F(1, 1, 0).I(0).I(3).B(0, 0, 1, 0, 0, 0);
+            foreach (var (x, y) in new[] { (0, 0), (1, 0), (1, 1) }) w.F(x, y, 0).F(x, 1 - y);
+            w.F(0, 0, 0).F(1, 1, 0).I(1).I(3).Write(new byte[] { 0, 0, 1, 0, 2, 0 });
+        }
+        else w.I(0);
         w.I(0).I(0).I(-1, -1).F(1, 1, 0, 0).I(0).I(0, 0, 0, alpha ? 1 : 0);
         w.I(1).I(4).B(1, 0, 1, 0, 0, 0);
         foreach (var (x, y) in new[] { (0, 0), (1, 0), (1, 1), (0, 1) }) w.F(x, y, 0).F(0, 0, -1).F(x, 1 - y);
         w.F(0, 0, 0).F(1, 1, 0).I(1).I(0).I(6);
         foreach (var i in new ushort[] { 0, 1, 2, 0, 2, 3 }) w.Write(i);
         w.I(0);
-        w.I(1).S("Brick").I(0, 0).F(0.5f).B(0, 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(0, -1, -1).I(-1);
+        w.I(1).S("Brick").I(0, 0).F(0.5f).B(0, 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(missingTexture ? 1 : 0, -1, -1).I(-1);
         w.F(1, 1).F(0, 0).F(1, 1).F(0, 0);
         if (scrollWait > 0) w.I(1).F(scrollWait, 0).I(1).F(0.25f, 0); else w.I(0);
         w.F(0.2f).F(0.6f);

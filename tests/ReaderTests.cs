@@ -42,6 +42,19 @@ public class ReaderTests
         Assert.Equal((2, 2, (byte)200), (texture.width, texture.height, texture.GetPixels32()[0].r));
     }
 
+    [Fact]
+    public void AMissingTextureAndTheUVsOfAColliderMeshKeepWhatFollowsInPlace()
+    {
+        var project = new TestProject();
+        Models.WriteHeo(project, "Assets/model.heo", missingTexture: true, colliderUVs: true);
+
+        var child = TestProject.Load("Assets/model.heo", out _).transform.Find("Root/Child");
+
+        Assert.Equal(new[] { 0, 1, 2 }, child.GetComponent<MeshCollider>().sharedMesh.triangles);
+        Assert.Equal(4, child.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        Assert.Equal(200, ((Texture2D)child.GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_MainTex")).GetPixels32()[0].r);
+    }
+
     [Theory]
     [InlineData("tri.glb"), InlineData("tri.hltf"), InlineData("tri.hrm"), InlineData("bare.glb"), InlineData("named.hltf")]
     public void ReadsGltfAndItsEncryptedForms(string file)

@@ -119,6 +119,26 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     tangents.Add(reader.ReadVector3());
                 }
+
+                if (uv1Flag)
+                {
+                    reader.ReadVector2();
+                }
+
+                if (colFlag)
+                {
+                    reader.ReadVector2();
+                }
+
+                if (boneFlag)
+                {
+                    reader.ReadColor32();
+                }
+
+                if (vertFlag)
+                {
+                    reader.ReadBoneWeight();
+                }
             }
 
             reader.ReadVector3();

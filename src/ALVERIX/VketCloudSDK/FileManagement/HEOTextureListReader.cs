@@ -38,15 +38,15 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var name = StreamHelper.ReadNullTerminatedString(_reader);
                 var path = Path.Combine(_sampleTextureFolder, name);
 
-                // The 1x1 placeholder is used when the file is missing. It is never added, so
-                // every missing file shifts the indices of later textures by one.
+                // The 1x1 placeholder is used when the file is missing, so later textures keep
+                // their indices.
                 var tex = new Texture2D(1, 1);
 
                 if (File.Exists(path))
                 {
                     tex = BinaryHelper.GetTexture(path);
-                    _textures.Add(tex);
                 }
+                _textures.Add(tex);
 
                 // Wrap mode 1 means clamp. Every other value means repeat.
                 var wType = _reader.ReadInt32();
