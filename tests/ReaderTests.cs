@@ -91,6 +91,23 @@ public class ReaderTests
         Assert.Equal(new[] { new Color(1, 0, 0, 1), new Color(0, 1, 0, 1), new Color(0, 0, 1, 1) }, mesh.colors);
     }
 
+    [Fact]
+    public void EachSkinnedMeshTakesTheSkinItsNodeNames()
+    {
+        var project = new TestProject();
+        var joints = (new byte[12], 5121, "VEC4", 0);
+        var weights = (new float[] { 1, 0, 0, 0, 1, 0, 0, 0, 1, 0, 0, 0 }.SelectMany(System.BitConverter.GetBytes).ToArray(), 5126, "VEC4", 0);
+        project.Write("Assets/two.glb", Models.Glb(
+            "[{\"name\":\"A\",\"mesh\":0,\"skin\":1},{\"name\":\"B\",\"mesh\":0,\"skin\":0},{\"name\":\"BoneA\"},{\"name\":\"BoneB\"}]",
+            ",\"skins\":[{\"joints\":[3]},{\"joints\":[2]}]",
+            "[{\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"JOINTS_0\":4,\"WEIGHTS_0\":5},\"indices\":3}]}]", joints, weights));
+
+        var top = TestProject.Load("Assets/two.glb", out _).transform;
+
+        Assert.Equal("BoneA", top.Find("A").GetComponent<SkinnedMeshRenderer>().bones.Single().name);
+        Assert.Equal("BoneB", top.Find("B").GetComponent<SkinnedMeshRenderer>().bones.Single().name);
+    }
+
     [Theory]
     [InlineData("HEO\0", 36, "HEO_360")]
     [InlineData("ABCD", 39, "ABCD00")]

@@ -719,11 +719,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         {
             var renderers = parentObject.GetComponentsInChildren<SkinnedMeshRenderer>();
 
-            var rendererCount = 0;
             foreach (var skinnedMeshRenderer in renderers)
             {
+                // Each renderer takes the skin that its own node names.
+                var skin = _nodes[_goes.IndexOf(skinnedMeshRenderer.gameObject)].SkinIndex;
+
                 //まずスキンメッシュのルートボーンを設定する
-                if (_skinRoot.TryGetValue(rendererCount, out var index))
+                if (_skinRoot.TryGetValue(skin, out var index))
                 {
                     skinnedMeshRenderer.rootBone = _goes[index].transform;
                 }
@@ -733,16 +735,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
 
                 //それぞれのボーンの構成を取得する
-                if (_bones.Count <= rendererCount) return;
-
-                var bones = _bones[rendererCount];
+                if (!_bones.TryGetValue(skin, out var bones)) continue;
 
                 var boneWeights = skinnedMeshRenderer.sharedMesh.boneWeights;
-                // A mesh without bone weights moves on without advancing rendererCount, so the
-                // next renderer is matched against the same skin.
                 if (boneWeights == null || boneWeights.Length == 0) continue;
-
-                rendererCount++;
 
                 var components = new List<Transform>();
                 var bindposes = new List<Matrix4x4>();
