@@ -108,6 +108,25 @@ public class ReaderTests
         Assert.Equal("BoneB", top.Find("B").GetComponent<SkinnedMeshRenderer>().bones.Single().name);
     }
 
+    [Fact]
+    public void MorphTargetsOfPrimitivesWithTheirOwnVerticesMakeOneBlendShape()
+    {
+        var project = new TestProject();
+        byte[] Floats(params float[] v) => v.SelectMany(System.BitConverter.GetBytes).ToArray();
+        string Primitive(int position, int target) =>
+            $"{{\"attributes\":{{\"POSITION\":{position},\"NORMAL\":1}},\"indices\":3,\"targets\":[{{\"POSITION\":{target}}}],\"extras\":{{\"targetNames\":[\"Smile\"]}}}}";
+        project.Write("Assets/tri.glb", Models.Glb(meshes: $"[{{\"primitives\":[{Primitive(0, 5)},{Primitive(4, 6)}]}}]",
+            more: new[] { (Floats(0, 0, 0, 2, 0, 0, 0, 2, 0), 5126, "VEC3", 0), (Floats(0, 1, 0, 0, 1, 0, 0, 1, 0), 5126, "VEC3", 0), (Floats(0, 2, 0, 0, 2, 0, 0, 2, 0), 5126, "VEC3", 0) }));
+
+        var mesh = TestProject.Load("Assets/tri.glb", out _).transform.Find("Tri").GetComponent<MeshFilter>().sharedMesh;
+
+        var (vertices, normals) = (new Vector3[6], new Vector3[6]);
+        mesh.GetBlendShapeFrameVertices(mesh.GetBlendShapeIndex("Smile"), 0, vertices, normals, new Vector3[6]);
+        Assert.Equal(1, mesh.blendShapeCount);
+        Assert.Equal(new[] { 1f, 1, 1, 2, 2, 2 }, vertices.Select(v => v.y));
+        Assert.All(normals, n => Assert.Equal(Vector3.zero, n));
+    }
+
     [Theory]
     [InlineData("HEO\0", 36, "HEO_360")]
     [InlineData("ABCD", 39, "ABCD00")]

@@ -142,12 +142,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 				// shifted to that start.
 				if(!TryCreateMeshData(core, mesh, primitives, out Dictionary<int ,int> pos2Offset)) continue;
 				mesh.subMeshCount = primitives.Count;
+				var blendShapes = new Dictionary<string, Vector3[][]>();
 				foreach (var primitiveChunk in primitives)
 				{
-					// This runs for every primitive, but a blend shape name that is already
-					// present is skipped, so each name is added once per mesh.
-					ReadBlendShape(core, mesh, primitiveChunk);
-					
 					var attributes = primitiveChunk["attributes"];
 					int offset = 0;
 					if(attributes != null)
@@ -158,6 +155,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 							offset = pos2Offset[POSITION];
 						}
 					}
+
+					// Every primitive adds its deltas at its own vertices to the blend shapes of
+					// the same name, so each name is added once per mesh.
+					ReadBlendShape(core, mesh, primitiveChunk, offset, blendShapes);
+
 					int indices = primitiveChunk["indices"].Value<int>();
 					
 					var indicesList = GetIndices(core, indices, offset);
@@ -168,6 +170,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 					// A primitive with no "material" adds no entry, so the list can be shorter
 					// than subMeshCount.
 					if (materialIndex != null) materialIndexs.Add(materialIndex.Value);
+				}
+				// A single frame at weight 100, so the full delta applies at the blend shape's
+				// maximum weight.
+				foreach (var blendShape in blendShapes)
+				{
+					mesh.AddBlendShapeFrame(blendShape.Key, 100, blendShape.Value[0], blendShape.Value[1], blendShape.Value[2]);
 				}
 				mesh.RecalculateTangents();
 				mesh.RecalculateBounds();
@@ -327,7 +335,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 			throw new Exception($"Invalid componentType:{componentType}");
 		}
 
-		private void ReadBlendShape(VRMParserCore core, Mesh mesh, JToken primitive)
+		private void ReadBlendShape(VRMParserCore core, Mesh mesh, JToken primitive, int offset, Dictionary<string, Vector3[][]> blendShapes)
 		{
 			if(primitive["targets"] == null) return;
 			if(primitive["extras"] == null)return;
@@ -343,21 +351,19 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 			for (var index = 0; index < targetNames.Length; index++)
 			{
 				var targetName = targetNames[index];
-				if(mesh.GetBlendShapeIndex(targetName) != -1) continue;
 				
 				var targetData = targetDatas[index];
 				var positions = BinaryHelper.ToVector3List(BinaryHelper.GetBytesByAccessors(core, targetData.POSITION));
-				var normals = BinaryHelper.ToVector3List(BinaryHelper.GetBytesByAccessors(core, targetData.NORMAL));
-				// Tangent deltas are set to zero; only position and normal deltas are applied.
-				var tangents = new Vector3[positions.Count];
-				for (int i = 0; i < positions.Count; i++)
+				var normals = targetData.NORMAL == -1 ? new List<Vector3>() : BinaryHelper.ToVector3List(BinaryHelper.GetBytesByAccessors(core, targetData.NORMAL));
+				// Position, normal and tangent deltas over the whole merged vertex buffer. Tangent
+				// deltas stay zero; only position and normal deltas are applied.
+				if (!blendShapes.TryGetValue(targetName, out var deltas))
 				{
-					tangents[i] = Vector3.zero;
+					deltas = new[] { new Vector3[mesh.vertexCount], new Vector3[mesh.vertexCount], new Vector3[mesh.vertexCount] };
+					blendShapes.Add(targetName, deltas);
 				}
-
-				// A single frame at weight 100, so the full delta applies at the blend shape's
-				// maximum weight.
-				mesh.AddBlendShapeFrame(targetName, 100, positions.ToArray(), normals.ToArray(), tangents);
+				positions.CopyTo(deltas[0], offset);
+				normals.CopyTo(deltas[1], offset);
 			}
 		}
 

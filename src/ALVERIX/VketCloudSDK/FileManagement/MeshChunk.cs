@@ -31,7 +31,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             public class TargetData
             {
-                public int NORMAL;
+                /// <summary>
+                /// -1 means the target has no normal deltas.
+                /// </summary>
+                public int NORMAL = -1;
                 public int POSITION;
             }
 
