@@ -107,6 +107,24 @@ public class ExportTests
     }
 
     [Fact]
+    public void AMeshOfMoreThan65535VerticesReadsBack()
+    {
+        var project = new TestProject();
+        var root = new GameObject("Big");
+        var mesh = new Mesh { indexFormat = IndexFormat.UInt32 };
+        mesh.SetVertices(Enumerable.Range(0, 70000).Select(i => new Vector3(i, 0, 0)).ToList());
+        mesh.SetIndices(new[] { 0, 1, 69999 }, MeshTopology.Triangles, 0);
+        root.AddComponent<MeshFilter>().sharedMesh = mesh;
+        root.AddComponent<MeshRenderer>();
+        List<HELStatus> errors = new List<HELStatus>(), warnings = new List<HELStatus>(), infos = new List<HELStatus>();
+
+        Assert.True(global::HEOExporter.CHEOExporter.Export(ref errors, ref warnings, ref infos, global::ALVERIX.VketCloudSDK.FileManagement.HEOExporter.FindNode(root), project.File("Assets/big.heo")));
+
+        var readBack = TestProject.Load("Assets/big.heo", out _).transform.Find("Big").GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(new[] { 0, 1, 69999 }, readBack.triangles);
+    }
+
+    [Fact]
     public void AnEmptyMaterialSlotAndABoneOutsideTheTreeAreReported()
     {
         var project = new TestProject();

@@ -46,6 +46,7 @@ namespace UnityEngine
         private List<BlendShape> _blendShapes = new List<BlendShape>();
 
         public Bounds bounds { get; set; }
+        public IndexFormat indexFormat { get; set; }
         public int vertexCount => _vertices.Length;
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])value.Clone(); }
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])value.Clone(); }
@@ -69,7 +70,12 @@ namespace UnityEngine
             }
         }
 
-        public void SetVertices(List<Vector3> v) => _vertices = v.ToArray();
+        public void SetVertices(List<Vector3> v)
+        {
+            // A 16-bit index buffer addresses at most 65535 vertices; the engine refuses more.
+            if (indexFormat == IndexFormat.UInt16 && v.Count > 65535) { Debug.LogError("Mesh.vertices is too large. A mesh may not have more than 65000 vertices."); return; }
+            _vertices = v.ToArray();
+        }
         public void SetNormals(List<Vector3> n) => _normals = n.ToArray();
         public void SetTangents(Vector4[] t) => _tangents = (Vector4[])t.Clone();
         public void SetUVs(int channel, List<Vector2> uvs) => _uvs[channel] = uvs.ToArray();
@@ -618,6 +624,7 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
     public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 2, CustomProvided = 4 }
     public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1, BlendProbesAndSkybox = 2, Simple = 3 }
     public enum ShaderPropertyType { Color = 0, Vector = 1, Float = 2, Range = 3, Texture = 4, Int = 5 }

@@ -144,6 +144,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             reader.ReadVector3();
             reader.ReadVector3();
 
+            mesh.indexFormat = vertices.Count > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
             mesh.SetVertices(vertices);
 
             if (normalsFlag)
@@ -263,6 +264,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             reader.ReadVector3();
             reader.ReadVector3();
 
+            mesh.indexFormat = vertices.Count > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
             mesh.SetVertices(vertices);
             mesh.SetNormals(normalsList);
 

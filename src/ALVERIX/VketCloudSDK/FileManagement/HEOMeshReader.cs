@@ -85,6 +85,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 						var weights = BinaryHelper.ToVector4List(weightsBytes);
 						var joints = BinaryHelper.ToVector4UShort(jointsBytes);
 					
+						mesh.indexFormat = positions.Count > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
 						mesh.SetVertices(positions);
 						mesh.SetNormals(normals);
 						mesh.boneWeights = ReadWeights(joints, weights).ToArray();
@@ -262,6 +263,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 				}
 			}
 
+			mesh.indexFormat = positions.Count > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
 			mesh.SetVertices(positions);
 			mesh.SetNormals(normals);
 			mesh.SetColors(colors);
@@ -294,6 +296,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 			var positions = BinaryHelper.ToVector3List(positionBytes);
 			var normals = BinaryHelper.ToVector3List(normalBytes);
 
+			mesh.indexFormat = positions.Count > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
 			mesh.SetVertices(positions);
 			mesh.SetNormals(normals);
 			
