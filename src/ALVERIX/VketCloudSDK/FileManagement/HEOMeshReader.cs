@@ -78,12 +78,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 						var positionBytes = BinaryHelper.GetBytesByAccessors(core, POSITION);
 						var normalBytes = BinaryHelper.GetBytesByAccessors(core, NORMAL);
 						var weightsBytes = BinaryHelper.GetBytesByAccessors(core, WEIGHTS_0);
-						var jointsBytes = BinaryHelper.GetBytesByAccessors(core, JOINTS_0);
+						var jointsBytes = BinaryHelper.GetBytesByAccessors(core, JOINTS_0, out var _, out var jointsType);
 						
 						var positions = BinaryHelper.ToVector3List(positionBytes);
 						var normals = BinaryHelper.ToVector3List(normalBytes);
 						var weights = BinaryHelper.ToVector4List(weightsBytes);
-						var joints = BinaryHelper.ToVector4UShort(jointsBytes);
+						var joints = GetJoint(jointsBytes, jointsType);
 					
 						mesh.indexFormat = positions.Count > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
 						mesh.SetVertices(positions);
@@ -105,13 +105,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 							mesh.SetUVs(1, uvs);
 						}
 						
-						mesh.RecalculateTangents();
 						mesh.RecalculateBounds();
 					}
 				
 					int indices = primitiveChunk.indices;
-					var indexBytes = BinaryHelper.GetBytesByAccessors(core, indices);
-					var indicesList = BinaryHelper.ToUInt32List(indexBytes);
+					var indicesList = GetIndices(core, indices, 0);
 					indicesList = InversTriangle(indicesList);
 					// The indices are used as read, with no offset, so they refer to the first
 					// primitive's vertices.
@@ -119,6 +117,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 					index += 1;
 					materialIndexs.Add(primitiveChunk.material);
 				}
+				mesh.RecalculateTangents();
 				_mesh2Materials.Add(mesh, materialIndexs);
 			}
 		}
