@@ -31,7 +31,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 public class Collider
                 {
-                    public int offset;
+                    public Vector3Json offset;
                     public float radius;
                 }
 

@@ -27,6 +27,16 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 public int TEXCOORD_1 = -1;
                 public int JOINTS_0;
                 public int WEIGHTS_0;
+
+                public bool ShouldSerializeTEXCOORD_0()
+                {
+                    return TEXCOORD_0 != -1;
+                }
+
+                public bool ShouldSerializeTEXCOORD_1()
+                {
+                    return TEXCOORD_1 != -1;
+                }
             }
 
             public class TargetData
@@ -44,20 +54,6 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             public int mode;
             public TargetData[] targets;
             public Extras extras;
-
-            /// <summary>
-            /// These methods sit on Primitives but are named after Attributes fields, and
-            /// Newtonsoft only matches a ShouldSerialize method to a member of its own type.
-            /// </summary>
-            public bool ShouldSerializeTEXCOORD_0()
-            {
-                return attributes.TEXCOORD_0 != -1;
-            }
-
-            public bool ShouldSerializeTEXCOORD_1()
-            {
-                return attributes.TEXCOORD_1 != -1;
-            }
         }
 
         public Extras extras;
