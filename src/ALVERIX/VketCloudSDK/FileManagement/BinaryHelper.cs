@@ -271,6 +271,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             mesh.SetTangents(tangents.ToArray());
             mesh.SetUVs(0, uvList);
             mesh.SetUVs(1, uv2List);
+            mesh.SetColors(colors);
 
             var useShortIndex = vertices.Count <= 65536;
             var subCount = reader.ReadInt32();
@@ -418,6 +419,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     return 3;
                 case "VEC4":
                     return 4;
+                case "MAT2":
+                    return 4;
+                case "MAT3":
+                    return 9;
+                case "MAT4":
+                    return 16;
             }
 
             return 0;

@@ -171,7 +171,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 dataCount += data.Name.Length + 1;
                 data.LocalPositionDataOffet = dataCount;
                 data.LocalRotationDataOffset = dataCount + sizeof(float) * 3;
-                data.LocalScaleDataOffset = dataCount + sizeof(float) * 4;
+                data.LocalScaleDataOffset = dataCount + sizeof(float) * 7;
 
                 go.name = data.Name;
 
@@ -641,6 +641,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 armStretch = _humanBoneData.ArmStretch,
                 feetSpacing = _humanBoneData.FeetSpacing,
+                legStretch = _humanBoneData.LegStretch,
                 lowerArmTwist = _humanBoneData.LowerArmTwist,
                 lowerLegTwist = _humanBoneData.LowerLegTwist,
                 upperArmTwist = _humanBoneData.UpperArmTwist,

@@ -134,10 +134,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             var byteOffset = bufferView?["byteOffset"]?.Value<int>();
                             var byteLength = bufferView?["byteLength"]?.Value<int>();
 
-                            if (byteOffset != null && byteLength != null)
+                            if (byteLength != null)
                             {
                                 var binaryChunkIndex = bufferIndex.Value;
-                                var binaryOffset = byteOffset.Value;
+                                var binaryOffset = byteOffset ?? 0;
                                 var binaryLength = byteLength.Value;
 
                                 // The binary buffer index is offset by one because chunk 0 is

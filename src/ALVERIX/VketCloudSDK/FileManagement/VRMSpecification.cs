@@ -54,10 +54,16 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             public string output;
         }
 
+        public class Target
+        {
+            public int node;
+            public string path;
+        }
+
         public class Channel
         {
             public string sampler;
-            public Sampler target;
+            public Target target;
         }
     }
 
