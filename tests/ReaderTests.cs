@@ -56,7 +56,7 @@ public class ReaderTests
     }
 
     [Theory]
-    [InlineData("tri.glb"), InlineData("tri.hltf"), InlineData("tri.hrm"), InlineData("bare.glb"), InlineData("named.hltf")]
+    [InlineData("tri.glb"), InlineData("tri.hltf"), InlineData("tri.hrm"), InlineData("bare.glb"), InlineData("named.hltf"), InlineData("vrm.glb")]
     public void ReadsGltfAndItsEncryptedForms(string file)
     {
         var project = new TestProject();
@@ -66,6 +66,8 @@ public class ReaderTests
         // Without the optional zero byte offsets; with a name outside ASCII in the encrypted JSON.
         project.Write("Assets/bare.glb", Encoding.Latin1.GetBytes(Encoding.Latin1.GetString(Models.Glb()).Replace("\"byteOffset\":0,", new string(' ', 15))));
         project.Write("Assets/named.hltf", Models.Hltf("HLTF", Models.Glb(extra: ",\"extras\":{\"author\":\"Zoë\"}")));
+        project.Write("Assets/vrm.glb", Models.Glb(extra: ",\"extensions\":{\"VRM\":{\"blendShapeMaster\":{\"blendShapeGroups\":[{\"name\":\"Blush\"," +
+            "\"materialValues\":[{\"materialName\":\"Green\",\"propertyName\":\"_Color\",\"targetValue\":[1,0.5,0.5,1]}]}]}}}"));
         var parent = new GameObject("Parent");
         var preview = new HEOPreview();
 

@@ -99,7 +99,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     public int material;
                     public string propertyName;
-                    public float targetValue;
+                    public float[] targetValue;
                 }
 
                 public List<Bind> binds;
