@@ -63,7 +63,7 @@ public class ReaderTests
         project.Write("Assets/tri.glb", Models.Glb());
         project.Write("Assets/tri.hltf", Models.Hltf("HLTF"));
         project.Write("Assets/tri.hrm", Models.Hltf("HRM."));
-        // Without the optional zero byte offsets; with a name outside ASCII in the encrypted JSON.
+        // Without the optional zero byte offsets; with a name outside ASCII in the encrypted JSON; with material values in a blend shape.
         project.Write("Assets/bare.glb", Encoding.Latin1.GetBytes(Encoding.Latin1.GetString(Models.Glb()).Replace("\"byteOffset\":0,", new string(' ', 15))));
         project.Write("Assets/named.hltf", Models.Hltf("HLTF", Models.Glb(extra: ",\"extras\":{\"author\":\"Zoë\"}")));
         project.Write("Assets/vrm.glb", Models.Glb(extra: ",\"extensions\":{\"VRM\":{\"blendShapeMaster\":{\"blendShapeGroups\":[{\"name\":\"Blush\"," +
