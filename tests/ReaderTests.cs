@@ -129,6 +129,19 @@ public class ReaderTests
         Assert.All(normals, n => Assert.Equal(Vector3.zero, n));
     }
 
+    [Fact]
+    public void ARotatedGltfNodeIsMirroredAsItsVerticesAre()
+    {
+        var project = new TestProject();
+        project.Write("Assets/tri.glb", Models.Glb("[{\"name\":\"Tri\",\"mesh\":0,\"translation\":[0,1,0],\"rotation\":[0,0.7071068,0,0.7071068]}]"));
+
+        var node = TestProject.Load("Assets/tri.glb", out _).transform.Find("Tri");
+
+        // The vertex (1, 0, 0) turned a quarter about y lies at (0, 1, -1) in the file, at (0, 1, 1) once z is mirrored.
+        var vertex = node.localPosition + node.localRotation * node.GetComponent<MeshFilter>().sharedMesh.vertices[1];
+        Assert.True(vertex == new Vector3(0, 1, 1), vertex.ToString());
+    }
+
     [Theory]
     [InlineData("HEO\0", 36, "HEO_360")]
     [InlineData("ABCD", 39, "ABCD00")]

@@ -484,6 +484,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                 // 左右非対称なモデルで仰け反ったためZのみ反転
                 data.LocalPosition.z *= -1;
+                // The rotation is mirrored the same way, as the vertices are: x and y change sign.
+                data.LocalRotation.x *= -1;
+                data.LocalRotation.y *= -1;
 
                 // If several nodes list the same child, the first one wins and later claims are
                 // ignored.
