@@ -105,6 +105,24 @@ public class AnimationExportTests
     }
 
     [Fact]
+    public void DecodedBlendShapeKeysGoToTheSkinnedMeshWithThatShape()
+    {
+        var project = new TestProject();
+        project.Write("Assets/smile.hem", Hem.Write(new Hem.Clip { Name = "Smile", Shapes = { ["Smile"] = new[] { (0f, 0f), (2f, 0.5f) } } }));
+        var root = new GameObject("Root");
+        var face = new GameObject("Face");
+        face.transform.SetParent(root.transform);
+        var mesh = new Mesh { vertices = new Vector3[1] };
+        mesh.AddBlendShapeFrame("Smile", 100, new Vector3[1], null, null);
+        face.AddComponent<SkinnedMeshRenderer>().sharedMesh = mesh;
+
+        var clip = DecodeHEM.GetAnimationClips("Assets/smile.hem", root.AddComponent<Animator>()).Single();
+
+        var curve = AnimationUtility.GetEditorCurve(clip, EditorCurveBinding.FloatCurve("Face", typeof(SkinnedMeshRenderer), "blendShape.Smile"));
+        Assert.Equal(new[] { (0f, 0f), (2f, 50f) }, curve?.keys.Select(k => (k.time, k.value)));
+    }
+
+    [Fact]
     public void ReplotKeysEveryFrameUpToTheEnd()
     {
         var project = new TestProject();

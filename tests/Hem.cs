@@ -10,6 +10,7 @@ public static class Hem
         public string Name;
         public Dictionary<string, (float Time, float X, float Y, float Z)[]> Positions = new Dictionary<string, (float, float, float, float)[]>();
         public Dictionary<string, (float Time, float X, float Y, float Z, float W)[]> Rotations = new Dictionary<string, (float, float, float, float, float)[]>();
+        public Dictionary<string, (float Time, float Weight)[]> Shapes = new Dictionary<string, (float, float)[]>();
     }
 
     public static byte[] Write(params Clip[] clips)
@@ -24,7 +25,13 @@ public static class Hem
         {
             Str(clip.Name);
             w.Write(0); // humanoid bones
-            w.Write(0); // blend shapes
+            w.Write(clip.Shapes.Count);
+            foreach (var s in clip.Shapes)
+            {
+                Str(s.Key);
+                w.Write(s.Value.Length);
+                foreach (var k in s.Value) { w.Write(k.Time); w.Write(k.Weight); }
+            }
             w.Write(clip.Positions.Count);
             foreach (var p in clip.Positions)
             {

@@ -240,7 +240,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             }
 
             //绑blend
-            SetBlendShape(info);
+            SetBlendShape(info, clip, anim);
             //绑定 BodyBone
             SetDefaultPosition(info, clip);
 
@@ -255,7 +255,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 clip = HumanoidHelper.Convert(anim.gameObject, clip);
             }
 
-            SetBlendShape(info);
+            SetBlendShape(info, clip, anim);
 
             return clip;
         }
@@ -302,10 +302,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         }
 
         /// <summary>
-        /// The curves built here are never set on a clip, so blend shape keys do not reach the
-        /// output.
+        /// The file names the shape only, so each curve is set on the first skinned mesh under the
+        /// animator whose mesh has that shape; with no such mesh or no animator, on the root.
         /// </summary>
-        private static void SetBlendShape(HEMFieldInfo info)
+        private static void SetBlendShape(HEMFieldInfo info, AnimationClip clip, Animator anim)
         {
             foreach (var shape in info.ShapeList)
             {
@@ -315,6 +315,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     posCurve.AddKey(kvp.Key, kvp.Value);
                 }
+
+                var renderer = anim == null ? null : System.Array.Find(anim.GetComponentsInChildren<SkinnedMeshRenderer>(true), r => r.sharedMesh != null && r.sharedMesh.GetBlendShapeIndex(shape.Name) >= 0);
+                clip.SetCurve(renderer == null ? "" : GetRelativePath(anim, renderer.transform), typeof(SkinnedMeshRenderer), fieldName, posCurve);
             }
         }
 
