@@ -89,9 +89,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 if (isKeyframeMatch)
                 {
                     // キーフレームが合致する場合、そのキーフレームのアニメーション情報をなるべく残す
-                    newCurve.keys[frame].value = curve.keys[keyFrame].value;
-                    newCurve.keys[frame].inTangent = curve.keys[keyFrame].inTangent;
-                    newCurve.keys[frame].outTangent = curve.keys[keyFrame].outTangent;
+                    // keys returns a copy, so the edited keys are set back on the curve.
+                    var newKeys = newCurve.keys;
+                    newKeys[frame].value = curve.keys[keyFrame].value;
+                    newKeys[frame].inTangent = curve.keys[keyFrame].inTangent;
+                    newKeys[frame].outTangent = curve.keys[keyFrame].outTangent;
+                    newCurve.keys = newKeys;
 
                     keyFrame++;
                 }
