@@ -127,13 +127,14 @@ public class AnimationExportTests
     {
         var project = new TestProject();
         var clip = new AnimationClip { frameRate = 10 };
-        clip.SetCurve("", typeof(Transform), "m_LocalPosition.x", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 2)));
+        // The key at 0.05 falls between frames; the one at 1 keeps its tangents.
+        clip.SetCurve("", typeof(Transform), "m_LocalPosition.x", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.05f, 0.1f), new Keyframe(1, 2, 5, 5)));
         AssetDatabase.CreateAsset(clip, "Assets/slide.anim");
 
         var keys = AnimationUtility.GetEditorCurve(AnimationClipProcessor.ReplotAllFrame(clip), AnimationUtility.GetCurveBindings(clip)[0]).keys;
 
         Assert.Equal(Enumerable.Range(0, 11).Select(i => i / 10f), keys.Select(k => k.time));
-        Assert.Equal(2, keys.Last().value);
+        Assert.Equal((2f, 5f), (keys.Last().value, keys.Last().inTangent));
         Assert.True(File.Exists(project.File("Assets/allframe/slide.anim")));
     }
 

@@ -105,7 +105,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     AnimationUtility.SetKeyRightTangentMode(newCurve, frame, AnimationUtility.TangentMode.Linear);
 
                     // 補間点リストのインデックスを進める
-                    keyFrame = lerpTime > curve.keys[keyFrame].time ? keyFrame++ : keyFrame;
+                    keyFrame = lerpTime > curve.keys[keyFrame].time ? keyFrame + 1 : keyFrame;
                 }
 
 
