@@ -61,8 +61,6 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             _animCtrl = new AnimatorController() { name = "Play Controller" };
             _animCtrl.AddLayer("BaseLayer");
             var layer = _animCtrl.layers[0];
-            // previousState is only assigned inside the null check, so it stays null and no
-            // transitions are ever added. Every clip becomes an unconnected state.
             AnimatorState previousState = null;
             foreach (var motion in clips)
             {
@@ -72,8 +70,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 if (previousState != null)
                 {
                     previousState.AddTransition(state);
-                    previousState = state;
                 }
+                previousState = state;
             }
 
             // The controller is created in memory only, not saved as an asset, which is why
