@@ -86,7 +86,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public static List<AnimationClip> GetAnimationClips(string path, Animator anim = null)
         {
             // A file that fails the header check gives an empty list, not an error.
-            using var sr = new BinaryReader(new FileStream(path, FileMode.Open));
+            using var sr = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read));
             var clips = new List<AnimationClip>();
             //安全确认
             if (sr.ReadNullTerminatedString() != HEAD_FLAG)
