@@ -30,9 +30,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var parentPath = GetPathWithAlternativeSeparator(Directory.GetCurrentDirectory() + "/Assets");
             var childchPath = GetPathWithAlternativeSeparator(absolutePath);
 
-            // Plain prefix test with no trailing slash, so a sibling such as "Assets2/x" also
-            // matches.
-            if (childchPath.StartsWith(parentPath))
+            // The folder itself or a path below it; a sibling such as "Assets2/x" does not match.
+            if (childchPath == parentPath || childchPath.StartsWith(parentPath + "/"))
             {
                 string property = childchPath.Substring(parentPath.Length);
                 return "Assets" + property;
