@@ -148,7 +148,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         }
 
         /// <summary>
-        /// Moves newClip back to orgIndex by swapping it with whatever clip now sits there.
+        /// Moves newClip back to orgIndex, shifting the clips from there on by one.
         /// </summary>
         private static List<AnimationClip> CorrectAnimationClipIndex(Animation anim, AnimationClip newClip, int orgIndex)
         {
@@ -167,11 +167,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // 置き換え対象のクリップが見つからない場合は何もしない
                 if (replaceClipIndex < 0) return correctedClips;
 
-                var replaceClip = correctedClips[orgIndex];
-
-                // AnimationClipの位置を入れ替える
-                correctedClips[orgIndex] = newClip;
-                correctedClips[replaceClipIndex] = replaceClip;
+                // Moved, not swapped, so the clips after it keep their order.
+                correctedClips.RemoveAt(replaceClipIndex);
+                correctedClips.Insert(orgIndex, newClip);
             }
 
             return correctedClips;
