@@ -118,11 +118,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     return;
                 }
 
-                // The controller can list the same clip more than once, for example when several
-                // states use it, so duplicate HEM clips are possible.
+                // The controller lists a clip once per state that uses it; each clip is taken once.
                 foreach (AnimationClip animationClip in runtimeAnimatorController.animationClips)
                 {
-                    animationClips.Add(animationClip);
+                    if (!animationClips.Contains(animationClip)) animationClips.Add(animationClip);
                 }
             }
 
