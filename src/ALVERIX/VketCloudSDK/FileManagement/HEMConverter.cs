@@ -69,12 +69,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             // 一時保存用にFBXをエクスポート
             string exportFBX = outputFolder + "/" + ModelPrefab.name + ".fbx";
-            // WaitUntil re-runs the lambda each frame until it returns true; a failed export
-            // returns true so the coroutine does not spin forever.
+            string result = string.Empty;
+            // The export runs once; a failure, thrown or shown by an empty result, is handled after
+            // the wait.
             yield return new WaitUntil(() =>
             {
                 EditorUtility.DisplayProgressBar("HEM Animation Converter", "Export fbx: " + ModelPrefab.name, 1);
-                string result = string.Empty;
                 try
                 {
                     //新しいFBX Exporterでのインスタンス変更不具合に対応するために一度にExportを行う #issue 164
@@ -93,10 +93,18 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     EditorUtility.ClearProgressBar();
                 }
 
-                // An empty result keeps the wait polling, which repeats the export on the next
-                // frame.
-                return !string.IsNullOrEmpty(result);
+                return true;
             });
+
+            // After a failed export the working instance, controller and any FBX are removed and
+            // the conversion stops.
+            if (string.IsNullOrEmpty(result))
+            {
+                UnityEngine.Object.DestroyImmediate(legacyInstance);
+                AssetDatabase.DeleteAsset(animCtrlPath);
+                AssetDatabase.DeleteAsset(exportFBX);
+                yield break;
+            }
 
             // FBXをAnimationTypeをImportSettingsで変更する
             ModelImporter importer = AssetImporter.GetAtPath(exportFBX) as ModelImporter;
