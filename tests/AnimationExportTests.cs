@@ -105,17 +105,36 @@ public class AnimationExportTests
     }
 
     [Fact]
+    public void DecodedBlendShapeKeysGoToTheSkinnedMeshWithThatShape()
+    {
+        var project = new TestProject();
+        project.Write("Assets/smile.hem", Hem.Write(new Hem.Clip { Name = "Smile", Shapes = { ["Smile"] = new[] { (0f, 0f), (2f, 0.5f) } } }));
+        var root = new GameObject("Root");
+        var face = new GameObject("Face");
+        face.transform.SetParent(root.transform);
+        var mesh = new Mesh { vertices = new Vector3[1] };
+        mesh.AddBlendShapeFrame("Smile", 100, new Vector3[1], null, null);
+        face.AddComponent<SkinnedMeshRenderer>().sharedMesh = mesh;
+
+        var clip = DecodeHEM.GetAnimationClips("Assets/smile.hem", root.AddComponent<Animator>()).Single();
+
+        var curve = AnimationUtility.GetEditorCurve(clip, EditorCurveBinding.FloatCurve("Face", typeof(SkinnedMeshRenderer), "blendShape.Smile"));
+        Assert.Equal(new[] { (0f, 0f), (2f, 50f) }, curve?.keys.Select(k => (k.time, k.value)));
+    }
+
+    [Fact]
     public void ReplotKeysEveryFrameUpToTheEnd()
     {
         var project = new TestProject();
         var clip = new AnimationClip { frameRate = 10 };
-        clip.SetCurve("", typeof(Transform), "m_LocalPosition.x", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 2)));
+        // The key at 0.05 falls between frames; the one at 1 keeps its tangents.
+        clip.SetCurve("", typeof(Transform), "m_LocalPosition.x", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.05f, 0.1f), new Keyframe(1, 2, 5, 5)));
         AssetDatabase.CreateAsset(clip, "Assets/slide.anim");
 
         var keys = AnimationUtility.GetEditorCurve(AnimationClipProcessor.ReplotAllFrame(clip), AnimationUtility.GetCurveBindings(clip)[0]).keys;
 
         Assert.Equal(Enumerable.Range(0, 11).Select(i => i / 10f), keys.Select(k => k.time));
-        Assert.Equal(2, keys.Last().value);
+        Assert.Equal((2f, 5f), (keys.Last().value, keys.Last().inTangent));
         Assert.True(File.Exists(project.File("Assets/allframe/slide.anim")));
     }
 

@@ -89,9 +89,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 if (isKeyframeMatch)
                 {
                     // キーフレームが合致する場合、そのキーフレームのアニメーション情報をなるべく残す
-                    newCurve.keys[frame].value = curve.keys[keyFrame].value;
-                    newCurve.keys[frame].inTangent = curve.keys[keyFrame].inTangent;
-                    newCurve.keys[frame].outTangent = curve.keys[keyFrame].outTangent;
+                    // keys returns a copy, so the edited keys are set back on the curve.
+                    var newKeys = newCurve.keys;
+                    newKeys[frame].value = curve.keys[keyFrame].value;
+                    newKeys[frame].inTangent = curve.keys[keyFrame].inTangent;
+                    newKeys[frame].outTangent = curve.keys[keyFrame].outTangent;
+                    newCurve.keys = newKeys;
 
                     keyFrame++;
                 }
@@ -102,7 +105,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     AnimationUtility.SetKeyRightTangentMode(newCurve, frame, AnimationUtility.TangentMode.Linear);
 
                     // 補間点リストのインデックスを進める
-                    keyFrame = lerpTime > curve.keys[keyFrame].time ? keyFrame++ : keyFrame;
+                    keyFrame = lerpTime > curve.keys[keyFrame].time ? keyFrame + 1 : keyFrame;
                 }
 
 
@@ -145,7 +148,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         }
 
         /// <summary>
-        /// Moves newClip back to orgIndex by swapping it with whatever clip now sits there.
+        /// Moves newClip back to orgIndex, shifting the clips from there on by one.
         /// </summary>
         private static List<AnimationClip> CorrectAnimationClipIndex(Animation anim, AnimationClip newClip, int orgIndex)
         {
@@ -164,11 +167,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // 置き換え対象のクリップが見つからない場合は何もしない
                 if (replaceClipIndex < 0) return correctedClips;
 
-                var replaceClip = correctedClips[orgIndex];
-
-                // AnimationClipの位置を入れ替える
-                correctedClips[orgIndex] = newClip;
-                correctedClips[replaceClipIndex] = replaceClip;
+                // Moved, not swapped, so the clips after it keep their order.
+                correctedClips.RemoveAt(replaceClipIndex);
+                correctedClips.Insert(orgIndex, newClip);
             }
 
             return correctedClips;

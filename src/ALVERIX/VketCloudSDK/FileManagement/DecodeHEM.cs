@@ -61,8 +61,6 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             _animCtrl = new AnimatorController() { name = "Play Controller" };
             _animCtrl.AddLayer("BaseLayer");
             var layer = _animCtrl.layers[0];
-            // previousState is only assigned inside the null check, so it stays null and no
-            // transitions are ever added. Every clip becomes an unconnected state.
             AnimatorState previousState = null;
             foreach (var motion in clips)
             {
@@ -72,8 +70,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 if (previousState != null)
                 {
                     previousState.AddTransition(state);
-                    previousState = state;
                 }
+                previousState = state;
             }
 
             // The controller is created in memory only, not saved as an asset, which is why
@@ -88,7 +86,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public static List<AnimationClip> GetAnimationClips(string path, Animator anim = null)
         {
             // A file that fails the header check gives an empty list, not an error.
-            using var sr = new BinaryReader(new FileStream(path, FileMode.Open));
+            using var sr = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read));
             var clips = new List<AnimationClip>();
             //安全确认
             if (sr.ReadNullTerminatedString() != HEAD_FLAG)
@@ -240,7 +238,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             }
 
             //绑blend
-            SetBlendShape(info);
+            SetBlendShape(info, clip, anim);
             //绑定 BodyBone
             SetDefaultPosition(info, clip);
 
@@ -255,7 +253,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 clip = HumanoidHelper.Convert(anim.gameObject, clip);
             }
 
-            SetBlendShape(info);
+            SetBlendShape(info, clip, anim);
 
             return clip;
         }
@@ -302,10 +300,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         }
 
         /// <summary>
-        /// The curves built here are never set on a clip, so blend shape keys do not reach the
-        /// output.
+        /// The file names the shape only, so each curve is set on the first skinned mesh under the
+        /// animator whose mesh has that shape; with no such mesh or no animator, on the root.
         /// </summary>
-        private static void SetBlendShape(HEMFieldInfo info)
+        private static void SetBlendShape(HEMFieldInfo info, AnimationClip clip, Animator anim)
         {
             foreach (var shape in info.ShapeList)
             {
@@ -315,6 +313,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     posCurve.AddKey(kvp.Key, kvp.Value);
                 }
+
+                var renderer = anim == null ? null : System.Array.Find(anim.GetComponentsInChildren<SkinnedMeshRenderer>(true), r => r.sharedMesh != null && r.sharedMesh.GetBlendShapeIndex(shape.Name) >= 0);
+                clip.SetCurve(renderer == null ? "" : GetRelativePath(anim, renderer.transform), typeof(SkinnedMeshRenderer), fieldName, posCurve);
             }
         }
 
