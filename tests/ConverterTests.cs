@@ -41,6 +41,8 @@ public class ConverterTests
         foreach (var (property, value) in new[] { ("RootT.x", 0f), ("RootT.y", 1f), ("RootT.z", 0f), ("RootQ.x", 0f), ("RootQ.y", 0f), ("RootQ.z", 0f), ("RootQ.w", 1f) })
             AnimationUtility.SetEditorCurve(clip, EditorCurveBinding.FloatCurve("", typeof(Animator), property), new AnimationCurve(new Keyframe(0, value), new Keyframe(1, value)));
         AssetDatabase.CreateAsset(clip, "Assets/idle.anim");
+        int Humans() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().Count(g => g.name == "human");
+        var humans = Humans();
 
         var output = project.Host("bake", "Assets/human.vrm", "Assets/idle.anim");
 
@@ -52,6 +54,8 @@ public class ConverterTests
         Assert.Equal(new[] { ("Hips", 7), ("Hips/Spine", 4), ("Hips/Spine/Head", 4), ("Hips/Thumb", 4) },
             curves.GroupBy(c => c.Trim().Split(' ')[0]).Select(g => (g.Key, g.Count())));
         Assert.Contains("temporary controller removed", output);
+        // The model given is the user's own scene object, not a prefab: it stays in the scene.
+        Assert.Equal(humans + 1, Humans());
     }
 
     [Fact]

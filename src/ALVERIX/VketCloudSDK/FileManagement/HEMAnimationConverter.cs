@@ -81,8 +81,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             }
             // Runs only after every clip, so the instance and the temporary controller are shared
             // across clips. When HumanoidObj is not a prefab asset, the instance is the scene
-            // object itself and gets destroyed here.
-            GameObject.DestroyImmediate(_humanoidInstance);
+            // object itself and is kept.
+            if (_humanoidInstance != HumanoidObj) GameObject.DestroyImmediate(_humanoidInstance);
             AssetDatabase.DeleteAsset(ANIMATION_CONTROLLER_PATH);
             yield return clips;
         }
