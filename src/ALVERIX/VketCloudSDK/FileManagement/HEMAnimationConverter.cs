@@ -57,8 +57,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         /// <summary>
         /// Coroutine: yields null for each skipped clip, yields each per-clip enumerator, and
-        /// finally yields the list of converted clips. Init rethrows its exceptions, so a failure
-        /// ends the whole loop without the cleanup below.
+        /// finally yields the list of converted clips. Init cleans up and rethrows its exceptions,
+        /// so a failure ends the whole loop.
         /// </summary>
         public IEnumerator ConvertAnimation()
         {
@@ -136,6 +136,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 Debug.Log(e.Message);
                 EditorUtility.DisplayDialog(TranslationDatabase.GetTranslation("HEMAnimationConverter_WindowTitle"), e.Message, "OK");
+                if (_humanoidInstance != HumanoidObj) GameObject.DestroyImmediate(_humanoidInstance);
+                AssetDatabase.DeleteAsset(ANIMATION_CONTROLLER_PATH);
                 throw;
             }
 
