@@ -202,9 +202,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var HipCurves = new Dictionary<string, AnimationCurve[]>();
             var boneMap = _anim.avatar.humanDescription.human.Select(human => human.humanName).ToArray();
 
-            // Order matters: each extractor trims the bindings it consumes from binds. GetFKCurves
-            // indexes binds by muscle number, so it relies on only muscle bindings being left at
-            // the front after the earlier removals.
+            // Each extractor trims the bindings it consumes from binds; GetFKCurves finds the
+            // muscle bindings that are left by name.
             var bsCurves = GetBlendShapeCurves(ref binds, srcClip);
             var ikCurves = GetIKCurves(ref binds, srcClip, boneMap, propTR);
             var fkCurves = GetFKCurves(ref binds, srcClip, boneMap);
@@ -420,22 +419,25 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var path = GetAnimationBonePath(_anim.GetBoneTransform((HumanBodyBones)boneIdx));
                 for (int restIdx = 0; restIdx < PropXYZ.Length; restIdx++)
                 {
-                    // Gives -1 when the bone has no muscle on this axis; that axis then gets an
-                    // empty curve.
+                    // Gives -1 when the bone has no muscle on this axis or the clip does not animate
+                    // it; that axis then gets an empty curve. The binding is found by the muscle's
+                    // name, whose finger names read "Left Thumb 1 Stretched" where the binding reads
+                    // "LeftHand.Thumb.1 Stretched".
                     var muscleIdx = HumanTrait.MuscleFromBone(boneIdx, restIdx);
+                    var bindIdx = muscleIdx == -1 ? -1 : Array.FindIndex(binds, b => b.propertyName.Replace("Hand.", " ").Replace('.', ' ') == HumanTrait.MuscleName[muscleIdx]);
                     if (!fkCurves.ContainsKey(HumanTrait.BoneName[boneIdx]))
                     {
-                        Type tempType = muscleIdx == -1 ? null : binds[muscleIdx].type;
+                        Type tempType = bindIdx == -1 ? null : binds[bindIdx].type;
                         fkCurves.Add(HumanTrait.BoneName[boneIdx], new MuscleCurve(path, tempType, new AnimationCurve[PropXYZ.Length]));
                     }
 
-                    if (muscleIdx == -1)
+                    if (bindIdx == -1)
                     {
                         fkCurves[HumanTrait.BoneName[boneIdx]].Curves[restIdx] = new AnimationCurve();
                     }
                     else
                     {
-                        fkCurves[HumanTrait.BoneName[boneIdx]].Curves[restIdx] = AnimationUtility.GetEditorCurve(clip, binds[muscleIdx]);
+                        fkCurves[HumanTrait.BoneName[boneIdx]].Curves[restIdx] = AnimationUtility.GetEditorCurve(clip, binds[bindIdx]);
                     }
                 }
             }
