@@ -477,7 +477,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 
                 var path = GetAnimationBonePath(_anim.GetBoneTransform(humanBone));
                 var mcrv = new MuscleCurve(path, binds[binIdx].type, new AnimationCurve[TRProps.Length]);
-                var tempPropName = binds[binIdx].propertyName.Substring(0, uniIdxPos + 1);
+                var tempPropName = binds[binIdx].propertyName.Substring(0, uniIdxPos);
                 // Consumes the bone's consecutive bindings that share the same prefix, e.g.
                 // T.x–T.z then Q.x–Q.w, filling the 7 slots positions first.
                 for (int propIdx = 0; propIdx < mcrv.Curves.Length; propIdx++)
