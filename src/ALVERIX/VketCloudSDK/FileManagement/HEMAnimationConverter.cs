@@ -282,9 +282,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var time = f / frameRate;
                 var normalizedTime = time / clip.length;
                 _anim.Play(_anim.GetCurrentAnimatorStateInfo(0).fullPathHash, 0, normalizedTime);
-                // Sampling is done by seeking with Play and then forcing an Update. A zero-length
-                // clip makes normalizedTime NaN.
-                _anim.Update(1.0f / frameRate);
+                // Sampling is done by seeking with Play and then forcing an Update that does not
+                // advance past the seeked time. A zero-length clip makes normalizedTime NaN.
+                _anim.Update(0);
 
                 // One editor tick passes before reading the bones, so the evaluated pose,
                 // including IK, has been applied.
