@@ -123,14 +123,15 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 		}
 
 		/// <summary>
-		/// Writes one component per curve, so a rotation is only a valid quaternion once all four
-		/// of its curves have been applied.
+		/// Reads one component per curve; a rotation is assigned only once all four of its curves
+		/// have been read, since the transform normalizes each rotation it is given.
 		/// </summary>
 		private static void SetTransformFromCurves(
 			Transform root,
 			System.Collections.Generic.Dictionary<EditorCurveBinding, AnimationCurve> curves,
 			float time)
 		{
+			var rotations = new System.Collections.Generic.Dictionary<Transform, Quaternion>();
 			foreach (var kv in curves)
 			{
 				var binding = kv.Key;
@@ -163,7 +164,7 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 				// LocalRotation
 				else if (propertyName.StartsWith("m_LocalRotation"))
 				{
-					var localRot = transform.localRotation;
+					var localRot = rotations.TryGetValue(transform, out var pending) ? pending : transform.localRotation;
 					if (propertyName.EndsWith(".x"))
 						localRot.x = value;
 					else if (propertyName.EndsWith(".y"))
@@ -172,7 +173,7 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 						localRot.z = value;
 					else if (propertyName.EndsWith(".w"))
 						localRot.w = value;
-					transform.localRotation = localRot;
+					rotations[transform] = localRot;
 				}
 				// LocalScale
 				else if (propertyName.StartsWith("m_LocalScale"))
@@ -187,6 +188,7 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 					transform.localScale = localScale;
 				}
 			}
+			foreach (var kv in rotations) kv.Key.localRotation = kv.Value;
 		}
 
 		private static Transform GetTransform(Transform root, string path)
