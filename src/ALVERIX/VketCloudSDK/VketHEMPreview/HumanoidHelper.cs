@@ -94,6 +94,10 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 				for (var muscleIndex = 0; muscleIndex < humanTraitMuscleCount; ++muscleIndex)
 				{
 					var muscleName = HumanTrait.MuscleName[muscleIndex];
+					// Finger muscles are named "Left Thumb 1 Stretched", but a clip animates them as
+					// "LeftHand.Thumb.1 Stretched".
+					foreach (var finger in new[] { "Thumb", "Index", "Middle", "Ring", "Little" })
+						muscleName = muscleName.Replace($"Left {finger} ", $"LeftHand.{finger}.").Replace($"Right {finger} ", $"RightHand.{finger}.");
 					var binding = EditorCurveBinding.FloatCurve(
 						muscleCurveRelativePath, typeof(Animator), muscleName
 					);
