@@ -306,13 +306,14 @@ namespace UnityEngine
     }
 
     /// <summary>Keeps the pose it is handed; solving a pose from the bones is the engine's work.</summary>
-    public class HumanPoseHandler
+    public class HumanPoseHandler : IDisposable
     {
         private HumanPose _pose = new HumanPose { bodyRotation = Quaternion.identity, muscles = new float[HumanTrait.MuscleCount] };
 
         public HumanPoseHandler(Avatar avatar, Transform root) { }
         public void GetHumanPose(ref HumanPose humanPose) => humanPose = _pose;
         public void SetHumanPose(ref HumanPose humanPose) => _pose = humanPose;
+        public void Dispose() { }
     }
 
     /// <summary>The human bones in HumanBodyBones order, finger names spelt with spaces; no muscles.</summary>

@@ -29,7 +29,7 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 			try
 			{
 				// Missing paths are created as new objects under this copy only.
-				var humanPoseHandler = new HumanPoseHandler(avatar, instance.transform);
+				using var humanPoseHandler = new HumanPoseHandler(avatar, instance.transform);
 
 				var bindings = AnimationUtility.GetCurveBindings(srcClip);
 				var curves = new System.Collections.Generic.Dictionary<EditorCurveBinding, AnimationCurve>();
