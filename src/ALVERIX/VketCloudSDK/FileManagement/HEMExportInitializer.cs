@@ -67,9 +67,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         {
             var path = AssetDatabase.GetAssetPath(avatar);
             ModelImporter importer = AssetImporter.GetAtPath(path) as ModelImporter;
-            // Reads the rig type from the avatar's model importer, so the avatar must come from a
-            // model asset.
-            return importer.animationType;
+            // Reads the rig type from the avatar's model importer; an avatar that does not come
+            // from a model asset has none, and is Human when it is a human avatar.
+            return importer != null ? importer.animationType : avatar.isHuman ? ModelImporterAnimationType.Human : ModelImporterAnimationType.Generic;
         }
         private static bool TryGetAnimation(GameObject gameObject, out Animation anim)
         {
