@@ -1165,6 +1165,17 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 return pathAndHumanBodyBone;
             }
 
+            if (propertyName.Contains("Eye") || propertyName.Contains("Jaw"))
+            {
+                var bone = (HumanBodyBones)Enum.Parse(typeof(HumanBodyBones), propertyName);
+                pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
+                                              $"/{chestPath}{upperChestPath}{neckPath}{anim.GetBoneTransform(HumanBodyBones.Head).name}" +
+                                              $"/{anim.GetBoneTransform(bone).name}";
+                pathAndHumanBodyBone = ($"{pathAndHumanBodyBone.Item1}", bone);
+                return pathAndHumanBodyBone;
+            }
+
             if (propertyName.Contains("RightShoulder"))
             {
                 pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
