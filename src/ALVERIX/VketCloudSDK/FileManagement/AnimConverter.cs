@@ -410,15 +410,15 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 //骨情報を取得
                 for (var i = 0; i < binds.Length; i++)
                 {
-                    if (!binds[i].propertyName.Contains("HandQ") &&
-                        !binds[i].propertyName.Contains("FootQ") &&
-                        !binds[i].propertyName.Contains("FootT") &&
-                        !binds[i].propertyName.Contains("RootT") &&
-                        !binds[i].propertyName.Contains("RootQ") &&
-                        !binds[i].propertyName.Contains("HandT") &&
-                        !binds[i].propertyName.Contains("m_LocalRotation") &&
-                        !binds[i].propertyName.Contains("m_LocalPosition") &&
-                        !binds[i].propertyName.Contains("m_LocalScale") ||
+                    if (binds[i].propertyName.Contains("HandQ") ||
+                        binds[i].propertyName.Contains("FootQ") ||
+                        binds[i].propertyName.Contains("FootT") ||
+                        binds[i].propertyName.Contains("RootT") ||
+                        binds[i].propertyName.Contains("RootQ") ||
+                        binds[i].propertyName.Contains("HandT") ||
+                        binds[i].propertyName.Contains("m_LocalRotation") ||
+                        binds[i].propertyName.Contains("m_LocalPosition") ||
+                        binds[i].propertyName.Contains("m_LocalScale") ||
                         binds[i].propertyName.Contains("blendShape")) continue;
 
                     // A binding belongs to the current group only if its muscle index lies in
