@@ -403,6 +403,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 progress++;
                 var HumanBone = GetHumanBone(Muscle);
                 muscleNum = GetMuscleNum(Muscle);
+                // A group whose bone the avatar does not map (an optional bone such as the upper
+                // chest, the eyes or the jaw) has no path or transform to pose; it is skipped.
+                if (!_anim.GetBoneTransform(HumanBone)) { Muscle += muscleNum; continue; }
 
                 var HasMotion = false;
                 var motion = new Motion();
