@@ -315,7 +315,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             //ルート情報の取得
             for (var i = 0; i < binds.Length; i++)
             {
-                if (!binds[i].propertyName.Contains("RootQ") ||
+                if (!binds[i].propertyName.Contains("RootQ") &&
                     !binds[i].propertyName.Contains("RootT")) continue;
                 var motion = new Motion
                 {
@@ -336,7 +336,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
                 for (var j = 0; j < I; j++)
                 {
-                    var curve = AnimationUtility.GetEditorCurve(_targetAnimation, binds[i]);
+                    var curve = AnimationUtility.GetEditorCurve(_targetAnimation, binds[i + j]);
 
                     for (var k = 0; k < curve.keys.Length; k++)
                     {
