@@ -642,7 +642,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     // with no curve keeps the value from an earlier branch.
                     if (motion.property.Contains("RootQ"))
                     {
-                        if (motion.motion[0].x.HasValue)
+                        if (motion.motion[allMotion.Key].x.HasValue)
                         {
                             fx = (float)motion.motion[allMotion.Key].x;
                             prePosition.x = fx;
