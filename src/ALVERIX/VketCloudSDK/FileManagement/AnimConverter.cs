@@ -558,16 +558,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         {
                             case KeyFrame.XYZKeyFrame.XPose:
                                 // When this group has no value on this axis at this time, the
-                                // muscle is set from every binding whose name contains the stored
-                                // property, evaluated at this time. If several match, the last one
-                                // wins.
+                                // muscle is set from its own binding, evaluated at this time.
                                 if (motion.motion[allMotion.Key].x.HasValue)
                                     _humanPose.muscles[i] = (float)motion.motion[allMotion.Key].x;
                                 else
                                 {
                                     foreach (var bind in binds)
                                     {
-                                        if (bind.propertyName.Contains(motion.property))
+                                        if (KeyFrame.BoneMapping.TryGetValue(bind.propertyName, out var mapping) && mapping.Item1 == i)
                                             _humanPose.muscles[i] = AnimationUtility.GetEditorCurve(_targetAnimation, bind).Evaluate(allMotion.Key);
                                     }
                                 }
@@ -580,7 +578,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                                 {
                                     foreach (var bind in binds)
                                     {
-                                        if (bind.propertyName.Contains(motion.property))
+                                        if (KeyFrame.BoneMapping.TryGetValue(bind.propertyName, out var mapping) && mapping.Item1 == i)
                                             _humanPose.muscles[i] = AnimationUtility.GetEditorCurve(_targetAnimation, bind).Evaluate(allMotion.Key);
                                     }
                                 }
@@ -592,7 +590,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                                 {
                                     foreach (var bind in binds)
                                     {
-                                        if (bind.propertyName.Contains(motion.property))
+                                        if (KeyFrame.BoneMapping.TryGetValue(bind.propertyName, out var mapping) && mapping.Item1 == i)
                                             _humanPose.muscles[i] = AnimationUtility.GetEditorCurve(_targetAnimation, bind).Evaluate(allMotion.Key);
                                     }
                                 }
