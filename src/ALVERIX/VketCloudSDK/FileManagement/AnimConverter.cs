@@ -451,9 +451,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 switch (KeyFrame.BoneMapping[binds[i].propertyName].Item3)
                                 {
-                                    case KeyFrame.XYZKeyFrame.XPose: motion.motion[0].x = curve.keys[k].value; break;
-                                    case KeyFrame.XYZKeyFrame.YPose: motion.motion[0].y = curve.keys[k].value; break;
-                                    case KeyFrame.XYZKeyFrame.ZPose: motion.motion[0].z = curve.keys[k].value; break;
+                                    case KeyFrame.XYZKeyFrame.XPose: motion.motion[0].x = curve.keys[0].value; break;
+                                    case KeyFrame.XYZKeyFrame.YPose: motion.motion[0].y = curve.keys[0].value; break;
+                                    case KeyFrame.XYZKeyFrame.ZPose: motion.motion[0].z = curve.keys[0].value; break;
                                 }
                             }
                             else
