@@ -394,7 +394,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 _motionPerFrame.Add(motion);
             }
 
-            var MusclesNum = 94;
+            var MusclesNum = 95;
             // Walks the groups from muscle 0, building one Motion per group.
             for (var Muscle = 0; Muscle < MusclesNum;)
             {
