@@ -367,7 +367,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             }
                             else
                             {
-                                motion.motion.Add(0, keyFrameMotion);
+                                motion.motion.Add(0, new Motion.KeyFrameMotion { x = keyFrameMotion.x, y = keyFrameMotion.y, z = keyFrameMotion.z, w = keyFrameMotion.w });
                             }
                         }
 
@@ -458,7 +458,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             }
                             else
                             {
-                                motion.motion.Add(0, keyFrameMotion);
+                                motion.motion.Add(0, new Motion.KeyFrameMotion { x = keyFrameMotion.x, y = keyFrameMotion.y, z = keyFrameMotion.z, w = keyFrameMotion.w });
                             }
                         }
 
