@@ -39,7 +39,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 { "Head Nod Down-Up",(12,3,XYZKeyFrame.ZPose)},
                 { "Head Tilt Left-Right",(13,3,XYZKeyFrame.YPose)},
                 { "Head Turn Left-Right",(14,3,XYZKeyFrame.XPose)},
-                { "Left Eye Down-Up",(15,2,XYZKeyFrame.YPose)},
+                { "Left Eye Down-Up",(15,2,XYZKeyFrame.XPose)},
                 { "Left Eye In-Out",(16,2,XYZKeyFrame.YPose)},
                 { "Right Eye Down-Up",(17,2,XYZKeyFrame.XPose)},
                 { "Right Eye In-Out",(18,2,XYZKeyFrame.YPose)},
