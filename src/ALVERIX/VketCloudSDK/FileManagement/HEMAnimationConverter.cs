@@ -57,8 +57,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         /// <summary>
         /// Coroutine: yields null for each skipped clip, yields each per-clip enumerator, and
-        /// finally yields the list of converted clips. Init rethrows its exceptions, so a failure
-        /// ends the whole loop without the cleanup below.
+        /// finally yields the list of converted clips. Init cleans up and rethrows its exceptions,
+        /// so a failure ends the whole loop.
         /// </summary>
         public IEnumerator ConvertAnimation()
         {
@@ -81,8 +81,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             }
             // Runs only after every clip, so the instance and the temporary controller are shared
             // across clips. When HumanoidObj is not a prefab asset, the instance is the scene
-            // object itself and gets destroyed here.
-            GameObject.DestroyImmediate(_humanoidInstance);
+            // object itself and is kept.
+            if (_humanoidInstance != HumanoidObj) GameObject.DestroyImmediate(_humanoidInstance);
             AssetDatabase.DeleteAsset(ANIMATION_CONTROLLER_PATH);
             yield return clips;
         }
@@ -136,6 +136,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 Debug.Log(e.Message);
                 EditorUtility.DisplayDialog(TranslationDatabase.GetTranslation("HEMAnimationConverter_WindowTitle"), e.Message, "OK");
+                if (_humanoidInstance != HumanoidObj) GameObject.DestroyImmediate(_humanoidInstance);
+                AssetDatabase.DeleteAsset(ANIMATION_CONTROLLER_PATH);
                 throw;
             }
 
@@ -200,9 +202,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var HipCurves = new Dictionary<string, AnimationCurve[]>();
             var boneMap = _anim.avatar.humanDescription.human.Select(human => human.humanName).ToArray();
 
-            // Order matters: each extractor trims the bindings it consumes from binds. GetFKCurves
-            // indexes binds by muscle number, so it relies on only muscle bindings being left at
-            // the front after the earlier removals.
+            // Each extractor trims the bindings it consumes from binds; GetFKCurves finds the
+            // muscle bindings that are left by name.
             var bsCurves = GetBlendShapeCurves(ref binds, srcClip);
             var ikCurves = GetIKCurves(ref binds, srcClip, boneMap, propTR);
             var fkCurves = GetFKCurves(ref binds, srcClip, boneMap);
@@ -281,9 +282,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var time = f / frameRate;
                 var normalizedTime = time / clip.length;
                 _anim.Play(_anim.GetCurrentAnimatorStateInfo(0).fullPathHash, 0, normalizedTime);
-                // Sampling is done by seeking with Play and then forcing an Update. A zero-length
-                // clip makes normalizedTime NaN.
-                _anim.Update(1.0f / frameRate);
+                // Sampling is done by seeking with Play and then forcing an Update that does not
+                // advance past the seeked time. A zero-length clip makes normalizedTime NaN.
+                _anim.Update(0);
 
                 // One editor tick passes before reading the bones, so the evaluated pose,
                 // including IK, has been applied.
@@ -418,22 +419,25 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var path = GetAnimationBonePath(_anim.GetBoneTransform((HumanBodyBones)boneIdx));
                 for (int restIdx = 0; restIdx < PropXYZ.Length; restIdx++)
                 {
-                    // Gives -1 when the bone has no muscle on this axis; that axis then gets an
-                    // empty curve.
+                    // Gives -1 when the bone has no muscle on this axis or the clip does not animate
+                    // it; that axis then gets an empty curve. The binding is found by the muscle's
+                    // name, whose finger names read "Left Thumb 1 Stretched" where the binding reads
+                    // "LeftHand.Thumb.1 Stretched".
                     var muscleIdx = HumanTrait.MuscleFromBone(boneIdx, restIdx);
+                    var bindIdx = muscleIdx == -1 ? -1 : Array.FindIndex(binds, b => b.propertyName.Replace("Hand.", " ").Replace('.', ' ') == HumanTrait.MuscleName[muscleIdx]);
                     if (!fkCurves.ContainsKey(HumanTrait.BoneName[boneIdx]))
                     {
-                        Type tempType = muscleIdx == -1 ? null : binds[muscleIdx].type;
+                        Type tempType = bindIdx == -1 ? null : binds[bindIdx].type;
                         fkCurves.Add(HumanTrait.BoneName[boneIdx], new MuscleCurve(path, tempType, new AnimationCurve[PropXYZ.Length]));
                     }
 
-                    if (muscleIdx == -1)
+                    if (bindIdx == -1)
                     {
                         fkCurves[HumanTrait.BoneName[boneIdx]].Curves[restIdx] = new AnimationCurve();
                     }
                     else
                     {
-                        fkCurves[HumanTrait.BoneName[boneIdx]].Curves[restIdx] = AnimationUtility.GetEditorCurve(clip, binds[muscleIdx]);
+                        fkCurves[HumanTrait.BoneName[boneIdx]].Curves[restIdx] = AnimationUtility.GetEditorCurve(clip, binds[bindIdx]);
                     }
                 }
             }
@@ -473,7 +477,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 
                 var path = GetAnimationBonePath(_anim.GetBoneTransform(humanBone));
                 var mcrv = new MuscleCurve(path, binds[binIdx].type, new AnimationCurve[TRProps.Length]);
-                var tempPropName = binds[binIdx].propertyName.Substring(0, uniIdxPos + 1);
+                var tempPropName = binds[binIdx].propertyName.Substring(0, uniIdxPos);
                 // Consumes the bone's consecutive bindings that share the same prefix, e.g.
                 // T.x–T.z then Q.x–Q.w, filling the 7 slots positions first.
                 for (int propIdx = 0; propIdx < mcrv.Curves.Length; propIdx++)
