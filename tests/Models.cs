@@ -94,8 +94,10 @@ public static class Models
         "\"lowerArmTwist\":0.5,\"lowerLegTwist\":0.5,\"upperArmTwist\":0.5,\"upperLegTwist\":0.5,\"hasTranslationDoF\":false,\"humanBones\":[" +
         "{\"bone\":\"hips\",\"node\":0},{\"bone\":\"spine\",\"node\":1},{\"bone\":\"head\",\"node\":2},{\"bone\":\"leftThumbProximal\",\"node\":3}]}}}");
 
-    /// <summary>A glTF binary: node "Tri" with a three-vertex mesh and the material "Green" with a 2x2 texture.</summary>
-    public static byte[] Glb(string nodes = TriNode, string extra = "")
+    private const string GreenMaterial = "{\"name\":\"Green\",\"pbrMetallicRoughness\":{\"baseColorFactor\":[1,1,1,1],\"baseColorTexture\":{\"index\":0}}}";
+
+    /// <summary>A glTF binary: node "Tri" with a three-vertex mesh and the material "Green" (or the given one) with a 2x2 texture.</summary>
+    public static byte[] Glb(string nodes = TriNode, string extra = "", string material = GreenMaterial)
     {
         var views = new MemoryStream();
         var offsets = new System.Collections.Generic.List<(int Offset, int Length)>();
@@ -109,7 +111,7 @@ public static class Models
         var json = "{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[0]}]," +
                    "\"nodes\":" + nodes + "," +
                    "\"meshes\":[{\"name\":\"TriMesh\",\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"TEXCOORD_0\":2},\"indices\":3,\"material\":0}]}]," +
-                   "\"materials\":[{\"name\":\"Green\",\"pbrMetallicRoughness\":{\"baseColorFactor\":[1,1,1,1],\"baseColorTexture\":{\"index\":0}}}]," +
+                   "\"materials\":[" + material + "]," +
                    "\"textures\":[{\"source\":0}],\"images\":[{\"bufferView\":4,\"mimeType\":\"image/png\",\"name\":\"green\"}]," +
                    "\"accessors\":[" + string.Join(",", new[] { (0, 5126, "VEC3"), (1, 5126, "VEC3"), (2, 5126, "VEC2"), (3, 5123, "SCALAR") }
                        .Select(a => $"{{\"bufferView\":{a.Item1},\"byteOffset\":0,\"componentType\":{a.Item2},\"count\":3,\"type\":\"{a.Item3}\"}}")) + "]," +

@@ -63,6 +63,17 @@ public class ReaderTests
         Assert.Equal("Green(Unlit/Texture)", preview.GetModelProperties()["Material_0"]);
     }
 
+    [Fact]
+    public void AGltfMaterialNeedsNoMetallicRoughnessBlock()
+    {
+        var project = new TestProject();
+        project.Write("Assets/plain.glb", Models.Glb(material: "{\"name\":\"Plain\"}"));
+
+        TestProject.Load("Assets/plain.glb", out var preview);
+
+        Assert.Equal("Plain(Unlit/Texture)", preview.GetModelProperties()["Material_0"]);
+    }
+
     [Theory]
     [InlineData("HEO\0", 36, "HEO_360")]
     [InlineData("ABCD", 39, "ABCD00")]

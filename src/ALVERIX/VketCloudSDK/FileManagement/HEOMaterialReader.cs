@@ -806,13 +806,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // A missing "doubleSided" is treated as false.
                 data.CullMode = (doubleSided.HasValue && doubleSided.Value);
 
-                var matProps = t["pbrMetallicRoughness"];
+                // A missing "pbrMetallicRoughness" (it is optional) reads as an empty block.
+                var matProps = t["pbrMetallicRoughness"] ?? new JObject();
 
                 var color = GetColor(matProps, "baseColorFactor");
                 data.MainColor = color;
 
-                // Assumes "pbrMetallicRoughness" is present; indexing a null token here would
-                // throw.
                 var baseTexColor = matProps["baseColorTexture"];
 
                 if (baseTexColor != null)
