@@ -50,9 +50,11 @@ public static class Models
     /// Root (box collider, rotate animation) with a child "Child" holding a textured quad; the
     /// texture tex/brick.png is written beside it. version is the number after the magic; alpha
     /// flags Child for alpha animation; a scrollWait over 0 gives the material a UV scroller that
-    /// steps by (0.25, 0) after each wait.
+    /// steps by (0.25, 0) after each wait. shader, blend and cull are the material's ids and flag
+    /// (0 Standard, 2 UTS, 5 Unlit, 6 Fur; the values of any but Standard are zero).
     /// </summary>
-    public static void WriteHeo(TestProject project, string path, int version = 39, bool boneTable = true, bool alpha = false, float scrollWait = 0)
+    public static void WriteHeo(TestProject project, string path, int version = 39, bool boneTable = true, bool alpha = false, float scrollWait = 0,
+        int shader = 0, int blend = 0, bool cull = false)
     {
         var w = new Writer();
         w.B((byte)'H', (byte)'E', (byte)'O', 0).I(version, 0);
@@ -72,10 +74,11 @@ public static class Models
         w.F(0, 0, 0).F(1, 1, 0).I(1).I(0).I(6);
         foreach (var i in new ushort[] { 0, 1, 2, 0, 2, 3 }) w.Write(i);
         w.I(0);
-        w.I(1).S("Brick").I(0, 0).F(0.5f).B(0, 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(0, -1, -1).I(-1);
+        w.I(1).S("Brick").I(shader, blend).F(0.5f).B((byte)(cull ? 1 : 0), 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(0, -1, -1);
+        if (shader == 0) w.I(-1);
         w.F(1, 1).F(0, 0).F(1, 1).F(0, 0);
         if (scrollWait > 0) w.I(1).F(scrollWait, 0).I(1).F(0.25f, 0); else w.I(0);
-        w.F(0.2f).F(0.6f);
+        w.F(shader == 0 ? new[] { 0.2f, 0.6f } : new float[shader == 2 ? 17 : shader == 6 ? 2 : 0]);
         if (boneTable) w.I(1).S("Root").I(0);
         project.Write(path, w.Bytes);
         project.Write(Path.Combine(Path.GetDirectoryName(path), "tex/brick.png"), Png(2, 2, 200, 50, 50));

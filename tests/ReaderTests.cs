@@ -42,6 +42,17 @@ public class ReaderTests
         Assert.Equal((2, 2, (byte)200), (texture.width, texture.height, texture.GetPixels32()[0].r));
     }
 
+    [Fact]
+    public void EachMaterialGetsItsOwnShaderAndNames()
+    {
+        var project = new TestProject();
+        Models.WriteHeo(project, "Assets/glass.heo", shader: 5, blend: 2, cull: true);
+
+        var glass = TestProject.Load("Assets/glass.heo", out _).transform.Find("Root/Child").GetComponent<MeshRenderer>().sharedMaterial;
+
+        Assert.Equal("ALVERIX/VketChanDoubleSidedTransparent", glass.shader.name);
+    }
+
     [Theory]
     [InlineData("tri.glb"), InlineData("tri.hltf"), InlineData("tri.hrm")]
     public void ReadsGltfAndItsEncryptedForms(string file)

@@ -720,6 +720,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         return new Material(Shader.Find("ALVERIX/VketChanDoubleSided"));
                     case BlendMode.Cutout:
                         return new Material(Shader.Find("ALVERIX/VketChanDoubleSidedCutoff"));
+                    case BlendMode.Fade:
                     case BlendMode.Transparent:
                         return new Material(Shader.Find("ALVERIX/VketChanDoubleSidedTransparent"));
                 }
@@ -740,7 +741,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
             }
 
-            // Reached for double-sided Fade materials, which have no case above; the caller then
+            // Reached only for a double-sided blend mode outside the enum; the caller then
             // dereferences the result.
             return null;
         }
