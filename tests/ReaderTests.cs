@@ -46,11 +46,14 @@ public class ReaderTests
     public void EachMaterialGetsItsOwnShaderAndNames()
     {
         var project = new TestProject();
+        Models.WriteHeo(project, "Assets/uts.heo", shader: 2);
         Models.WriteHeo(project, "Assets/glass.heo", shader: 5, blend: 2, cull: true);
+        Models.WriteHeo(project, "Assets/model.heo");
+        Material Read(string path) => TestProject.Load(path, out _).transform.Find("Root/Child").GetComponent<MeshRenderer>().sharedMaterial;
 
-        var glass = TestProject.Load("Assets/glass.heo", out _).transform.Find("Root/Child").GetComponent<MeshRenderer>().sharedMaterial;
+        var (_, glass, brick) = (Read("Assets/uts.heo"), Read("Assets/glass.heo"), Read("Assets/model.heo"));
 
-        Assert.Equal("ALVERIX/VketChanDoubleSidedTransparent", glass.shader.name);
+        Assert.Equal(("ALVERIX/VketChanDoubleSidedTransparent", Color.white), (glass.shader.name, brick.GetColor("_Color")));
     }
 
     [Theory]

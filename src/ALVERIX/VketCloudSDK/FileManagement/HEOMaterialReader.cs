@@ -163,7 +163,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         private static string _tex4Name = "";
         private static string _tex5Name = "";
         /// <summary>
-        /// Changed to "_BaseColor" by UTS materials and reset to "_Color" only by MToon materials;
+        /// Set by CreateMaterial for each material: "_BaseColor" for UTS, "_Color" for the others;
         /// Setup checks HasProperty before writing it.
         /// </summary>
         private static string _ColorPropertyName = "_Color";
@@ -626,6 +626,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         private Material CreateMaterial(ShaderType type, string name, MaterialData data)
         {
+            _ColorPropertyName = "_Color";
             switch (type)
             {
                 case ShaderType.Standard:
