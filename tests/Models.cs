@@ -51,10 +51,11 @@ public static class Models
     /// texture tex/brick.png is written beside it. version is the number after the magic; alpha
     /// flags Child for alpha animation; a scrollWait over 0 gives the material a UV scroller that
     /// steps by (0.25, 0) after each wait. shader, blend and cull are the material's ids and flag
-    /// (0 Standard, 2 UTS, 5 Unlit, 6 Fur; the values of any but Standard are zero).
+    /// (0 Standard, 2 UTS, 5 Unlit, 6 Fur; the values of any but Standard are zero); normalMap
+    /// makes brick.png its normal map too.
     /// </summary>
     public static void WriteHeo(TestProject project, string path, int version = 39, bool boneTable = true, bool alpha = false, float scrollWait = 0,
-        int shader = 0, int blend = 0, bool cull = false)
+        int shader = 0, int blend = 0, bool cull = false, bool normalMap = false)
     {
         var w = new Writer();
         w.B((byte)'H', (byte)'E', (byte)'O', 0).I(version, 0);
@@ -74,7 +75,7 @@ public static class Models
         w.F(0, 0, 0).F(1, 1, 0).I(1).I(0).I(6);
         foreach (var i in new ushort[] { 0, 1, 2, 0, 2, 3 }) w.Write(i);
         w.I(0);
-        w.I(1).S("Brick").I(shader, blend).F(0.5f).B((byte)(cull ? 1 : 0), 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(0, -1, -1);
+        w.I(1).S("Brick").I(shader, blend).F(0.5f).B((byte)(cull ? 1 : 0), 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(0, normalMap ? 0 : -1, -1);
         if (shader == 0) w.I(-1);
         w.F(1, 1).F(0, 0).F(1, 1).F(0, 0);
         if (scrollWait > 0) w.I(1).F(scrollWait, 0).I(1).F(0.25f, 0); else w.I(0);

@@ -47,13 +47,15 @@ public class ReaderTests
     {
         var project = new TestProject();
         Models.WriteHeo(project, "Assets/uts.heo", shader: 2);
+        Models.WriteHeo(project, "Assets/fur.heo", shader: 6);
         Models.WriteHeo(project, "Assets/glass.heo", shader: 5, blend: 2, cull: true);
-        Models.WriteHeo(project, "Assets/model.heo");
+        Models.WriteHeo(project, "Assets/model.heo", normalMap: true);
         Material Read(string path) => TestProject.Load(path, out _).transform.Find("Root/Child").GetComponent<MeshRenderer>().sharedMaterial;
 
-        var (_, glass, brick) = (Read("Assets/uts.heo"), Read("Assets/glass.heo"), Read("Assets/model.heo"));
+        var (_, _, glass, brick) = (Read("Assets/uts.heo"), Read("Assets/fur.heo"), Read("Assets/glass.heo"), Read("Assets/model.heo"));
 
         Assert.Equal(("ALVERIX/VketChanDoubleSidedTransparent", Color.white), (glass.shader.name, brick.GetColor("_Color")));
+        Assert.Equal((brick.GetTexture("_MainTex"), true), (brick.GetTexture("_BumpMap"), brick.IsKeywordEnabled("_NORMALMAP")));
     }
 
     [Theory]

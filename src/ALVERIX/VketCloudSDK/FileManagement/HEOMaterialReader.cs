@@ -150,8 +150,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public static bool _userVertexColor;
         private static readonly string _tex0Name = "_MainTex";
         /// <summary>
-        /// Not readonly because CreateMaterial overwrites it; after a Fur material has been created
-        /// it stays "_NoiseTex" for later materials.
+        /// Not readonly because CreateMaterial sets it for each material: "_NoiseTex" for Fur,
+        /// "_BumpMap" for the others.
         /// </summary>
         private static string _tex1Name = "_BumpMap";
         private static readonly string _tex2Name = "_EmissionMap";
@@ -627,6 +627,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         private Material CreateMaterial(ShaderType type, string name, MaterialData data)
         {
             _ColorPropertyName = "_Color";
+            _tex1Name = "_BumpMap";
             switch (type)
             {
                 case ShaderType.Standard:
