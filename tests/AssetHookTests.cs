@@ -234,4 +234,23 @@ public class AssetHookTests
         Assert.Equal((2f, 0.5f), (scroller.WaitTime, scroller.ScrollTime));
         Assert.Same(data.StepUVList, scroller.StepUVList);
     }
+
+    [Fact]
+    public void TheSelectingObjectWritesTheRedirectsRotationInItsOwnSpace()
+    {
+        var project = new TestProject();
+        project.Host("import");
+        project.Write("Assets/m.heo", new byte[40]);
+        var go = new GameObject("go");
+        EventBridge.OnNeedSelectingObject(go, "Assets/m.heo");
+        go.transform.rotation = Quaternion.Euler(0, 90, 0);
+        var redire = new GameObject("node").AddComponent<HEORedire>();
+        redire.transform.SetParent(go.transform);
+        redire.transform.localRotation = Quaternion.Euler(30, 0, 0);
+
+        go.GetComponent<HEOSelectingObject>().AdjustTransform(redire);
+
+        var bytes = File.ReadAllBytes(project.File("Assets/m.heo"));
+        Assert.All(new[] { 0, 1, 2, 3 }, i => Assert.Equal(redire.transform.localRotation[i], BitConverter.ToSingle(bytes, 12 + 4 * i), 5));
+    }
 }

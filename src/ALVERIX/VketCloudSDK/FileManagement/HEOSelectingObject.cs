@@ -21,11 +21,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 using (var writer = new BinaryWriter(stream))
                 {
                     // Position combines the local offsets of both transforms. Rotation turns the
-                    // redirect's world Euler angles into this object's local space.
+                    // redirect's world rotation into this object's local space.
                     var p = cTransform.localPosition + redire.localPosition;
-                    var r = cTransform.InverseTransformDirection(redire.eulerAngles);
                     var s = redire.localScale;
-                    var q = Quaternion.Euler(r);
+                    var q = Quaternion.Inverse(cTransform.rotation) * redire.rotation;
                     writer.BaseStream.Position = dire.PositionDataOffset;
                     BinaryHelper.WriteVector3(writer, p);
                     BinaryHelper.WriteQuaternion(writer, q);
