@@ -954,7 +954,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         /// <summary>
         /// Builds materials directly from the VRM material properties. When a shader is missing,
-        /// the whole glTF fallback runs, which rebuilds the data list and replaces _materials.
+        /// the materials built so far are destroyed and the glTF fallback builds them all instead.
         /// </summary>
         public void ReadVRM(VRMChunk vrmChunk, VRMParserCore core, HEOTextureListReader textures)
         {
@@ -965,9 +965,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 if (Shader.Find(shaderName) == null)
                 {
                     Debug.LogWarning("Shader not found: " + shaderName + ", Use default shader.");
+                    Dispose();
                     ReadVRM(core);
                     Setup(textures);
-                    continue;
+                    return;
                 }
                 var mat = new Material(Shader.Find(shaderName))
                 {
