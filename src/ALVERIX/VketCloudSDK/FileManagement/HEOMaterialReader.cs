@@ -370,7 +370,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // Must run before the texture calls below, because CreateMaterial sets the static
                 // property names those calls use.
                 var mat = CreateMaterial(data.Type, data.Name, data);
-                if (mat == null) continue;
+                if (mat == null)
+                {
+                    index++;
+                    continue;
+                }
                 _materials.Add(mat);
                 // Writes the blend mode as the enum's numeric value: Opaque 0, Cutout 1, Fade 2,
                 // Transparent 3.
@@ -459,8 +463,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     SetTextureOffset(mat, _tex0Name, data.Texture0Offset);
                     SetTextureScale(mat, _tex1Name, data.Texture1Scale);
                     SetTextureOffset(mat, _tex1Name, data.Texture1Offset);
-                    // The index recorded here is the loop counter, which advances only for
-                    // materials that were created; TryAddUVScroll looks up the same index.
+                    // The index recorded here is the material's place in the data list, the index
+                    // that TryAddUVScroll is given and looks up.
                     if (data.WaitTime > 0)
                     {
                         _needHEOUVScroller.Add(index);
