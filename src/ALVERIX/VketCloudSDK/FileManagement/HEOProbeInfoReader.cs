@@ -37,6 +37,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public void Read(BinaryReader reader, GameObject parent, string srcFolder)
         {
             _refObjs = new List<GameObject>();
+            _texs = new List<Texture2D>();
             var probeCount = reader.ReadInt32();
             for (int probIndex = 0; probIndex < probeCount; probIndex++)
             {
@@ -55,9 +56,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var resolution = reader.ReadInt32();
                 reader.ReadBytes(4);
                 var pNameRaw = StreamHelper.ReadNullTerminatedString(reader);
-                // The list is replaced on every probe, so Dispose frees only the last probe's face
-                // textures.
-                _texs = new List<Texture2D>();
+                // The list keeps every probe's faces for Dispose; this probe's start at first.
+                var first = _texs.Count;
                 for (CubemapFace i = 0; i <= CubemapFace.NegativeZ; i++)
                 {
                     _texs.Add(GetCubeMap(srcFolder, pNameRaw, i));
@@ -65,10 +65,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                 // The face size comes from the first PNG. The resolution value from the file goes
                 // in as the mip count argument.
-                var cube = new Cubemap(_texs[0].width, TextureFormat.RGBA32, resolution);
+                var cube = new Cubemap(_texs[first].width, TextureFormat.RGBA32, resolution);
                 for (CubemapFace i = 0; i <= CubemapFace.NegativeZ; i++)
                 {
-                    var ind = (int) i;
+                    var ind = first + (int) i;
                     var tex = _texs[ind];
                     var colors = GetColors(tex);
                     cube.SetPixels(colors, i);
