@@ -15,6 +15,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// <summary>CubeMap用のテクスチャ</summary>
         private List<Texture2D> _texs;
 
+        /// <summary>The cubemaps made from the faces</summary>
+        private List<Cubemap> _cubes;
+
         /// <summary>ReflectionObject</summary>
         [SerializeField] private List<GameObject> _refObjs;
 
@@ -38,6 +41,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         {
             _refObjs = new List<GameObject>();
             _texs = new List<Texture2D>();
+            _cubes = new List<Cubemap>();
             var probeCount = reader.ReadInt32();
             for (int probIndex = 0; probIndex < probeCount; probIndex++)
             {
@@ -76,6 +80,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                 cube.Apply();
                 prob.bakedTexture = cube;
+                _cubes.Add(cube);
                 _refObjs.Add(gObj);
             }
         }
@@ -111,7 +116,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         }
 
         /// <summary>
-        /// Destroys the probe objects and the face textures that are still held.
+        /// Destroys the probe objects, the face textures and the cubemaps.
         /// </summary>
         public void Dispose()
         {
@@ -126,6 +131,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (_texs != null)
             {
                 foreach (var f in _texs)
+                {
+                    UnityEngine.Object.DestroyImmediate(f);
+                }
+            }
+
+            if (_cubes != null)
+            {
+                foreach (var f in _cubes)
                 {
                     UnityEngine.Object.DestroyImmediate(f);
                 }
