@@ -63,7 +63,9 @@ namespace heliodor
             var lightmapData = LightmapSettings.lightmaps[lightmapIndex];
             var srcTex = lightmapData.lightmapColor;
 
-            var pngBytes = createReadableTexture2D(srcTex, m_LightMapEncoding).EncodeToPNG();
+            var readableTexture = createReadableTexture2D(srcTex, m_LightMapEncoding);
+            var pngBytes = readableTexture.EncodeToPNG();
+            Object.DestroyImmediate(readableTexture);
 
             return pngBytes;
         }
