@@ -83,6 +83,7 @@ namespace heliodor
                     readableTexture.Apply();
 
                     var pngBytes = readableTexture.EncodeToPNG();
+                    UnityEngine.Object.DestroyImmediate(readableTexture);
                     ret.Add(pngBytes);
                 }
             }
