@@ -42,6 +42,22 @@ public class ReaderTests
         Assert.Equal((2, 2, (byte)200), (texture.width, texture.height, texture.GetPixels32()[0].r));
     }
 
+    [Fact]
+    public void EachMaterialGetsItsOwnShaderAndNames()
+    {
+        var project = new TestProject();
+        Models.WriteHeo(project, "Assets/uts.heo", shader: 2);
+        Models.WriteHeo(project, "Assets/fur.heo", shader: 6);
+        Models.WriteHeo(project, "Assets/glass.heo", shader: 5, blend: 2, cull: true);
+        Models.WriteHeo(project, "Assets/model.heo", normalMap: true);
+        Material Read(string path) => TestProject.Load(path, out _).transform.Find("Root/Child").GetComponent<MeshRenderer>().sharedMaterial;
+
+        var (_, _, glass, brick) = (Read("Assets/uts.heo"), Read("Assets/fur.heo"), Read("Assets/glass.heo"), Read("Assets/model.heo"));
+
+        Assert.Equal(("ALVERIX/VketChanDoubleSidedTransparent", Color.white), (glass.shader.name, brick.GetColor("_Color")));
+        Assert.Equal((brick.GetTexture("_MainTex"), true), (brick.GetTexture("_BumpMap"), brick.IsKeywordEnabled("_NORMALMAP")));
+    }
+
     [Theory]
     [InlineData("tri.glb"), InlineData("tri.hltf"), InlineData("tri.hrm")]
     public void ReadsGltfAndItsEncryptedForms(string file)
@@ -61,6 +77,17 @@ public class ReaderTests
         var texture = (Texture2D)node.GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_MainTex");
         Assert.Equal(200, texture.GetPixels32()[0].g);
         Assert.Equal("Green(Unlit/Texture)", preview.GetModelProperties()["Material_0"]);
+    }
+
+    [Fact]
+    public void AGltfMaterialNeedsNoMetallicRoughnessBlock()
+    {
+        var project = new TestProject();
+        project.Write("Assets/plain.glb", Models.Glb(material: "{\"name\":\"Plain\"}"));
+
+        TestProject.Load("Assets/plain.glb", out var preview);
+
+        Assert.Equal("Plain(Unlit/Texture)", preview.GetModelProperties()["Material_0"]);
     }
 
     [Theory]
