@@ -18,7 +18,8 @@ public class ExportTests
     public void ExportedModelReadsBackTheSame(string model, string root, string material)
     {
         var project = new TestProject();
-        Models.WriteHeo(project, "Assets/model.heo");
+        // The brick texture is also the normal map: a texture in two slots is exported once.
+        Models.WriteHeo(project, "Assets/model.heo", normalMap: true);
         project.Write("Assets/tri.glb", Models.Glb());
 
         Assert.Contains("exported", project.Host("export-heo", model, "Assets/out/copy.heo"));

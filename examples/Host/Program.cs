@@ -111,17 +111,23 @@ public static class Host
     private static void SaveTextures(GameObject top, string model)
     {
         var folder = Path.Combine(Path.GetDirectoryName(model), Path.GetFileNameWithoutExtension(model) + "_textures");
+        var saved = new Dictionary<Texture2D, Texture2D>();
         foreach (var material in top.GetComponentsInChildren<Renderer>(true).SelectMany(r => r.sharedMaterials).Where(m => m != null))
         {
             foreach (var property in material.GetTexturePropertyNames())
             {
                 if (!(material.GetTexture(property) is Texture2D texture) || AssetDatabase.GetAssetPath(texture) != "") continue;
-                Directory.CreateDirectory(folder);
-                var path = Path.Combine(folder, texture.name + ".png").Replace('\\', '/');
-                File.WriteAllBytes(path, texture.EncodeToPNG());
-                AssetDatabase.ImportAsset(path);
-                var asset = AssetDatabase.LoadAssetAtPath<Texture2D>(path);
-                asset.wrapMode = texture.wrapMode;
+                // A texture in several slots is saved once; saving it again would re-import it
+                // and leave the earlier slots with an object that is no longer the asset.
+                if (!saved.TryGetValue(texture, out var asset))
+                {
+                    Directory.CreateDirectory(folder);
+                    var path = Path.Combine(folder, texture.name + ".png").Replace('\\', '/');
+                    File.WriteAllBytes(path, texture.EncodeToPNG());
+                    AssetDatabase.ImportAsset(path);
+                    saved[texture] = asset = AssetDatabase.LoadAssetAtPath<Texture2D>(path);
+                    asset.wrapMode = texture.wrapMode;
+                }
                 material.SetTexture(property, asset);
             }
         }
