@@ -63,6 +63,7 @@ public class AssetHookTests
         project.Write("Assets/b.tga", Tga());
         project.Write("Assets/c.bmp", Bmp());
         Importer("Assets/b.tga").anisoLevel = 7;
+        Importer("Assets/b.tga").wrapMode = TextureWrapMode.Clamp;
         var material = new Material(Shader.Find("Standard"));
         material.SetTexture("_MainTex", AssetDatabase.LoadAssetAtPath<Texture>("Assets/c.bmp"));
         AssetDatabase.CreateAsset(material, "Assets/m.mat");
@@ -74,7 +75,7 @@ public class AssetHookTests
         Assert.Equal(Pixels(jpg), Pixels(File.ReadAllBytes(project.File("Assets/a.png"))));
         Assert.Equal(Four, Pixels(File.ReadAllBytes(project.File("Assets/b.png"))));
         Assert.Equal(Four, Pixels(File.ReadAllBytes(project.File("Assets/c.png"))));
-        Assert.Equal(7, Importer("Assets/b.png").anisoLevel);
+        Assert.Equal((7, TextureWrapMode.Clamp), (Importer("Assets/b.png").anisoLevel, AssetDatabase.LoadAssetAtPath<Texture>("Assets/b.png").wrapMode));
         Assert.Contains("\"_MainTex\": \"Assets/c.png\"", File.ReadAllText(project.File("Assets/m.mat")));
         Assert.Equal(new[] { "a.png", "b.png", "c.png", "m.mat" }, Directory.GetFiles(project.File("Assets")).Select(Path.GetFileName).OrderBy(n => n));
     }

@@ -273,7 +273,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             dest.SetPlatformTextureSettings(defaultPlatformSettings);
             dest.SetPlatformTextureSettings(standalonePlatformSettings);
             dest.SetPlatformTextureSettings(androidPlatformSettings);
-
+            dest.SaveAndReimport();
         }
 
         /// <summary>
