@@ -4,6 +4,7 @@ using System.Reflection;
 using ALVERIX.VketCloudSDK.Core;
 using ALVERIX.VketCloudSDK.FileManagement;
 using heliodor;
+using UnityEditor;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +39,25 @@ public class ScenePreviewTests
         var end = output.Substring(output.IndexOf("OnDestroy:"));
         Assert.Contains("  - model/Root/Child/MirrorCamera\n", end);
         Assert.Contains(" -> none\n", end);
+    }
+
+    [Fact]
+    public void AlphaPreviewFadesItsCopyAndLeavesTheOtherMaterials()
+    {
+        new TestProject();
+        var renderer = new GameObject("Fade", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        renderer.transform.position = new Vector3(0, 0, 2);
+        var shared = new Material(Shader.Find("Standard")) { color = Color.white };
+        AssetDatabase.CreateAsset(shared, "Assets/shared.mat");
+        renderer.sharedMaterials = new[] { new Material(Shader.Find("Standard")) { color = Color.white }, shared };
+        var preview = renderer.gameObject.AddComponent<AlphaAnimationPreview>();
+        preview.SrcCamera = new GameObject("Eye", typeof(Camera)).GetComponent<Camera>();
+
+        Send(preview, "Reset");
+        Send(preview, "Update");
+
+        Assert.Equal((0.4f, 1f), (renderer.sharedMaterials[0].color.a, shared.color.a));
+        Send(preview, "OnDestroy");
     }
 
     [Fact]

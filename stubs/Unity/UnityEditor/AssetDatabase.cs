@@ -83,6 +83,7 @@ namespace UnityEditor
             return s_assets.TryGetValue(path, out objects) ? objects : null;
         }
 
+        public static bool Contains(Object obj) => GetAssetPath(obj) != "";
         public static Object LoadAssetAtPath(string assetPath, Type type) => Loaded(assetPath)?.FirstOrDefault(type.IsInstanceOfType);
         public static T LoadAssetAtPath<T>(string assetPath) where T : Object => (T)LoadAssetAtPath(assetPath, typeof(T));
         public static Object[] LoadAllAssetRepresentationsAtPath(string assetPath) => Loaded(assetPath)?.Skip(1).ToArray() ?? new Object[0];

@@ -144,7 +144,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             foreach (Material material in materials)
             {
                 //マテリアルが無いものはスキップ
-                if (material == null)
+                // Materials that are project assets are skipped too, so the preview never changes
+                // them.
+                if (material == null || AssetDatabase.Contains(material))
                 {
                     continue;
                 }
