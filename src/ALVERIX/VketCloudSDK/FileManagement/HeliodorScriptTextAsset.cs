@@ -9,13 +9,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement {
         public const string Extension = ".hs";
 
         [SerializeField]
-        private readonly string path;
+        private string path;
 
         [SerializeField]
         private string textString;
 
         [SerializeField]
-        private readonly string byteString;
+        private string byteString;
 
         public string text => textString;
 
