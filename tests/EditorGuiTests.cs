@@ -27,7 +27,10 @@ public class EditorGuiTests
         var project = new TestProject();
         project.Write("Assets/Door.hs", Encoding.ASCII.GetBytes("component Door {}\n"));
         project.Write("Assets/model.hep", new byte[] { 1 });
-        var property = new SerializedObject(ScriptableObject.CreateInstance<Holder>()).FindProperty("script");
+        var gate = Encoding.UTF8.GetBytes("// 門 é\n");
+        project.Write("Assets/Gate.hs", gate);
+        var holder = ScriptableObject.CreateInstance<Holder>();
+        var property = new SerializedObject(holder).FindProperty("script");
         string[] Pick(string path)
         {
             Drop(new Vector2(5, 5), AssetDatabase.LoadAssetAtPath(path, typeof(Object)));
@@ -36,6 +39,8 @@ public class EditorGuiTests
         }
 
         Assert.Equal(new[] { "Assets/Door.hs", "component Door {}\n", "component Door {}\n" }, Pick("Assets/Door.hs"));
+        Pick("Assets/Gate.hs");
+        Assert.Equal(gate, holder.script.bytes);
         Assert.Equal(new[] { "", "", "" }, Pick("Assets/model.hep"));
     }
 

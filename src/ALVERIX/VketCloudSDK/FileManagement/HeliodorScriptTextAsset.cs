@@ -23,7 +23,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement {
         /// The array is rebuilt from the stored string on each access, so every call returns a new
         /// one.
         /// </summary>
-        public byte[] bytes => Encoding.ASCII.GetBytes(byteString);
+        public byte[] bytes => Encoding.UTF8.GetBytes(byteString);
 
         public static implicit operator TextAsset(HeliodorScriptTextAsset textAsset) {
             return new TextAsset(textAsset.textString);
@@ -59,7 +59,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement {
                 var pathProperty = property.FindPropertyRelative("path");
                 property.Set("path", newPath.Substring(newPath.IndexOf("Assets", System.StringComparison.Ordinal)));
                 property.Set("textString", File.ReadAllText(pathProperty.stringValue));
-                property.Set("byteString", Encoding.ASCII.GetString(File.ReadAllBytes(pathProperty.stringValue)));
+                property.Set("byteString", Encoding.UTF8.GetString(File.ReadAllBytes(pathProperty.stringValue)));
             }
         }
     }
