@@ -33,6 +33,20 @@ public class ConverterTests
     }
 
     [Fact]
+    public void AClipNamedAsAnExistingFileTakesTheNextNumber()
+    {
+        var project = new TestProject();
+        Models.WriteHeo(project, "Assets/model.heo");
+        project.Write("Assets/c.hem", Hem.Write(Raise("Only", 4)));
+        project.Write("Assets/Out/AnimationClip/pre_c_suf.anim", new byte[] { 1 });
+
+        var output = project.Host("hem2anim", "Assets/model.heo", "Assets/Out", "pre", "suf", "Assets/c.hem");
+
+        Assert.Equal("Assets/Out/AnimationClip/pre_c_suf.anim\nAssets/Out/AnimationClip/pre_c_suf_001.anim\n", output);
+        Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(project.File("Assets/Out/AnimationClip/pre_c_suf.anim")));
+    }
+
+    [Fact]
     public void HumanoidClipsBakeToATransformCurveSetPerBone()
     {
         var project = new TestProject();

@@ -37,11 +37,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
 
                 //重複を避ける
-                string path = dir + "\\" + name;
+                string path = Path.Combine(dir, name);
                 var filePaths = Directory.GetFiles(dir);
-                // The check compares full paths built with a backslash separator, so a match
-                // depends on Directory.GetFiles returning paths in the same form.
-                if (filePaths.Contains(path + ".anim")) path = dir + "\\" + AddIncrementNum(dir, name, "anim");
+                // Path.Combine joins as Directory.GetFiles does, so an existing file is matched on
+                // any platform.
+                if (filePaths.Contains(path + ".anim")) path = Path.Combine(dir, AddIncrementNum(dir, name, "anim"));
 
                 AssetDatabase.CreateAsset((asset as UnityEngine.Object), path + ".anim");
             }
