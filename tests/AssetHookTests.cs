@@ -142,9 +142,12 @@ public class AssetHookTests
         var png = Models.Png(2, 1, 10, 20, 30);
         "HET\0\0\0\0\0"u8.ToArray().CopyTo(png, 0);
         project.Write("Assets/h.PNG", png);
+        project.Write("Packages/com.example/h.png", png);
 
-        Assert.Contains("Assets/h.PNG: Texture2D 2x1", project.Host("import", "Assets/h.PNG"));
+        var output = project.Host("import", "Assets/h.PNG", "Packages/com.example/h.png");
 
+        Assert.Contains("Assets/h.PNG: Texture2D 2x1", output);
+        Assert.Contains("Packages/com.example/h.png: Texture2D 2x1", output);
         Assert.Equal(typeof(PNGImporter), AssetDatabase.GetImporterOverride("Assets/h.PNG"));
         Assert.Equal(new Color32(10, 20, 30, 255), AssetDatabase.LoadAssetAtPath<Texture2D>("Assets/h.PNG").GetPixels32()[0]);
     }

@@ -25,10 +25,9 @@ namespace ALVERIX.VketCloudSDK.Core
         /// <returns>HETPNGであるかどうかのboolean値</returns>
         public static bool IsHETWithRelativePath(string relativePath)
         {
-            // Substring(7) strips "Assets/" and joins the rest to the data folder, e.g.
-            // "Assets/a/b.png" gives dataPath + "/a/b.png". Paths outside Assets are not
-            // supported.
-            return IsHETWithAbsolutePath(UnityEngine.Application.dataPath + "/" + relativePath.Substring(7));
+            // The path is relative to the project folder; GetFullPath resolves it under Assets and
+            // under a package folder alike.
+            return IsHETWithAbsolutePath(Path.GetFullPath(relativePath));
         }
 
         /// <summary>
