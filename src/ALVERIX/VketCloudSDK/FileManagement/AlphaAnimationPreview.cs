@@ -161,7 +161,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var materialColor = material.color; //マテリアルの色のコピー作成
 
                 //カメラとの距離から透過度を計算(とりあえず5m)
-                materialColor.a = Mathf.Clamp01(Vector3.Distance(SceneView.GetAllSceneCameras()[0].transform.position, this.transform.position) / 5f);
+                // With no scene view open there is no scene camera; the main camera checked above
+                // is used then.
+                var sceneCameras = SceneView.GetAllSceneCameras();
+                var camera = sceneCameras.Length > 0 ? sceneCameras[0] : this.MainCamera;
+                materialColor.a = Mathf.Clamp01(Vector3.Distance(camera.transform.position, this.transform.position) / 5f);
 
                 //マテリアルの色を更新(アルファだけ抜き出してコピーしてもダメでした)
                 material.color = materialColor;
