@@ -49,7 +49,7 @@ namespace ALVERIX.VketCloudSDK.Core
             }
 
             // シグネチャの取得と判定処理
-            using (var fs = new FileStream(absolutePath, FileMode.Open))
+            using (var fs = new FileStream(absolutePath, FileMode.Open, FileAccess.Read))
             {
                 var signature = new byte[4];
                 // A file shorter than four bytes throws instead of returning false.
