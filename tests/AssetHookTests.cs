@@ -169,7 +169,7 @@ public class AssetHookTests
         Assert.Contains("Assets/j.png: Texture2D 8x8", output);
         Assert.Null(AssetDatabase.GetImporterOverride("Assets/p.png"));
         Assert.Null(AssetDatabase.GetImporterOverride("Assets/j.png"));
-        Assert.Equal(new[] { "PNGPostprocessor.OnPreprocessAsset failed for Assets/j.png: InvalidOperationException: " + Application.dataPath + "/j.png" }, errors);
+        Assert.Empty(errors);
     }
 
     [Fact]

@@ -52,10 +52,10 @@ namespace ALVERIX.VketCloudSDK.Core
             using (var fs = new FileStream(absolutePath, FileMode.Open, FileAccess.Read))
             {
                 var signature = new byte[4];
-                // A file shorter than four bytes throws instead of returning false.
+                // A file shorter than four bytes is no HET PNG.
                 if (fs.Read(signature, 0, signature.Length) != signature.Length)
                 {
-                    throw new InvalidOperationException();
+                    return false;
                 }
 
                 if (IsDefaultPng(signature))
@@ -68,9 +68,9 @@ namespace ALVERIX.VketCloudSDK.Core
                     return true;
                 }
 
-                // Any header that is neither PNG nor the custom signature throws with the path, so
-                // callers must only pass files expected to be one of the two.
-                throw new InvalidOperationException(absolutePath);
+                // Any other header, such as a JPEG named .png, is no HET PNG either; the default
+                // importer takes the file.
+                return false;
             }
         }
     }

@@ -31,8 +31,7 @@ namespace ALVERIX.VketCloudSDK.Core
             {
                 return;
             }
-            // The file header is read before import; a file whose header is neither PNG nor the
-            // custom signature makes this throw.
+            // The file header is read before import; only the custom signature answers true.
             if (!PNGFormatChecker.IsHETWithRelativePath(assetPath))
             {
                 return;
