@@ -72,9 +72,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var isDetected = false;
             foreach (var guid in guidList)
             {
-                // Only the result for the last GUID is kept, so a refresh happens only when the
-                // final asset in the list was renamed.
-                isDetected = ValidationPath(guid);
+                // A refresh follows when any asset in the list was renamed.
+                isDetected |= ValidationPath(guid);
             }
             guidList.Clear();
 
