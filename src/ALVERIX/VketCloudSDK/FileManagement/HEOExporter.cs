@@ -15,14 +15,15 @@ namespace ALVERIX.VketCloudSDK.FileManagement
     public static class HEOExporter
     {
         /// <summary>
-        /// Returns the chosen path, or null when the save dialog is cancelled; the path is returned
-        /// even when the export itself fails.
+        /// Returns the chosen path, or null when no GameObject is selected or the save dialog is
+        /// cancelled; the path is returned even when the export itself fails.
         /// </summary>
         public static string Export()
         {
-            // The selection must be a GameObject; with nothing or a non-GameObject selected,
-            // gameObject is null and the next line throws.
+            // The selection must be a GameObject; with nothing or a non-GameObject selected there
+            // is nothing to export.
             var gameObject = Selection.activeObject as GameObject;
+            if (gameObject == null) { return null; }
             var path = EditorUtility.SaveFilePanel("Save HEO", "", gameObject.name + ".heo", "heo");
             if (string.IsNullOrEmpty(path)) { return null; }
             // The whole hierarchy is converted before any root-only components are added, so those
