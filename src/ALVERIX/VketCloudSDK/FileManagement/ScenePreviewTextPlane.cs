@@ -246,7 +246,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         {
                             text = text.Insert(i + inserted, "\n");
                             inserted++;
-                            width = 0;
+                            // The overflowing character starts the new line, so it is counted there.
+                            width = info.advance / texFontSize + data.CharaSpace;
                         }
                         else
                         {
