@@ -107,9 +107,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             // レンダーテクスチャの処理
             var renderTexture = _renderTextures[index];
             _renderTextures.Remove(renderTexture);
-            // The texture came from GetTemporary, yet it is released here rather than handed back
-            // with ReleaseTemporary.
-            renderTexture.Release();
+            // The texture came from GetTemporary, so it is handed back to the pool.
+            RenderTexture.ReleaseTemporary(renderTexture);
             // マテリアルを復元
             MaterialPropertyBlock originalMat = _originalMap[renderer];
             renderer.SetPropertyBlock(originalMat);
