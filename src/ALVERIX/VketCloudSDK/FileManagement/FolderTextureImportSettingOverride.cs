@@ -189,8 +189,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         /// <summary>
         /// Keyed by the folder that holds each settings asset, so a setting covers textures
-        /// directly in that folder only, not subfolders. Two settings assets in one folder make Add
-        /// throw.
+        /// directly in that folder only, not subfolders. Of two settings assets in one folder, the
+        /// last found is used.
         /// </summary>
         private void LoadSettings()
         {
@@ -202,7 +202,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var setting = AssetDatabase.LoadAssetAtPath<FolderTextureImportSettingOverride>(path);
 
                 var directory = System.IO.Path.GetDirectoryName(path);
-                settings.Add(directory, setting);
+                settings[directory] = setting;
             }
         }
 
