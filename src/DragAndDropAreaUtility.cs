@@ -38,9 +38,9 @@ public static class DragAndDropAreaUtility
     {
         using (new EditorGUILayout.VerticalScope(GUILayout.Height(height))) 
         {
-            // This is the shared EditorStyles instance, so these settings and the background
-            // persist for every other user of centeredGreyMiniLabel.
-            var _style = EditorStyles.centeredGreyMiniLabel;
+            // A copy of the shared EditorStyles instance, so these settings and the background do
+            // not reach other users of centeredGreyMiniLabel.
+            var _style = new GUIStyle(EditorStyles.centeredGreyMiniLabel);
             _style.imagePosition = ImagePosition.ImageAbove;
             _style.alignment = TextAnchor.MiddleCenter;
             _style.stretchHeight = true;
