@@ -21,6 +21,12 @@ namespace UnityEditor
     public class InitializeOnLoadMethodAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
+    public class CustomEditor : Attribute
+    {
+        public CustomEditor(Type inspectedType) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
     public class CustomPropertyDrawer : Attribute
     {
         public CustomPropertyDrawer(Type type) { }

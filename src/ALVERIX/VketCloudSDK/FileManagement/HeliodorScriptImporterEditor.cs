@@ -1,7 +1,9 @@
+using UnityEditor;
 using UnityEditor.AssetImporters;
 
 namespace ALVERIX.VketCloudSDK.FileManagement
 {
+    [CustomEditor(typeof(HeliodorScriptImporter))]
     public class HeliodorScriptImporterEditor : ScriptedImporterEditor
     {
         public override void OnInspectorGUI()
