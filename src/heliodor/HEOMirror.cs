@@ -100,8 +100,9 @@ namespace heliodor
         /// </summary>
         public void OnDestroy()
         {
-            // The preview created in Start is torn down together with this object.
-            _preview.DestroyPreview(gameObject);
+            // The preview created in Start is torn down together with this object; without Start
+            // there is none.
+            _preview?.DestroyPreview(gameObject);
         }
     }
 }
