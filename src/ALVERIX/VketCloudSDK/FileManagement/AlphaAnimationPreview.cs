@@ -39,6 +39,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         private void Reset()
         {
+            // A second Reset first undoes the first: the original material is put back, the clone
+            // destroyed and the hook removed.
+            Disposal();
             if (!Application.isPlaying)
             {
                 SceneView.beforeSceneGui += OnBeforeSceneGui;
