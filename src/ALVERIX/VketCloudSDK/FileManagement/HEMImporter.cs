@@ -23,6 +23,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement {
             ctx.AddObjectToAsset("HEM", subAsset, texture);
             ctx.SetMainObject(subAsset);
             ctx.DependsOnSourceAsset(ctx.assetPath);
+            ctx.DependsOnSourceAsset(PathManager.GetIconFolderPath + ICON_NAME);
         }
 
         /// <summary>

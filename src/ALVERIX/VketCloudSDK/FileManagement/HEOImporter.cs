@@ -19,6 +19,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement {
             ctx.AddObjectToAsset("HEO", subAsset, texture);
             ctx.SetMainObject(subAsset);
             ctx.DependsOnSourceAsset(ctx.assetPath);
+            ctx.DependsOnSourceAsset(PathManager.GetIconFolderPath + ICON_NAME);
         }
 
         /// <summary>

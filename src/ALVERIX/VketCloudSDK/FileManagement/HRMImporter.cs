@@ -24,6 +24,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             ctx.AddObjectToAsset("HRM", ta, icon);
             ctx.SetMainObject(ta);
             ctx.DependsOnSourceAsset(ctx.assetPath);
+            ctx.DependsOnSourceAsset(PathManager.GetIconFolderPath + ICON_NAME);
         }
     }
 }

@@ -25,6 +25,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             ctx.AddObjectToAsset("HeliodorScript", subAsset, icon);
             ctx.SetMainObject(subAsset);
             ctx.DependsOnSourceAsset(ctx.assetPath);
+            ctx.DependsOnSourceAsset(PathManager.GetIconFolderPath + ICON_NAME);
         }
         
         private static void CreateAtPath(string path, string newName)

@@ -28,6 +28,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 			ctx.SetMainObject(binary);
 
 			ctx.DependsOnSourceAsset(ctx.assetPath);
+			ctx.DependsOnSourceAsset(PathManager.GetIconFolderPath + ICON_NAME);
 		}
     }
 }

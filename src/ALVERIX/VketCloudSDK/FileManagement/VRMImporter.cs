@@ -23,6 +23,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             ctx.AddObjectToAsset("HEM", ta, icon);
             ctx.SetMainObject(ta);
             ctx.DependsOnSourceAsset(ctx.assetPath);
+            ctx.DependsOnSourceAsset(PathManager.GetIconFolderPath + ICON_NAME);
         }
     }
 }
