@@ -145,8 +145,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             // プロジェクトのルートフォルダ
             string projectPath = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
             // StartsWith is ordinal on case here, so a path differing only in letter case is
-            // treated as outside the project.
-            if (absolutePath.StartsWith(projectPath))
+            // treated as outside the project. The folder itself or a path below it; a sibling such
+            // as "Assets2" does not match.
+            if (absolutePath == projectPath || absolutePath.StartsWith(projectPath + Path.DirectorySeparatorChar))
             {
                 // フルパスからプロジェクトパス部分を差し引いて相対パスに
                 return "Assets" + absolutePath.Substring(projectPath.Length).Replace('\\', '/');
