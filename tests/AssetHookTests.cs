@@ -63,6 +63,7 @@ public class AssetHookTests
         project.Write("Assets/b.tga", Tga());
         project.Write("Assets/c.bmp", Bmp());
         Importer("Assets/b.tga").anisoLevel = 7;
+        Importer("Assets/b.tga").wrapMode = TextureWrapMode.Clamp;
         var material = new Material(Shader.Find("Standard"));
         material.SetTexture("_MainTex", AssetDatabase.LoadAssetAtPath<Texture>("Assets/c.bmp"));
         AssetDatabase.CreateAsset(material, "Assets/m.mat");
@@ -74,7 +75,7 @@ public class AssetHookTests
         Assert.Equal(Pixels(jpg), Pixels(File.ReadAllBytes(project.File("Assets/a.png"))));
         Assert.Equal(Four, Pixels(File.ReadAllBytes(project.File("Assets/b.png"))));
         Assert.Equal(Four, Pixels(File.ReadAllBytes(project.File("Assets/c.png"))));
-        Assert.Equal(7, Importer("Assets/b.png").anisoLevel);
+        Assert.Equal((7, TextureWrapMode.Clamp), (Importer("Assets/b.png").anisoLevel, AssetDatabase.LoadAssetAtPath<Texture>("Assets/b.png").wrapMode));
         Assert.Contains("\"_MainTex\": \"Assets/c.png\"", File.ReadAllText(project.File("Assets/m.mat")));
         Assert.Equal(new[] { "a.png", "b.png", "c.png", "m.mat" }, Directory.GetFiles(project.File("Assets")).Select(Path.GetFileName).OrderBy(n => n));
     }
@@ -141,9 +142,12 @@ public class AssetHookTests
         var png = Models.Png(2, 1, 10, 20, 30);
         "HET\0\0\0\0\0"u8.ToArray().CopyTo(png, 0);
         project.Write("Assets/h.PNG", png);
+        project.Write("Packages/com.example/h.png", png);
 
-        Assert.Contains("Assets/h.PNG: Texture2D 2x1", project.Host("import", "Assets/h.PNG"));
+        var output = project.Host("import", "Assets/h.PNG", "Packages/com.example/h.png");
 
+        Assert.Contains("Assets/h.PNG: Texture2D 2x1", output);
+        Assert.Contains("Packages/com.example/h.png: Texture2D 2x1", output);
         Assert.Equal(typeof(PNGImporter), AssetDatabase.GetImporterOverride("Assets/h.PNG"));
         Assert.Equal(new Color32(10, 20, 30, 255), AssetDatabase.LoadAssetAtPath<Texture2D>("Assets/h.PNG").GetPixels32()[0]);
     }
@@ -165,7 +169,7 @@ public class AssetHookTests
         Assert.Contains("Assets/j.png: Texture2D 8x8", output);
         Assert.Null(AssetDatabase.GetImporterOverride("Assets/p.png"));
         Assert.Null(AssetDatabase.GetImporterOverride("Assets/j.png"));
-        Assert.Equal(new[] { "PNGPostprocessor.OnPreprocessAsset failed for Assets/j.png: InvalidOperationException: " + Application.dataPath + "/j.png" }, errors);
+        Assert.Empty(errors);
     }
 
     [Fact]
@@ -233,5 +237,24 @@ public class AssetHookTests
         var scroller = go.GetComponent<HEOUVScroller>();
         Assert.Equal((2f, 0.5f), (scroller.WaitTime, scroller.ScrollTime));
         Assert.Same(data.StepUVList, scroller.StepUVList);
+    }
+
+    [Fact]
+    public void TheSelectingObjectWritesTheRedirectsRotationInItsOwnSpace()
+    {
+        var project = new TestProject();
+        project.Host("import");
+        project.Write("Assets/m.heo", new byte[40]);
+        var go = new GameObject("go");
+        EventBridge.OnNeedSelectingObject(go, "Assets/m.heo");
+        go.transform.rotation = Quaternion.Euler(0, 90, 0);
+        var redire = new GameObject("node").AddComponent<HEORedire>();
+        redire.transform.SetParent(go.transform);
+        redire.transform.localRotation = Quaternion.Euler(30, 0, 0);
+
+        go.GetComponent<HEOSelectingObject>().AdjustTransform(redire);
+
+        var bytes = File.ReadAllBytes(project.File("Assets/m.heo"));
+        Assert.All(new[] { 0, 1, 2, 3 }, i => Assert.Equal(redire.transform.localRotation[i], BitConverter.ToSingle(bytes, 12 + 4 * i), 5));
     }
 }

@@ -50,10 +50,13 @@ public static class Models
     /// Root (box collider, rotate animation) with a child "Child" holding a textured quad; the
     /// texture tex/brick.png is written beside it. version is the number after the magic; alpha
     /// flags Child for alpha animation; a scrollWait over 0 gives the material a UV scroller that
-    /// steps by (0.25, 0) after each wait. missingTexture lists a texture file that is not there
+    /// steps by (0.25, 0) after each wait. shader, blend and cull are the material's ids and flag
+    /// (0 Standard, 2 UTS, 5 Unlit, 6 Fur; the values of any but Standard are zero); normalMap
+    /// makes brick.png its normal map too. missingTexture lists a texture file that is not there
     /// before brick.png; colliderUVs gives Child a mesh collider of one triangle with UVs.
     /// </summary>
-    public static void WriteHeo(TestProject project, string path, int version = 39, bool boneTable = true, bool alpha = false, float scrollWait = 0, bool missingTexture = false, bool colliderUVs = false)
+    public static void WriteHeo(TestProject project, string path, int version = 39, bool boneTable = true, bool alpha = false, float scrollWait = 0,
+        int shader = 0, int blend = 0, bool cull = false, bool normalMap = false, bool missingTexture = false, bool colliderUVs = false)
     {
         var w = new Writer();
         w.B((byte)'H', (byte)'E', (byte)'O', 0).I(version, 0);
@@ -81,10 +84,11 @@ public static class Models
         w.F(0, 0, 0).F(1, 1, 0).I(1).I(0).I(6);
         foreach (var i in new ushort[] { 0, 1, 2, 0, 2, 3 }) w.Write(i);
         w.I(0);
-        w.I(1).S("Brick").I(0, 0).F(0.5f).B(0, 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(missingTexture ? 1 : 0, -1, -1).I(-1);
+        w.I(1).S("Brick").I(shader, blend).F(0.5f).B((byte)(cull ? 1 : 0), 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(missingTexture ? 1 : 0, normalMap ? 0 : -1, -1);
+        if (shader == 0) w.I(-1);
         w.F(1, 1).F(0, 0).F(1, 1).F(0, 0);
         if (scrollWait > 0) w.I(1).F(scrollWait, 0).I(1).F(0.25f, 0); else w.I(0);
-        w.F(0.2f).F(0.6f);
+        w.F(shader == 0 ? new[] { 0.2f, 0.6f } : new float[shader == 2 ? 17 : shader == 6 ? 2 : 0]);
         if (boneTable) w.I(1).S("Root").I(0);
         project.Write(path, w.Bytes);
         project.Write(Path.Combine(Path.GetDirectoryName(path), "tex/brick.png"), Png(2, 2, 200, 50, 50));
@@ -103,13 +107,15 @@ public static class Models
         "\"lowerArmTwist\":0.5,\"lowerLegTwist\":0.5,\"upperArmTwist\":0.5,\"upperLegTwist\":0.5,\"hasTranslationDoF\":false,\"humanBones\":[" +
         "{\"bone\":\"hips\",\"node\":0},{\"bone\":\"spine\",\"node\":1},{\"bone\":\"head\",\"node\":2},{\"bone\":\"leftThumbProximal\",\"node\":3}]}}}");
 
+    private const string GreenMaterial = "{\"name\":\"Green\",\"pbrMetallicRoughness\":{\"baseColorFactor\":[1,1,1,1],\"baseColorTexture\":{\"index\":0}}}";
+
     private const string TriMesh = "[{\"name\":\"TriMesh\",\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"TEXCOORD_0\":2},\"indices\":3,\"material\":0}]}]";
 
     /// <summary>
-    /// A glTF binary: node "Tri" with a three-vertex mesh and the material "Green" with a 2x2 texture.
+    /// A glTF binary: node "Tri" with a three-vertex mesh and the material "Green" (or the given one) with a 2x2 texture.
     /// Each of more adds a view (with its byteStride when over 0) and a three-element accessor, from index 4 on.
     /// </summary>
-    public static byte[] Glb(string nodes = TriNode, string extra = "", string meshes = TriMesh, params (byte[] Data, int Type, string Shape, int Stride)[] more)
+    public static byte[] Glb(string nodes = TriNode, string extra = "", string material = GreenMaterial, string meshes = TriMesh, params (byte[] Data, int Type, string Shape, int Stride)[] more)
     {
         var views = new MemoryStream();
         var offsets = new System.Collections.Generic.List<(int Offset, int Length, int Stride)>();
@@ -124,7 +130,7 @@ public static class Models
         var json = "{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[0]}]," +
                    "\"nodes\":" + nodes + "," +
                    "\"meshes\":" + meshes + "," +
-                   "\"materials\":[{\"name\":\"Green\",\"pbrMetallicRoughness\":{\"baseColorFactor\":[1,1,1,1],\"baseColorTexture\":{\"index\":0}}}]," +
+                   "\"materials\":[" + material + "]," +
                    "\"textures\":[{\"source\":0}],\"images\":[{\"bufferView\":4,\"mimeType\":\"image/png\",\"name\":\"green\"}]," +
                    "\"accessors\":[" + string.Join(",", new[] { (0, 5126, "VEC3"), (1, 5126, "VEC3"), (2, 5126, "VEC2"), (3, 5123, "SCALAR") }.Concat(more.Select((m, i) => (i + 5, m.Type, m.Shape)))
                        .Select(a => $"{{\"bufferView\":{a.Item1},\"byteOffset\":0,\"componentType\":{a.Item2},\"count\":3,\"type\":\"{a.Item3}\"}}")) + "]," +

@@ -55,6 +55,22 @@ public class ReaderTests
         Assert.Equal(200, ((Texture2D)child.GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_MainTex")).GetPixels32()[0].r);
     }
 
+    [Fact]
+    public void EachMaterialGetsItsOwnShaderAndNames()
+    {
+        var project = new TestProject();
+        Models.WriteHeo(project, "Assets/uts.heo", shader: 2);
+        Models.WriteHeo(project, "Assets/fur.heo", shader: 6);
+        Models.WriteHeo(project, "Assets/glass.heo", shader: 5, blend: 2, cull: true);
+        Models.WriteHeo(project, "Assets/model.heo", normalMap: true);
+        Material Read(string path) => TestProject.Load(path, out _).transform.Find("Root/Child").GetComponent<MeshRenderer>().sharedMaterial;
+
+        var (_, _, glass, brick) = (Read("Assets/uts.heo"), Read("Assets/fur.heo"), Read("Assets/glass.heo"), Read("Assets/model.heo"));
+
+        Assert.Equal(("ALVERIX/VketChanDoubleSidedTransparent", Color.white), (glass.shader.name, brick.GetColor("_Color")));
+        Assert.Equal((brick.GetTexture("_MainTex"), true), (brick.GetTexture("_BumpMap"), brick.IsKeywordEnabled("_NORMALMAP")));
+    }
+
     [Theory]
     [InlineData("tri.glb"), InlineData("tri.hltf"), InlineData("tri.hrm"), InlineData("bare.glb"), InlineData("named.hltf"), InlineData("vrm.glb")]
     public void ReadsGltfAndItsEncryptedForms(string file)
@@ -102,7 +118,7 @@ public class ReaderTests
         project.Write("Assets/two.glb", Models.Glb(
             "[{\"name\":\"A\",\"mesh\":0,\"skin\":1},{\"name\":\"B\",\"mesh\":0,\"skin\":0},{\"name\":\"BoneA\"},{\"name\":\"BoneB\"}]",
             ",\"skins\":[{\"joints\":[3]},{\"joints\":[2]}]",
-            "[{\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"JOINTS_0\":4,\"WEIGHTS_0\":5},\"indices\":3}]}]", joints, weights));
+            meshes: "[{\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"JOINTS_0\":4,\"WEIGHTS_0\":5},\"indices\":3}]}]", more: new[] { joints, weights }));
 
         var top = TestProject.Load("Assets/two.glb", out _).transform;
 
@@ -140,6 +156,17 @@ public class ReaderTests
         // The vertex (1, 0, 0) turned a quarter about y lies at (0, 1, -1) in the file, at (0, 1, 1) once z is mirrored.
         var vertex = node.localPosition + node.localRotation * node.GetComponent<MeshFilter>().sharedMesh.vertices[1];
         Assert.True(vertex == new Vector3(0, 1, 1), vertex.ToString());
+    }
+
+    [Fact]
+    public void AGltfMaterialNeedsNoMetallicRoughnessBlock()
+    {
+        var project = new TestProject();
+        project.Write("Assets/plain.glb", Models.Glb(material: "{\"name\":\"Plain\"}"));
+
+        TestProject.Load("Assets/plain.glb", out var preview);
+
+        Assert.Equal("Plain(Unlit/Texture)", preview.GetModelProperties()["Material_0"]);
     }
 
     [Theory]

@@ -25,10 +25,9 @@ namespace ALVERIX.VketCloudSDK.Core
         /// <returns>HETPNGであるかどうかのboolean値</returns>
         public static bool IsHETWithRelativePath(string relativePath)
         {
-            // Substring(7) strips "Assets/" and joins the rest to the data folder, e.g.
-            // "Assets/a/b.png" gives dataPath + "/a/b.png". Paths outside Assets are not
-            // supported.
-            return IsHETWithAbsolutePath(UnityEngine.Application.dataPath + "/" + relativePath.Substring(7));
+            // The path is relative to the project folder; GetFullPath resolves it under Assets and
+            // under a package folder alike.
+            return IsHETWithAbsolutePath(Path.GetFullPath(relativePath));
         }
 
         /// <summary>
@@ -50,13 +49,13 @@ namespace ALVERIX.VketCloudSDK.Core
             }
 
             // シグネチャの取得と判定処理
-            using (var fs = new FileStream(absolutePath, FileMode.Open))
+            using (var fs = new FileStream(absolutePath, FileMode.Open, FileAccess.Read))
             {
                 var signature = new byte[4];
-                // A file shorter than four bytes throws instead of returning false.
+                // A file shorter than four bytes is no HET PNG.
                 if (fs.Read(signature, 0, signature.Length) != signature.Length)
                 {
-                    throw new InvalidOperationException();
+                    return false;
                 }
 
                 if (IsDefaultPng(signature))
@@ -69,9 +68,9 @@ namespace ALVERIX.VketCloudSDK.Core
                     return true;
                 }
 
-                // Any header that is neither PNG nor the custom signature throws with the path, so
-                // callers must only pass files expected to be one of the two.
-                throw new InvalidOperationException(absolutePath);
+                // Any other header, such as a JPEG named .png, is no HET PNG either; the default
+                // importer takes the file.
+                return false;
             }
         }
     }

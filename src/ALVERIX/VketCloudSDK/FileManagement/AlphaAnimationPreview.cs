@@ -39,6 +39,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         private void Reset()
         {
+            // A second Reset first undoes the first: the original material is put back, the clone
+            // destroyed and the hook removed.
+            Disposal();
             if (!Application.isPlaying)
             {
                 SceneView.beforeSceneGui += OnBeforeSceneGui;
@@ -144,7 +147,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             foreach (Material material in materials)
             {
                 //マテリアルが無いものはスキップ
-                if (material == null)
+                // Materials that are project assets are skipped too, so the preview never changes
+                // them.
+                if (material == null || AssetDatabase.Contains(material))
                 {
                     continue;
                 }
@@ -159,7 +164,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var materialColor = material.color; //マテリアルの色のコピー作成
 
                 //カメラとの距離から透過度を計算(とりあえず5m)
-                materialColor.a = Mathf.Clamp01(Vector3.Distance(SceneView.GetAllSceneCameras()[0].transform.position, this.transform.position) / 5f);
+                // With no scene view open there is no scene camera; the main camera checked above
+                // is used then.
+                var sceneCameras = SceneView.GetAllSceneCameras();
+                var camera = sceneCameras.Length > 0 ? sceneCameras[0] : this.MainCamera;
+                materialColor.a = Mathf.Clamp01(Vector3.Distance(camera.transform.position, this.transform.position) / 5f);
 
                 //マテリアルの色を更新(アルファだけ抜き出してコピーしてもダメでした)
                 material.color = materialColor;

@@ -39,7 +39,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 { "Head Nod Down-Up",(12,3,XYZKeyFrame.ZPose)},
                 { "Head Tilt Left-Right",(13,3,XYZKeyFrame.YPose)},
                 { "Head Turn Left-Right",(14,3,XYZKeyFrame.XPose)},
-                { "Left Eye Down-Up",(15,2,XYZKeyFrame.YPose)},
+                { "Left Eye Down-Up",(15,2,XYZKeyFrame.XPose)},
                 { "Left Eye In-Out",(16,2,XYZKeyFrame.YPose)},
                 { "Right Eye Down-Up",(17,2,XYZKeyFrame.XPose)},
                 { "Right Eye In-Out",(18,2,XYZKeyFrame.YPose)},
@@ -315,7 +315,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             //ルート情報の取得
             for (var i = 0; i < binds.Length; i++)
             {
-                if (!binds[i].propertyName.Contains("RootQ") ||
+                if (!binds[i].propertyName.Contains("RootQ") &&
                     !binds[i].propertyName.Contains("RootT")) continue;
                 var motion = new Motion
                 {
@@ -336,7 +336,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
                 for (var j = 0; j < I; j++)
                 {
-                    var curve = AnimationUtility.GetEditorCurve(_targetAnimation, binds[i]);
+                    var curve = AnimationUtility.GetEditorCurve(_targetAnimation, binds[i + j]);
 
                     for (var k = 0; k < curve.keys.Length; k++)
                     {
@@ -367,7 +367,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             }
                             else
                             {
-                                motion.motion.Add(0, keyFrameMotion);
+                                motion.motion.Add(0, new Motion.KeyFrameMotion { x = keyFrameMotion.x, y = keyFrameMotion.y, z = keyFrameMotion.z, w = keyFrameMotion.w });
                             }
                         }
 
@@ -394,7 +394,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 _motionPerFrame.Add(motion);
             }
 
-            var MusclesNum = 94;
+            var MusclesNum = 95;
             // Walks the groups from muscle 0, building one Motion per group.
             for (var Muscle = 0; Muscle < MusclesNum;)
             {
@@ -403,6 +403,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 progress++;
                 var HumanBone = GetHumanBone(Muscle);
                 muscleNum = GetMuscleNum(Muscle);
+                // A group whose bone the avatar does not map (an optional bone such as the upper
+                // chest, the eyes or the jaw) has no path or transform to pose; it is skipped.
+                if (!_anim.GetBoneTransform(HumanBone)) { Muscle += muscleNum; continue; }
 
                 var HasMotion = false;
                 var motion = new Motion();
@@ -410,15 +413,15 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 //骨情報を取得
                 for (var i = 0; i < binds.Length; i++)
                 {
-                    if (!binds[i].propertyName.Contains("HandQ") &&
-                        !binds[i].propertyName.Contains("FootQ") &&
-                        !binds[i].propertyName.Contains("FootT") &&
-                        !binds[i].propertyName.Contains("RootT") &&
-                        !binds[i].propertyName.Contains("RootQ") &&
-                        !binds[i].propertyName.Contains("HandT") &&
-                        !binds[i].propertyName.Contains("m_LocalRotation") &&
-                        !binds[i].propertyName.Contains("m_LocalPosition") &&
-                        !binds[i].propertyName.Contains("m_LocalScale") ||
+                    if (binds[i].propertyName.Contains("HandQ") ||
+                        binds[i].propertyName.Contains("FootQ") ||
+                        binds[i].propertyName.Contains("FootT") ||
+                        binds[i].propertyName.Contains("RootT") ||
+                        binds[i].propertyName.Contains("RootQ") ||
+                        binds[i].propertyName.Contains("HandT") ||
+                        binds[i].propertyName.Contains("m_LocalRotation") ||
+                        binds[i].propertyName.Contains("m_LocalPosition") ||
+                        binds[i].propertyName.Contains("m_LocalScale") ||
                         binds[i].propertyName.Contains("blendShape")) continue;
 
                     // A binding belongs to the current group only if its muscle index lies in
@@ -448,14 +451,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 switch (KeyFrame.BoneMapping[binds[i].propertyName].Item3)
                                 {
-                                    case KeyFrame.XYZKeyFrame.XPose: motion.motion[0].x = curve.keys[k].value; break;
-                                    case KeyFrame.XYZKeyFrame.YPose: motion.motion[0].y = curve.keys[k].value; break;
-                                    case KeyFrame.XYZKeyFrame.ZPose: motion.motion[0].z = curve.keys[k].value; break;
+                                    case KeyFrame.XYZKeyFrame.XPose: motion.motion[0].x = curve.keys[0].value; break;
+                                    case KeyFrame.XYZKeyFrame.YPose: motion.motion[0].y = curve.keys[0].value; break;
+                                    case KeyFrame.XYZKeyFrame.ZPose: motion.motion[0].z = curve.keys[0].value; break;
                                 }
                             }
                             else
                             {
-                                motion.motion.Add(0, keyFrameMotion);
+                                motion.motion.Add(0, new Motion.KeyFrameMotion { x = keyFrameMotion.x, y = keyFrameMotion.y, z = keyFrameMotion.z, w = keyFrameMotion.w });
                             }
                         }
 
@@ -555,16 +558,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         {
                             case KeyFrame.XYZKeyFrame.XPose:
                                 // When this group has no value on this axis at this time, the
-                                // muscle is set from every binding whose name contains the stored
-                                // property, evaluated at this time. If several match, the last one
-                                // wins.
+                                // muscle is set from its own binding, evaluated at this time.
                                 if (motion.motion[allMotion.Key].x.HasValue)
                                     _humanPose.muscles[i] = (float)motion.motion[allMotion.Key].x;
                                 else
                                 {
                                     foreach (var bind in binds)
                                     {
-                                        if (bind.propertyName.Contains(motion.property))
+                                        if (KeyFrame.BoneMapping.TryGetValue(bind.propertyName, out var mapping) && mapping.Item1 == i)
                                             _humanPose.muscles[i] = AnimationUtility.GetEditorCurve(_targetAnimation, bind).Evaluate(allMotion.Key);
                                     }
                                 }
@@ -577,7 +578,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                                 {
                                     foreach (var bind in binds)
                                     {
-                                        if (bind.propertyName.Contains(motion.property))
+                                        if (KeyFrame.BoneMapping.TryGetValue(bind.propertyName, out var mapping) && mapping.Item1 == i)
                                             _humanPose.muscles[i] = AnimationUtility.GetEditorCurve(_targetAnimation, bind).Evaluate(allMotion.Key);
                                     }
                                 }
@@ -589,7 +590,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                                 {
                                     foreach (var bind in binds)
                                     {
-                                        if (bind.propertyName.Contains(motion.property))
+                                        if (KeyFrame.BoneMapping.TryGetValue(bind.propertyName, out var mapping) && mapping.Item1 == i)
                                             _humanPose.muscles[i] = AnimationUtility.GetEditorCurve(_targetAnimation, bind).Evaluate(allMotion.Key);
                                     }
                                 }
@@ -639,7 +640,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     // with no curve keeps the value from an earlier branch.
                     if (motion.property.Contains("RootQ"))
                     {
-                        if (motion.motion[0].x.HasValue)
+                        if (motion.motion[allMotion.Key].x.HasValue)
                         {
                             fx = (float)motion.motion[allMotion.Key].x;
                             prePosition.x = fx;
@@ -1162,6 +1163,17 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                                               $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{neckPath}{anim.GetBoneTransform(HumanBodyBones.Head).name}";
                 pathAndHumanBodyBone = ($"{pathAndHumanBodyBone.Item1}", HumanBodyBones.Head);
+                return pathAndHumanBodyBone;
+            }
+
+            if (propertyName.Contains("Eye") || propertyName.Contains("Jaw"))
+            {
+                var bone = (HumanBodyBones)Enum.Parse(typeof(HumanBodyBones), propertyName);
+                pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
+                                              $"/{chestPath}{upperChestPath}{neckPath}{anim.GetBoneTransform(HumanBodyBones.Head).name}" +
+                                              $"/{anim.GetBoneTransform(bone).name}";
+                pathAndHumanBodyBone = ($"{pathAndHumanBodyBone.Item1}", bone);
                 return pathAndHumanBodyBone;
             }
 

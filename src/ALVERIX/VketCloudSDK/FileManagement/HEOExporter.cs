@@ -15,14 +15,15 @@ namespace ALVERIX.VketCloudSDK.FileManagement
     public static class HEOExporter
     {
         /// <summary>
-        /// Returns the chosen path, or null when the save dialog is cancelled; the path is returned
-        /// even when the export itself fails.
+        /// Returns the chosen path, or null when no GameObject is selected or the save dialog is
+        /// cancelled; the path is returned even when the export itself fails.
         /// </summary>
         public static string Export()
         {
-            // The selection must be a GameObject; with nothing or a non-GameObject selected,
-            // gameObject is null and the next line throws.
+            // The selection must be a GameObject; with nothing or a non-GameObject selected there
+            // is nothing to export.
             var gameObject = Selection.activeObject as GameObject;
+            if (gameObject == null) { return null; }
             var path = EditorUtility.SaveFilePanel("Save HEO", "", gameObject.name + ".heo", "heo");
             if (string.IsNullOrEmpty(path)) { return null; }
             // The whole hierarchy is converted before any root-only components are added, so those
@@ -144,8 +145,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             // プロジェクトのルートフォルダ
             string projectPath = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
             // StartsWith is ordinal on case here, so a path differing only in letter case is
-            // treated as outside the project.
-            if (absolutePath.StartsWith(projectPath))
+            // treated as outside the project. The folder itself or a path below it; a sibling such
+            // as "Assets2" does not match.
+            if (absolutePath == projectPath || absolutePath.StartsWith(projectPath + Path.DirectorySeparatorChar))
             {
                 // フルパスからプロジェクトパス部分を差し引いて相対パスに
                 return "Assets" + absolutePath.Substring(projectPath.Length).Replace('\\', '/');

@@ -150,8 +150,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public static bool _userVertexColor;
         private static readonly string _tex0Name = "_MainTex";
         /// <summary>
-        /// Not readonly because CreateMaterial overwrites it; after a Fur material has been created
-        /// it stays "_NoiseTex" for later materials.
+        /// Not readonly because CreateMaterial sets it for each material: "_NoiseTex" for Fur,
+        /// "_BumpMap" for the others.
         /// </summary>
         private static string _tex1Name = "_BumpMap";
         private static readonly string _tex2Name = "_EmissionMap";
@@ -163,7 +163,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         private static string _tex4Name = "";
         private static string _tex5Name = "";
         /// <summary>
-        /// Changed to "_BaseColor" by UTS materials and reset to "_Color" only by MToon materials;
+        /// Set by CreateMaterial for each material: "_BaseColor" for UTS, "_Color" for the others;
         /// Setup checks HasProperty before writing it.
         /// </summary>
         private static string _ColorPropertyName = "_Color";
@@ -370,7 +370,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // Must run before the texture calls below, because CreateMaterial sets the static
                 // property names those calls use.
                 var mat = CreateMaterial(data.Type, data.Name, data);
-                if (mat == null) continue;
+                if (mat == null)
+                {
+                    index++;
+                    continue;
+                }
                 _materials.Add(mat);
                 // Writes the blend mode as the enum's numeric value: Opaque 0, Cutout 1, Fade 2,
                 // Transparent 3.
@@ -459,8 +463,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     SetTextureOffset(mat, _tex0Name, data.Texture0Offset);
                     SetTextureScale(mat, _tex1Name, data.Texture1Scale);
                     SetTextureOffset(mat, _tex1Name, data.Texture1Offset);
-                    // The index recorded here is the loop counter, which advances only for
-                    // materials that were created; TryAddUVScroll looks up the same index.
+                    // The index recorded here is the material's place in the data list, the index
+                    // that TryAddUVScroll is given and looks up.
                     if (data.WaitTime > 0)
                     {
                         _needHEOUVScroller.Add(index);
@@ -626,6 +630,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         private Material CreateMaterial(ShaderType type, string name, MaterialData data)
         {
+            _ColorPropertyName = "_Color";
+            _tex1Name = "_BumpMap";
             switch (type)
             {
                 case ShaderType.Standard:
@@ -720,6 +726,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         return new Material(Shader.Find("ALVERIX/VketChanDoubleSided"));
                     case BlendMode.Cutout:
                         return new Material(Shader.Find("ALVERIX/VketChanDoubleSidedCutoff"));
+                    case BlendMode.Fade:
                     case BlendMode.Transparent:
                         return new Material(Shader.Find("ALVERIX/VketChanDoubleSidedTransparent"));
                 }
@@ -740,7 +747,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
             }
 
-            // Reached for double-sided Fade materials, which have no case above; the caller then
+            // Reached only for a double-sided blend mode outside the enum; the caller then
             // dereferences the result.
             return null;
         }
@@ -806,13 +813,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // A missing "doubleSided" is treated as false.
                 data.CullMode = (doubleSided.HasValue && doubleSided.Value);
 
-                var matProps = t["pbrMetallicRoughness"];
+                // A missing "pbrMetallicRoughness" (it is optional) reads as an empty block.
+                var matProps = t["pbrMetallicRoughness"] ?? new JObject();
 
                 var color = GetColor(matProps, "baseColorFactor");
                 data.MainColor = color;
 
-                // Assumes "pbrMetallicRoughness" is present; indexing a null token here would
-                // throw.
                 var baseTexColor = matProps["baseColorTexture"];
 
                 if (baseTexColor != null)
@@ -952,7 +958,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         /// <summary>
         /// Builds materials directly from the VRM material properties. When a shader is missing,
-        /// the whole glTF fallback runs, which rebuilds the data list and replaces _materials.
+        /// the materials built so far are destroyed and the glTF fallback builds them all instead.
         /// </summary>
         public void ReadVRM(VRMChunk vrmChunk, VRMParserCore core, HEOTextureListReader textures)
         {
@@ -963,9 +969,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 if (Shader.Find(shaderName) == null)
                 {
                     Debug.LogWarning("Shader not found: " + shaderName + ", Use default shader.");
+                    Dispose();
                     ReadVRM(core);
                     Setup(textures);
-                    continue;
+                    return;
                 }
                 var mat = new Material(Shader.Find(shaderName))
                 {

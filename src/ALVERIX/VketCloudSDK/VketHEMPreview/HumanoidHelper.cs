@@ -29,7 +29,7 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 			try
 			{
 				// Missing paths are created as new objects under this copy only.
-				var humanPoseHandler = new HumanPoseHandler(avatar, instance.transform);
+				using var humanPoseHandler = new HumanPoseHandler(avatar, instance.transform);
 
 				var bindings = AnimationUtility.GetCurveBindings(srcClip);
 				var curves = new System.Collections.Generic.Dictionary<EditorCurveBinding, AnimationCurve>();
@@ -94,6 +94,10 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 				for (var muscleIndex = 0; muscleIndex < humanTraitMuscleCount; ++muscleIndex)
 				{
 					var muscleName = HumanTrait.MuscleName[muscleIndex];
+					// Finger muscles are named "Left Thumb 1 Stretched", but a clip animates them as
+					// "LeftHand.Thumb.1 Stretched".
+					foreach (var finger in new[] { "Thumb", "Index", "Middle", "Ring", "Little" })
+						muscleName = muscleName.Replace($"Left {finger} ", $"LeftHand.{finger}.").Replace($"Right {finger} ", $"RightHand.{finger}.");
 					var binding = EditorCurveBinding.FloatCurve(
 						muscleCurveRelativePath, typeof(Animator), muscleName
 					);
@@ -123,14 +127,15 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 		}
 
 		/// <summary>
-		/// Writes one component per curve, so a rotation is only a valid quaternion once all four
-		/// of its curves have been applied.
+		/// Reads one component per curve; a rotation is assigned only once all four of its curves
+		/// have been read, since the transform normalizes each rotation it is given.
 		/// </summary>
 		private static void SetTransformFromCurves(
 			Transform root,
 			System.Collections.Generic.Dictionary<EditorCurveBinding, AnimationCurve> curves,
 			float time)
 		{
+			var rotations = new System.Collections.Generic.Dictionary<Transform, Quaternion>();
 			foreach (var kv in curves)
 			{
 				var binding = kv.Key;
@@ -163,7 +168,7 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 				// LocalRotation
 				else if (propertyName.StartsWith("m_LocalRotation"))
 				{
-					var localRot = transform.localRotation;
+					var localRot = rotations.TryGetValue(transform, out var pending) ? pending : transform.localRotation;
 					if (propertyName.EndsWith(".x"))
 						localRot.x = value;
 					else if (propertyName.EndsWith(".y"))
@@ -172,7 +177,7 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 						localRot.z = value;
 					else if (propertyName.EndsWith(".w"))
 						localRot.w = value;
-					transform.localRotation = localRot;
+					rotations[transform] = localRot;
 				}
 				// LocalScale
 				else if (propertyName.StartsWith("m_LocalScale"))
@@ -187,6 +192,7 @@ namespace ALVERIX.VketCloudSDK.VketHEMPreview
 					transform.localScale = localScale;
 				}
 			}
+			foreach (var kv in rotations) kv.Key.localRotation = kv.Value;
 		}
 
 		private static Transform GetTransform(Transform root, string path)
