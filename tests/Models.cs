@@ -52,14 +52,17 @@ public static class Models
     /// flags Child for alpha animation; a scrollWait over 0 gives the material a UV scroller that
     /// steps by (0.25, 0) after each wait. shader, blend and cull are the material's ids and flag
     /// (0 Standard, 2 UTS, 5 Unlit, 6 Fur; the values of any but Standard are zero); normalMap
-    /// makes brick.png its normal map too.
+    /// makes brick.png its normal map too. missingTexture lists a texture file that is not there
+    /// before brick.png; colliderUVs gives Child a mesh collider of one triangle with UVs.
     /// </summary>
     public static void WriteHeo(TestProject project, string path, int version = 39, bool boneTable = true, bool alpha = false, float scrollWait = 0,
-        int shader = 0, int blend = 0, bool cull = false, bool normalMap = false)
+        int shader = 0, int blend = 0, bool cull = false, bool normalMap = false, bool missingTexture = false, bool colliderUVs = false)
     {
         var w = new Writer();
         w.B((byte)'H', (byte)'E', (byte)'O', 0).I(version, 0);
-        w.I(1).S("brick.png").I(1, 0);                 // textures
+        w.I(missingTexture ? 2 : 1);
+        if (missingTexture) w.S("gone.png").I(0, 0);
+        w.S("brick.png").I(1, 0);                      // textures
         w.I(0);                                        // probes
         w.I(0).I(0, 0);                                // lightmaps
         w.I(0).I(390).I(0, 0, 0, 0).I(0, 0, 0, 0);
@@ -68,14 +71,20 @@ public static class Models
         w.I(1).I(1, 3, 1, 0, 1).F(2.5f, 0.5f).I(0).F(0.75f, 1).I(0).F(0, 0.5f, 0).F(1, 2, 3);
         w.I(1).F(0, 90, 0).I(0).I(-1, -1).F(1, 1, 0, 0).I(1).I(1, 1, 0, 0);
         w.S("Child").F(0, 1, 0).F(0, 0, 0.7071068f, 0.7071068f).F(2, 2, 2).I(0, 0);
-        w.I(0);
+        if (colliderUVs)
+        {
+            w.I(3).I(0, 0).I(0).F(0, 0).I(0).F(0, 0, 0).F(1, 1, 0).I(0).I(3).B(0, 0, 1, 0, 0, 0);
+            foreach (var (x, y) in new[] { (0, 0), (1, 0), (1, 1) }) w.F(x, y, 0).F(x, 1 - y);
+            w.F(0, 0, 0).F(1, 1, 0).I(1).I(3).Write(new byte[] { 0, 0, 1, 0, 2, 0 });
+        }
+        else w.I(0);
         w.I(0).I(0).I(-1, -1).F(1, 1, 0, 0).I(0).I(0, 0, 0, alpha ? 1 : 0);
         w.I(1).I(4).B(1, 0, 1, 0, 0, 0);
         foreach (var (x, y) in new[] { (0, 0), (1, 0), (1, 1), (0, 1) }) w.F(x, y, 0).F(0, 0, -1).F(x, 1 - y);
         w.F(0, 0, 0).F(1, 1, 0).I(1).I(0).I(6);
         foreach (var i in new ushort[] { 0, 1, 2, 0, 2, 3 }) w.Write(i);
         w.I(0);
-        w.I(1).S("Brick").I(shader, blend).F(0.5f).B((byte)(cull ? 1 : 0), 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(0, normalMap ? 0 : -1, -1);
+        w.I(1).S("Brick").I(shader, blend).F(0.5f).B((byte)(cull ? 1 : 0), 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(missingTexture ? 1 : 0, normalMap ? 0 : -1, -1);
         if (shader == 0) w.I(-1);
         w.F(1, 1).F(0, 0).F(1, 1).F(0, 0);
         if (scrollWait > 0) w.I(1).F(scrollWait, 0).I(1).F(0.25f, 0); else w.I(0);
@@ -100,28 +109,35 @@ public static class Models
 
     private const string GreenMaterial = "{\"name\":\"Green\",\"pbrMetallicRoughness\":{\"baseColorFactor\":[1,1,1,1],\"baseColorTexture\":{\"index\":0}}}";
 
-    /// <summary>A glTF binary: node "Tri" with a three-vertex mesh and the material "Green" (or the given one) with a 2x2 texture.</summary>
-    public static byte[] Glb(string nodes = TriNode, string extra = "", string material = GreenMaterial)
+    private const string TriMesh = "[{\"name\":\"TriMesh\",\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"TEXCOORD_0\":2},\"indices\":3,\"material\":0}]}]";
+
+    /// <summary>
+    /// A glTF binary: node "Tri" with a three-vertex mesh and the material "Green" (or the given one) with a 2x2 texture.
+    /// Each of more adds a view (with its byteStride when over 0) and a three-element accessor, from index 4 on.
+    /// </summary>
+    public static byte[] Glb(string nodes = TriNode, string extra = "", string material = GreenMaterial, string meshes = TriMesh, params (byte[] Data, int Type, string Shape, int Stride)[] more)
     {
         var views = new MemoryStream();
-        var offsets = new System.Collections.Generic.List<(int Offset, int Length)>();
-        void View(byte[] d) { offsets.Add(((int)views.Length, d.Length)); views.Write(d); while (views.Length % 4 != 0) views.WriteByte(0); }
+        var offsets = new System.Collections.Generic.List<(int Offset, int Length, int Stride)>();
+        void View(byte[] d, int stride = 0) { offsets.Add(((int)views.Length, d.Length, stride)); views.Write(d); while (views.Length % 4 != 0) views.WriteByte(0); }
         byte[] Floats(params float[] v) => v.SelectMany(BitConverter.GetBytes).ToArray();
         View(Floats(0, 0, 0, 1, 0, 0, 0, 1, 0));
         View(Floats(0, 0, 1, 0, 0, 1, 0, 0, 1));
         View(Floats(0, 0, 1, 0, 0, 1));
         View(new ushort[] { 0, 1, 2 }.SelectMany(BitConverter.GetBytes).ToArray());
         View(Png(2, 2, 10, 200, 10));
+        foreach (var m in more) View(m.Data, m.Stride);
         var json = "{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[0]}]," +
                    "\"nodes\":" + nodes + "," +
-                   "\"meshes\":[{\"name\":\"TriMesh\",\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"TEXCOORD_0\":2},\"indices\":3,\"material\":0}]}]," +
+                   "\"meshes\":" + meshes + "," +
                    "\"materials\":[" + material + "]," +
                    "\"textures\":[{\"source\":0}],\"images\":[{\"bufferView\":4,\"mimeType\":\"image/png\",\"name\":\"green\"}]," +
-                   "\"accessors\":[" + string.Join(",", new[] { (0, 5126, "VEC3"), (1, 5126, "VEC3"), (2, 5126, "VEC2"), (3, 5123, "SCALAR") }
+                   "\"accessors\":[" + string.Join(",", new[] { (0, 5126, "VEC3"), (1, 5126, "VEC3"), (2, 5126, "VEC2"), (3, 5123, "SCALAR") }.Concat(more.Select((m, i) => (i + 5, m.Type, m.Shape)))
                        .Select(a => $"{{\"bufferView\":{a.Item1},\"byteOffset\":0,\"componentType\":{a.Item2},\"count\":3,\"type\":\"{a.Item3}\"}}")) + "]," +
-                   "\"bufferViews\":[" + string.Join(",", offsets.Select(o => $"{{\"buffer\":0,\"byteOffset\":{o.Offset},\"byteLength\":{o.Length}}}")) + "]," +
+                   "\"bufferViews\":[" + string.Join(",", offsets.Select(o => $"{{\"buffer\":0,\"byteOffset\":{o.Offset},\"byteLength\":{o.Length}" + (o.Stride > 0 ? $",\"byteStride\":{o.Stride}}}" : "}"))) + "]," +
                    $"\"buffers\":[{{\"byteLength\":{views.Length}}}]" + extra + "}";
-        var js = Encoding.ASCII.GetBytes(json.PadRight((json.Length + 3) / 4 * 4));
+        var js = Encoding.UTF8.GetBytes(json);
+        js = js.Concat(Enumerable.Repeat((byte)' ', -js.Length & 3)).ToArray();
         var bin = views.ToArray();
         var w = new Writer();
         w.B(Encoding.ASCII.GetBytes("glTF")).I(2, 12 + 8 + js.Length + 8 + bin.Length);
@@ -129,10 +145,10 @@ public static class Models
         return w.Bytes;
     }
 
-    /// <summary>The glTF binary in the encrypted layout under the given title, with the keys that HLTFLoader holds.</summary>
-    public static byte[] Hltf(string title)
+    /// <summary>The glTF binary (by default Glb()) in the encrypted layout under the given title, with the keys that HLTFLoader holds.</summary>
+    public static byte[] Hltf(string title, byte[] glb = null)
     {
-        var glb = Glb();
+        glb ??= Glb();
         var jsonLength = BitConverter.ToInt32(glb, 12);
         byte[] key = Encoding.ASCII.GetBytes("<DECRYPTION_KEY>"), jsonKey = Encoding.ASCII.GetBytes("<JSON_KEY>");
         for (var i = 0; i < 4; i++) glb[i] ^= key[i];

@@ -43,6 +43,19 @@ public class ReaderTests
     }
 
     [Fact]
+    public void AMissingTextureAndTheUVsOfAColliderMeshKeepWhatFollowsInPlace()
+    {
+        var project = new TestProject();
+        Models.WriteHeo(project, "Assets/model.heo", missingTexture: true, colliderUVs: true);
+
+        var child = TestProject.Load("Assets/model.heo", out _).transform.Find("Root/Child");
+
+        Assert.Equal(new[] { 0, 1, 2 }, child.GetComponent<MeshCollider>().sharedMesh.triangles);
+        Assert.Equal(4, child.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        Assert.Equal(200, ((Texture2D)child.GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_MainTex")).GetPixels32()[0].r);
+    }
+
+    [Fact]
     public void EachMaterialGetsItsOwnShaderAndNames()
     {
         var project = new TestProject();
@@ -59,13 +72,18 @@ public class ReaderTests
     }
 
     [Theory]
-    [InlineData("tri.glb"), InlineData("tri.hltf"), InlineData("tri.hrm")]
+    [InlineData("tri.glb"), InlineData("tri.hltf"), InlineData("tri.hrm"), InlineData("bare.glb"), InlineData("named.hltf"), InlineData("vrm.glb")]
     public void ReadsGltfAndItsEncryptedForms(string file)
     {
         var project = new TestProject();
         project.Write("Assets/tri.glb", Models.Glb());
         project.Write("Assets/tri.hltf", Models.Hltf("HLTF"));
         project.Write("Assets/tri.hrm", Models.Hltf("HRM."));
+        // Without the optional zero byte offsets; with a name outside ASCII in the encrypted JSON; with material values in a blend shape.
+        project.Write("Assets/bare.glb", Encoding.Latin1.GetBytes(Encoding.Latin1.GetString(Models.Glb()).Replace("\"byteOffset\":0,", new string(' ', 15))));
+        project.Write("Assets/named.hltf", Models.Hltf("HLTF", Models.Glb(extra: ",\"extras\":{\"author\":\"Zoë\"}")));
+        project.Write("Assets/vrm.glb", Models.Glb(extra: ",\"extensions\":{\"VRM\":{\"blendShapeMaster\":{\"blendShapeGroups\":[{\"name\":\"Blush\"," +
+            "\"materialValues\":[{\"materialName\":\"Green\",\"propertyName\":\"_Color\",\"targetValue\":[1,0.5,0.5,1]}]}]}}}"));
         var parent = new GameObject("Parent");
         var preview = new HEOPreview();
 
@@ -77,6 +95,67 @@ public class ReaderTests
         var texture = (Texture2D)node.GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_MainTex");
         Assert.Equal(200, texture.GetPixels32()[0].g);
         Assert.Equal("Green(Unlit/Texture)", preview.GetModelProperties()["Material_0"]);
+    }
+
+    [Fact]
+    public void ReadsVertexColoursOfThreeBytesFromAStridedView()
+    {
+        var project = new TestProject();
+        var colours = (new byte[] { 255, 0, 0, 0, 0, 255, 0, 0, 0, 0, 255, 0 }, 5121, "VEC3", 4);
+        project.Write("Assets/tri.glb", Models.Glb(meshes: "[{\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"COLOR_0\":4},\"indices\":3}]}]", more: colours));
+
+        var mesh = TestProject.Load("Assets/tri.glb", out _).transform.Find("Tri").GetComponent<MeshFilter>().sharedMesh;
+
+        Assert.Equal(new[] { new Color(1, 0, 0, 1), new Color(0, 1, 0, 1), new Color(0, 0, 1, 1) }, mesh.colors);
+    }
+
+    [Fact]
+    public void EachSkinnedMeshTakesTheSkinItsNodeNames()
+    {
+        var project = new TestProject();
+        var joints = (new byte[12], 5121, "VEC4", 0);
+        var weights = (new float[] { 1, 0, 0, 0, 1, 0, 0, 0, 1, 0, 0, 0 }.SelectMany(System.BitConverter.GetBytes).ToArray(), 5126, "VEC4", 0);
+        project.Write("Assets/two.glb", Models.Glb(
+            "[{\"name\":\"A\",\"mesh\":0,\"skin\":1},{\"name\":\"B\",\"mesh\":0,\"skin\":0},{\"name\":\"BoneA\"},{\"name\":\"BoneB\"}]",
+            ",\"skins\":[{\"joints\":[3]},{\"joints\":[2]}]",
+            meshes: "[{\"primitives\":[{\"attributes\":{\"POSITION\":0,\"NORMAL\":1,\"JOINTS_0\":4,\"WEIGHTS_0\":5},\"indices\":3}]}]", more: new[] { joints, weights }));
+
+        var top = TestProject.Load("Assets/two.glb", out _).transform;
+
+        Assert.Equal("BoneA", top.Find("A").GetComponent<SkinnedMeshRenderer>().bones.Single().name);
+        Assert.Equal("BoneB", top.Find("B").GetComponent<SkinnedMeshRenderer>().bones.Single().name);
+    }
+
+    [Fact]
+    public void MorphTargetsOfPrimitivesWithTheirOwnVerticesMakeOneBlendShape()
+    {
+        var project = new TestProject();
+        byte[] Floats(params float[] v) => v.SelectMany(System.BitConverter.GetBytes).ToArray();
+        string Primitive(int position, int target) =>
+            $"{{\"attributes\":{{\"POSITION\":{position},\"NORMAL\":1}},\"indices\":3,\"targets\":[{{\"POSITION\":{target}}}],\"extras\":{{\"targetNames\":[\"Smile\"]}}}}";
+        project.Write("Assets/tri.glb", Models.Glb(meshes: $"[{{\"primitives\":[{Primitive(0, 5)},{Primitive(4, 6)}]}}]",
+            more: new[] { (Floats(0, 0, 0, 2, 0, 0, 0, 2, 0), 5126, "VEC3", 0), (Floats(0, 1, 0, 0, 1, 0, 0, 1, 0), 5126, "VEC3", 0), (Floats(0, 2, 0, 0, 2, 0, 0, 2, 0), 5126, "VEC3", 0) }));
+
+        var mesh = TestProject.Load("Assets/tri.glb", out _).transform.Find("Tri").GetComponent<MeshFilter>().sharedMesh;
+
+        var (vertices, normals) = (new Vector3[6], new Vector3[6]);
+        mesh.GetBlendShapeFrameVertices(mesh.GetBlendShapeIndex("Smile"), 0, vertices, normals, new Vector3[6]);
+        Assert.Equal(1, mesh.blendShapeCount);
+        Assert.Equal(new[] { 1f, 1, 1, 2, 2, 2 }, vertices.Select(v => v.y));
+        Assert.All(normals, n => Assert.Equal(Vector3.zero, n));
+    }
+
+    [Fact]
+    public void ARotatedGltfNodeIsMirroredAsItsVerticesAre()
+    {
+        var project = new TestProject();
+        project.Write("Assets/tri.glb", Models.Glb("[{\"name\":\"Tri\",\"mesh\":0,\"translation\":[0,1,0],\"rotation\":[0,0.7071068,0,0.7071068]}]"));
+
+        var node = TestProject.Load("Assets/tri.glb", out _).transform.Find("Tri");
+
+        // The vertex (1, 0, 0) turned a quarter about y lies at (0, 1, -1) in the file, at (0, 1, 1) once z is mirrored.
+        var vertex = node.localPosition + node.localRotation * node.GetComponent<MeshFilter>().sharedMesh.vertices[1];
+        Assert.True(vertex == new Vector3(0, 1, 1), vertex.ToString());
     }
 
     [Fact]

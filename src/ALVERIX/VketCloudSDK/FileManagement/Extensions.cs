@@ -31,7 +31,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 public class Collider
                 {
-                    public int offset;
+                    public Vector3Json offset;
                     public float radius;
                 }
 
@@ -99,7 +99,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     public int material;
                     public string propertyName;
-                    public float targetValue;
+                    public float[] targetValue;
                 }
 
                 public List<Bind> binds;

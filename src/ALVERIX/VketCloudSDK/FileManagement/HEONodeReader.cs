@@ -171,7 +171,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 dataCount += data.Name.Length + 1;
                 data.LocalPositionDataOffet = dataCount;
                 data.LocalRotationDataOffset = dataCount + sizeof(float) * 3;
-                data.LocalScaleDataOffset = dataCount + sizeof(float) * 4;
+                data.LocalScaleDataOffset = dataCount + sizeof(float) * 7;
 
                 go.name = data.Name;
 
@@ -484,6 +484,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                 // 左右非対称なモデルで仰け反ったためZのみ反転
                 data.LocalPosition.z *= -1;
+                // The rotation is mirrored the same way, as the vertices are: x and y change sign.
+                data.LocalRotation.x *= -1;
+                data.LocalRotation.y *= -1;
 
                 // If several nodes list the same child, the first one wins and later claims are
                 // ignored.
@@ -641,6 +644,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 armStretch = _humanBoneData.ArmStretch,
                 feetSpacing = _humanBoneData.FeetSpacing,
+                legStretch = _humanBoneData.LegStretch,
                 lowerArmTwist = _humanBoneData.LowerArmTwist,
                 lowerLegTwist = _humanBoneData.LowerLegTwist,
                 upperArmTwist = _humanBoneData.UpperArmTwist,
@@ -719,11 +723,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         {
             var renderers = parentObject.GetComponentsInChildren<SkinnedMeshRenderer>();
 
-            var rendererCount = 0;
             foreach (var skinnedMeshRenderer in renderers)
             {
+                // Each renderer takes the skin that its own node names.
+                var skin = _nodes[_goes.IndexOf(skinnedMeshRenderer.gameObject)].SkinIndex;
+
                 //まずスキンメッシュのルートボーンを設定する
-                if (_skinRoot.TryGetValue(rendererCount, out var index))
+                if (_skinRoot.TryGetValue(skin, out var index))
                 {
                     skinnedMeshRenderer.rootBone = _goes[index].transform;
                 }
@@ -733,16 +739,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
 
                 //それぞれのボーンの構成を取得する
-                if (_bones.Count <= rendererCount) return;
-
-                var bones = _bones[rendererCount];
+                if (!_bones.TryGetValue(skin, out var bones)) continue;
 
                 var boneWeights = skinnedMeshRenderer.sharedMesh.boneWeights;
-                // A mesh without bone weights moves on without advancing rendererCount, so the
-                // next renderer is matched against the same skin.
                 if (boneWeights == null || boneWeights.Length == 0) continue;
-
-                rendererCount++;
 
                 var components = new List<Transform>();
                 var bindposes = new List<Matrix4x4>();
