@@ -26,7 +26,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public VRMParserCore(string path)
         {
             // Disposing the reader also closes the file stream.
-            using (var fileStream = File.Open(path, FileMode.Open))
+            using (var fileStream = File.Open(path, FileMode.Open, FileAccess.Read))
             {
                 using (BinaryReader reader = new BinaryReader(fileStream))
                 {
