@@ -53,10 +53,12 @@ public static class Models
     /// steps by (0.25, 0) after each wait. shader, blend and cull are the material's ids and flag
     /// (0 Standard, 2 UTS, 5 Unlit, 6 Fur; the values of any but Standard are zero); normalMap
     /// makes brick.png its normal map too. missingTexture lists a texture file that is not there
-    /// before brick.png; colliderUVs gives Child a mesh collider of one triangle with UVs.
+    /// before brick.png; colliderUVs gives Child a mesh collider of one triangle with UVs;
+    /// emptyMaterial puts a material of the skipped type Empty0 before Brick.
     /// </summary>
     public static void WriteHeo(TestProject project, string path, int version = 39, bool boneTable = true, bool alpha = false, float scrollWait = 0,
-        int shader = 0, int blend = 0, bool cull = false, bool normalMap = false, bool missingTexture = false, bool colliderUVs = false)
+        int shader = 0, int blend = 0, bool cull = false, bool normalMap = false, bool missingTexture = false, bool colliderUVs = false,
+        bool emptyMaterial = false)
     {
         var w = new Writer();
         w.B((byte)'H', (byte)'E', (byte)'O', 0).I(version, 0);
@@ -81,10 +83,12 @@ public static class Models
         w.I(0).I(0).I(-1, -1).F(1, 1, 0, 0).I(0).I(0, 0, 0, alpha ? 1 : 0);
         w.I(1).I(4).B(1, 0, 1, 0, 0, 0);
         foreach (var (x, y) in new[] { (0, 0), (1, 0), (1, 1), (0, 1) }) w.F(x, y, 0).F(0, 0, -1).F(x, 1 - y);
-        w.F(0, 0, 0).F(1, 1, 0).I(1).I(0).I(6);
+        w.F(0, 0, 0).F(1, 1, 0).I(1).I(emptyMaterial ? 1 : 0).I(6);
         foreach (var i in new ushort[] { 0, 1, 2, 0, 2, 3 }) w.Write(i);
         w.I(0);
-        w.I(1).S("Brick").I(shader, blend).F(0.5f).B((byte)(cull ? 1 : 0), 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(missingTexture ? 1 : 0, normalMap ? 0 : -1, -1);
+        w.I(emptyMaterial ? 2 : 1);
+        if (emptyMaterial) w.S("Empty").I(4, 0).F(0).B(0, 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(-1, -1, -1).F(1, 1).F(0, 0).F(1, 1).F(0, 0).I(0);
+        w.S("Brick").I(shader, blend).F(0.5f).B((byte)(cull ? 1 : 0), 0, 0).F(1, 1, 1, 1).F(0, 0, 0, 0).I(missingTexture ? 1 : 0, normalMap ? 0 : -1, -1);
         if (shader == 0) w.I(-1);
         w.F(1, 1).F(0, 0).F(1, 1).F(0, 0);
         if (scrollWait > 0) w.I(1).F(scrollWait, 0).I(1).F(0.25f, 0); else w.I(0);

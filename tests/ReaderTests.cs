@@ -43,16 +43,17 @@ public class ReaderTests
     }
 
     [Fact]
-    public void AMissingTextureAndTheUVsOfAColliderMeshKeepWhatFollowsInPlace()
+    public void AMissingTextureASkippedMaterialAndTheUVsOfAColliderMeshKeepWhatFollowsInPlace()
     {
         var project = new TestProject();
-        Models.WriteHeo(project, "Assets/model.heo", missingTexture: true, colliderUVs: true);
+        Models.WriteHeo(project, "Assets/model.heo", missingTexture: true, colliderUVs: true, emptyMaterial: true);
 
-        var child = TestProject.Load("Assets/model.heo", out _).transform.Find("Root/Child");
+        var child = TestProject.Load("Assets/model.heo", out var preview).transform.Find("Root/Child");
 
         Assert.Equal(new[] { 0, 1, 2 }, child.GetComponent<MeshCollider>().sharedMesh.triangles);
         Assert.Equal(4, child.GetComponent<MeshFilter>().sharedMesh.vertexCount);
         Assert.Equal(200, ((Texture2D)child.GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_MainTex")).GetPixels32()[0].r);
+        Assert.Equal("Brick(Standard)", preview.GetModelProperties()["Material_0"]);
     }
 
     [Fact]

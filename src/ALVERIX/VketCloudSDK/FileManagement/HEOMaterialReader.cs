@@ -358,7 +358,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         /// <summary>
         /// Turns the stored MaterialData into Unity materials. Types that CreateMaterial does not
-        /// handle yield null and are skipped, so this list can be shorter than the data list.
+        /// handle yield null and keep their place as null, so a mesh's material index still finds
+        /// its own material.
         /// </summary>
         public void Setup(HEOTextureListReader textures)
         {
@@ -372,6 +373,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var mat = CreateMaterial(data.Type, data.Name, data);
                 if (mat == null)
                 {
+                    _materials.Add(null);
                     index++;
                     continue;
                 }
@@ -755,7 +757,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public void Dispose()
         {
             if (_materials != null)
-                foreach (var mat in _materials)
+                foreach (var mat in _materials.Where(m => m != null))
                 {
                     Material.DestroyImmediate(mat);
                 }

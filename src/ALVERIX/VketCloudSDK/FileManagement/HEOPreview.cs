@@ -197,6 +197,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var matCounter = 0;
                 foreach (var f in _materialReader.Materials)
                 {
+                    // A skipped material holds its place as null and is not listed.
+                    if (f == null) continue;
                     var name = f.name;
                     var shaderName = f.shader.name;
                     dic.Add($"Material_{matCounter++}", name + "(" + shaderName + ")");
