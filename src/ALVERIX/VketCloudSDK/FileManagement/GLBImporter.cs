@@ -12,8 +12,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement {
         public const string IconName = "ico_glb.png";
 
         public override void OnImportAsset(AssetImportContext ctx) {
-            var type = "GLB";
-            var subAsset = new TextAsset(type);
+            var subAsset = new TextAsset("GLB");
             var texture = (Texture2D)AssetDatabase.LoadAssetAtPath(
                 PathManager.GetIconFolderPath + IconName,
                 typeof(Texture2D));

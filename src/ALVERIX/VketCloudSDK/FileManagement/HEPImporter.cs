@@ -12,9 +12,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement {
         private static readonly string ICON_NAME = "ico_hep.png";
 
         public override void OnImportAsset(AssetImportContext ctx) {
-            var type = "HEP";
             // The summary holds only the type name; the file's contents are not read.
-            var subAsset = new TextAsset(type);
+            var subAsset = new TextAsset("HEP");
             var texture = (Texture2D)AssetDatabase.LoadAssetAtPath(
                 PathManager.GetIconFolderPath + ICON_NAME,
                 typeof(Texture2D));

@@ -15,14 +15,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         public override void OnImportAsset(AssetImportContext ctx)
         {
-            string text = "HRM";
-            var ta = new TextAsset(text);
+            var subAsset = new TextAsset("HRM");
             var icon = (Texture2D) AssetDatabase.LoadAssetAtPath(PathManager.GetIconFolderPath + ICON_NAME,
                 typeof(Texture2D));
             // Keep this identifier unchanged so existing references to the sub-asset keep
             // resolving.
-            ctx.AddObjectToAsset("HRM", ta, icon);
-            ctx.SetMainObject(ta);
+            ctx.AddObjectToAsset("HRM", subAsset, icon);
+            ctx.SetMainObject(subAsset);
             ctx.DependsOnSourceAsset(ctx.assetPath);
             ctx.DependsOnSourceAsset(PathManager.GetIconFolderPath + ICON_NAME);
         }

@@ -16,16 +16,16 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 		public override void OnImportAsset(AssetImportContext ctx)
 		{
 			const string NAME = "VRMA";
-            var binary = new TextAsset("VRMA");
+            var subAsset = new TextAsset("VRMA");
             var icon = UnityEditor.AssetDatabase.LoadAssetAtPath(PathManager.GetIconFolderPath + ICON_NAME, typeof(Texture2D)) as Texture2D;
 
 			// The asset is only a named placeholder text object with an icon; the file bytes are
 			// not read here.
-			ctx.AddObjectToAsset(NAME, binary, icon);
+			ctx.AddObjectToAsset(NAME, subAsset, icon);
 
 			// The placeholder must be the main object so the asset shows with this icon in the
 			// project view.
-			ctx.SetMainObject(binary);
+			ctx.SetMainObject(subAsset);
 
 			ctx.DependsOnSourceAsset(ctx.assetPath);
 			ctx.DependsOnSourceAsset(PathManager.GetIconFolderPath + ICON_NAME);

@@ -15,13 +15,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         public override void OnImportAsset(AssetImportContext ctx)
         {
-            string text = "VRM";
             // Only this placeholder text is stored; the .vrm file's contents are not read here.
-            var ta = new TextAsset(text);
+            var subAsset = new TextAsset("VRM");
             var icon = (Texture2D) AssetDatabase.LoadAssetAtPath(PathManager.GetIconFolderPath + ICON_NAME,
                 typeof(Texture2D));
-            ctx.AddObjectToAsset("HEM", ta, icon);
-            ctx.SetMainObject(ta);
+            ctx.AddObjectToAsset("HEM", subAsset, icon);
+            ctx.SetMainObject(subAsset);
             ctx.DependsOnSourceAsset(ctx.assetPath);
             ctx.DependsOnSourceAsset(PathManager.GetIconFolderPath + ICON_NAME);
         }
