@@ -240,8 +240,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             // Only .fbx models are forced readable; other model formats keep their import setting.
             if (assetPath.ToLower().EndsWith(".fbx"))
             {
-                var dxfImporter = (ModelImporter)this.assetImporter;
-                dxfImporter.isReadable = true;
+                var modelImporter = (ModelImporter)assetImporter;
+                modelImporter.isReadable = true;
             }
         }
 
