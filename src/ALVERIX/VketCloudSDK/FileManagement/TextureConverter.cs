@@ -82,10 +82,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             }
 
             // Union drops duplicates, so an asset both imported and moved is converted once.
-            var allMovedAssets = importedAssetPaths.Union(movedAssetPaths);
+            var importedOrMovedPaths = importedAssetPaths.Union(movedAssetPaths);
 
             // 変換対象のテクスチャのパスを抽出
-            var srcTexturePaths = allMovedAssets.Where(x => ShouldConvert(x)).ToArray();
+            var srcTexturePaths = importedOrMovedPaths.Where(x => ShouldConvert(x)).ToArray();
             // Returns before the dialog so the user is asked only when at least one convertible
             // texture exists.
             if (!srcTexturePaths.Any()) return;
@@ -96,7 +96,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 // Only materials in the same import batch get their texture references updated;
                 // materials elsewhere keep pointing at the source files.
-                var materialPaths = allMovedAssets
+                var materialPaths = importedOrMovedPaths
                     .Where(x => Path.GetExtension(x) == ".mat")
                     .ToArray();
 
