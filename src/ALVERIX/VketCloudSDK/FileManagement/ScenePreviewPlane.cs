@@ -37,22 +37,19 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             // alone.
             var material = _renderer.sharedMaterial;
             material.SetTexture("_MainTex", data.Texture);
-            var zero = 0f;
-            var one = 1f;
-            var ten = 10f;
 
             // Alpha blending uses source factor 1 and destination factor 10 with the transparent
             // queue 3000; opaque uses factors 1 and 0 with the geometry queue 2000.
             if (data.AlphaBlending)
             {
-                material.SetFloat("_SrcBlend", one);
-                material.SetFloat("_DstBlend", ten);
+                material.SetFloat("_SrcBlend", 1f);
+                material.SetFloat("_DstBlend", 10f);
                 material.renderQueue = 3000;
             }
             else
             {
-                material.SetFloat("_SrcBlend", one);
-                material.SetFloat("_DstBlend", zero);
+                material.SetFloat("_SrcBlend", 1f);
+                material.SetFloat("_DstBlend", 0f);
                 material.renderQueue = 2000;
             }
 
