@@ -22,8 +22,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public void CreatePreview(Camera mainCamera, Object target)
         {
             // Only HEOMirror targets get a preview; any other object is ignored.
-            if (!(target is HEOMirror renderer)) return;
-            CreatePreview(mainCamera, renderer.gameObject);
+            if (!(target is HEOMirror mirror)) return;
+            CreatePreview(mainCamera, mirror.gameObject);
         }
 
         public void CreatePreview(Camera mainCamera, Object[] targets)
@@ -88,8 +88,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         public void DestroyPreview(Object target)
         {
-            if (!(target is HEOMirror renderer)) return;
-            DestroyPreview(renderer.gameObject);
+            if (!(target is HEOMirror mirror)) return;
+            DestroyPreview(mirror.gameObject);
         }
 
         public void DestroyPreview(GameObject target)
@@ -110,8 +110,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             // The texture came from GetTemporary, so it is handed back to the pool.
             RenderTexture.ReleaseTemporary(renderTexture);
             // マテリアルを復元
-            MaterialPropertyBlock originalMat = _originalMap[renderer];
-            renderer.SetPropertyBlock(originalMat);
+            renderer.SetPropertyBlock(_originalMap[renderer]);
             _originalMap.Remove(renderer);
 
             _renderers.Remove(renderer);
@@ -124,12 +123,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (!_renderers.Any()) return;
 
             // カメーラとレンダラーをIndex付きリストとして取得
-            var zipToRendererIndex = _mirrorCameras
+            var indexedCameras = _mirrorCameras
                 .Select((camera, index) => (camera, index))
                 .ToList();
 
             // 鏡用のカメラの位置と回転を更新
-            zipToRendererIndex.ForEach(x => UpdateMirrorCameraTransform(mainCamera,
+            indexedCameras.ForEach(x => UpdateMirrorCameraTransform(mainCamera,
                 x.camera, _renderers[x.index]));
         }
 
