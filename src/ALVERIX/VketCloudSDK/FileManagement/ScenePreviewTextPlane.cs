@@ -12,7 +12,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// base of the texture scale.
         /// </summary>
         private const int _fontTexSize = 256;
-        private readonly Dictionary<TextAnchor, Vector3> _map;
+        private readonly Dictionary<TextAnchor, Vector3> _anchorPositions;
         private Font _font;
         private Mesh _mesh;
         private MeshFilter _filter;
@@ -26,7 +26,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         public ScenePreviewTextPlane()
         {
-            _map = new Dictionary<TextAnchor, Vector3>
+            _anchorPositions = new Dictionary<TextAnchor, Vector3>
             {
                 { TextAnchor.UpperLeft, new Vector3(-0.5f, 0.5f, 0f) },
                 { TextAnchor.MiddleLeft, new Vector3(-0.5f, 0f, 0f) },
@@ -73,7 +73,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         {
             // Converts editor units to mesh units: font size 1024 becomes 1.0, and a spacing of
             // 256 becomes 0.5; negative spacing is clamped to 0.
-            var orgData = new Data(
+            var meshData = new Data(
                 data.Text, data.Color, 
                 data.FontSize * (1.0f / 1024f), 
                 Mathf.Max(0, data.CharaSpace / 512f),
@@ -82,8 +82,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 data.Anchor, data.TextureSize);
             // Transform must be set before the mesh since scale depends on the texture size, not
             // on the text.
-            FetchTransform(orgData.Anchor, orgData.TextureSize);
-            DrawMesh(orgData);
+            FetchTransform(meshData.Anchor, meshData.TextureSize);
+            DrawMesh(meshData);
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 // 行ごとの長さ、空白文字の数×文字数を足して設定
                 var tokenWidth = (token.Length - 1) * data.CharaSpace;
-                var list = new List<CharacterInfo>();
+                var glyphs = new List<CharacterInfo>();
                 // Starts as (256, 0) so the first glyph's minY and maxY replace it.
                 var yRange = Vector2.right * _fontTexSize;
                 
@@ -150,7 +150,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     // Characters missing from the font are skipped and do not advance the cursor.
                     if (_font.GetCharacterInfo(character, out var charaInfo))
                     {
-                        list.Add(charaInfo);
+                        glyphs.Add(charaInfo);
                         yRange.x = Mathf.Min(yRange.x, charaInfo.minY);
                         yRange.y = Mathf.Max(yRange.y, charaInfo.maxY);
                         tokenWidth += charaInfo.advance / texFontSize;
@@ -163,7 +163,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 cursor.x = RowOffset(data.Anchor, tokenWidth);
 
                 // 1文字ごとのメッシュ情報を設定
-                foreach (var charaInfo in list)
+                foreach (var charaInfo in glyphs)
                 {
                     var charaYmax = charaInfo.maxY + yOffset - _fontTexSize;
                     var charaYmin = charaInfo.minY + yOffset - _fontTexSize;
@@ -259,8 +259,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             }
             
             // 行ごとに文字を分割
-            var tokens = text.Split('\n');
-            return tokens;
+            return text.Split('\n');
         }
 
         /// <summary>
@@ -338,7 +337,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         
         private void FetchTransform(TextAnchor anchor, Vector2 textureSize)
         {
-            transform.localPosition = _map[anchor];
+            transform.localPosition = _anchorPositions[anchor];
             
             // A zero texture size keeps the current scale and only moves the plane.
             if (textureSize.x == 0 || textureSize.y == 0)
