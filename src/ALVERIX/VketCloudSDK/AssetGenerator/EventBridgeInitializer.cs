@@ -36,8 +36,8 @@ namespace ALVERIX.VketCloudSDK.AssetGenerator
 
         private static void InitializeSelectingObject(GameObject go, string path)
         {
-            var heo = go.AddComponent<HEOSelectingObject>();
-            heo.HEOPath = path;
+            var selectingObject = go.AddComponent<HEOSelectingObject>();
+            selectingObject.HEOPath = path;
         }
 
         private static void InitializeScroller(GameObject go, MaterialData data)
