@@ -161,7 +161,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// <summary>
         /// 正規表現を使用してインポートされたアセットを検証する
         /// </summary>
-        private static bool Validation(string path)
-            => !Regex.IsMatch(path, "[^a-zA-Z0-9-_.() ]");
+        private static bool Validation(string fileName)
+            => !Regex.IsMatch(fileName, "[^a-zA-Z0-9-_.() ]");
     }
 }
