@@ -112,7 +112,7 @@ public static class DragAndDropAreaUtility
         // empty array, which the caller turns into false.
         if (DragAndDrop.objectReferences != null && DragAndDrop.objectReferences.Length > 0)
         {
-            if ((DragAndDrop.objectReferences)[0].GetType() != typeof(T))
+            if (DragAndDrop.objectReferences[0].GetType() != typeof(T))
             {
                 DragAndDrop.visualMode = DragAndDropVisualMode.Rejected;
                 return null;
