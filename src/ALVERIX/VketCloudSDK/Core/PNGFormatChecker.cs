@@ -41,11 +41,11 @@ namespace ALVERIX.VketCloudSDK.Core
             bool IsDefaultPng(byte[] bytes)
             {
                 // Matches only the first four bytes of the standard PNG signature.
-                return bytes.Length >= 4 && bytes[0] == PngSignature[0] && bytes[1] == PngSignature[1] && bytes[2] == PngSignature[2] && bytes[3] == PngSignature[3];
+                return bytes.Length >= PngSignature.Length && bytes[0] == PngSignature[0] && bytes[1] == PngSignature[1] && bytes[2] == PngSignature[2] && bytes[3] == PngSignature[3];
             }
             bool IsHetPng(byte[] bytes)
             {
-                return bytes.Length >= 3 && bytes[0] == HetSignature[0] && bytes[1] == HetSignature[1] && bytes[2] == HetSignature[2];
+                return bytes.Length >= HetSignature.Length && bytes[0] == HetSignature[0] && bytes[1] == HetSignature[1] && bytes[2] == HetSignature[2];
             }
 
             // シグネチャの取得と判定処理
