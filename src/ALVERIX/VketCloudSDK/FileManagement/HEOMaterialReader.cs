@@ -547,7 +547,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
                 // Runs last, so the normal-map and gloss-map keywords reflect the textures
                 // assigned above.
-                SetKeywork(mat);
+                SetKeywords(mat);
                 index++;
             }
         }
@@ -1012,7 +1012,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     var tex = textures.GetTexture(t.Value);
                     mat.SetTexture(t.Key, tex);
                 }
-                SetKeywork(mat);
+                SetKeywords(mat);
                 _materials.Add(mat);
             }
         }
@@ -1023,7 +1023,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// keywords according to whether the matching texture is assigned, so the variant in use
         /// matches the textures.
         /// </summary>
-        private void SetKeywork(Material mat)
+        private void SetKeywords(Material mat)
         {
             if (mat.shader.name == "Standard")
             {
