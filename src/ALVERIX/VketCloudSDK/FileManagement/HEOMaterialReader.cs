@@ -692,7 +692,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     _useMaterialColor = true;
                     return water;
                 case ShaderType.Unlit:
-                    var unlitMat = GetUnlitShader(data);
+                    var unlitMat = GetUnlitMaterial(data);
                     unlitMat.name = name;
                     return unlitMat;
                 case ShaderType.UnlitWF:
@@ -718,7 +718,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// true selects the double-sided variants, matching how ReadVRM maps glTF doubleSided to
         /// it.
         /// </summary>
-        private Material GetUnlitShader(MaterialData data)
+        private Material GetUnlitMaterial(MaterialData data)
         {
             if (data.CullMode)
             {
