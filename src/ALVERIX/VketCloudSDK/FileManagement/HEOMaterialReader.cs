@@ -169,7 +169,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         private static string _ColorPropertyName = "_Color";
         private static readonly string _MetallicPropertyName = "_Metallic";
         private static readonly string _GlossinessPropertyName = "_Glossiness";
-        private List<MaterialData> _materiaDatas;
+        private List<MaterialData> _materialDatas;
         private List<Material> _materials = new List<Material>();
         private List<int> _needHEOUVScroller = new List<int>();
 
@@ -178,7 +178,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             _type = type;
         }
 
-        public int MaterialCount => _materiaDatas.Count;
+        public int MaterialCount => _materialDatas.Count;
         public List<Material> Materials => _materials;
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         public void Read(BinaryReader reader)
         {
-            _materiaDatas = new List<MaterialData>();
+            _materialDatas = new List<MaterialData>();
             // The count comes straight from the stream; a count of 0 leaves an empty list, and a
             // count of 0 or less skips the loop.
             var materialCount = reader.ReadInt32();
@@ -209,7 +209,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     TextureIndex1 = reader.ReadInt32(),
                     TextureIndex2 = reader.ReadInt32(),
                 };
-                _materiaDatas.Add(data);
+                _materialDatas.Add(data);
 
                 if (data.Type == ShaderType.AutodeskInteractive ||
                     data.Type == ShaderType.Standard)
@@ -366,7 +366,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             _needHEOUVScroller = new List<int>();
             _materials = new List<Material>();
             var index = 0;
-            foreach (var data in _materiaDatas)
+            foreach (var data in _materialDatas)
             {
                 // Must run before the texture calls below, because CreateMaterial sets the static
                 // property names those calls use.
@@ -775,7 +775,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public bool TryAddUVScroll(int index, GameObject go)
         {
             if (!_needHEOUVScroller.Contains(index)) return false;
-            var heoMatData = _materiaDatas[index];
+            var heoMatData = _materialDatas[index];
             var scroller = go.AddComponent<heliodor.HEOUVScroller>();
             scroller.WaitTime = heoMatData.WaitTime;
             scroller.ScrollTime = heoMatData.ScrollTime;
@@ -796,7 +796,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         public void ReadVRM(VRMParserCore core)
         {
-            _materiaDatas = new List<MaterialData>();
+            _materialDatas = new List<MaterialData>();
             var materials = core.GetJSONChunk().GetProperty("materials") as JArray;
 
             foreach (var t in materials)
@@ -849,7 +849,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 data.MetallicFactor = metallicFactor.HasValue ? metallicFactor.Value : 0;
                 data.RoughnessFactor = roughnessFactor.HasValue ? roughnessFactor.Value : 0;
 
-                _materiaDatas.Add(data);
+                _materialDatas.Add(data);
             }
         }
 
