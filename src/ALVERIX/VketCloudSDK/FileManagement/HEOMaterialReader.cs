@@ -384,17 +384,15 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 switch (data.BlendMode)
                 {
                     case BlendMode.Opaque:
-                        // The queue values match Unity's built-in queues: 2000 Geometry, 2450
-                        // AlphaTest, 3000 Transparent.
-                        mat.renderQueue = 2000;
+                        mat.renderQueue = (int)RenderQueue.Geometry;
                         break;
                     case BlendMode.Cutout:
-                        mat.renderQueue = 2450;
+                        mat.renderQueue = (int)RenderQueue.AlphaTest;
                         mat.EnableKeyword("_ALPHATEST_ON");
                         break;
                     case BlendMode.Fade:
                     case BlendMode.Transparent:
-                        mat.renderQueue = 3000;
+                        mat.renderQueue = (int)RenderQueue.Transparent;
                         break;
                 }
                 if (mat.HasProperty("_Cutoff"))
