@@ -926,9 +926,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         public static Vector2 GetVector2(JToken token, string property)
         {
-            var offser = token[property] as JArray;
-            float x = offser[0].Value<float>();
-            float y = offser[1].Value<float>();
+            var values = token[property] as JArray;
+            float x = values[0].Value<float>();
+            float y = values[1].Value<float>();
             return new Vector2(x, y);
         }
 
