@@ -675,13 +675,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     _useMaterialColor = true;
                     return utsMat;
                 case ShaderType.AutodeskInteractive:
-                    var ausMat = new Material(Shader.Find("Autodesk Interactive"))
+                    var autodeskMat = new Material(Shader.Find("Autodesk Interactive"))
                     {
                         name = name
                     };
                     _tex3Name = "_SpecGlossMap";
                     _useMaterialColor = true;
-                    return ausMat;
+                    return autodeskMat;
                 case ShaderType.WaterPlane:
                     var water = new Material(Shader.Find("ALVERIX/WaterPanel"))
                     {
