@@ -342,14 +342,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public void SetMToonMaterial(MaterialPropertiesVRM[] vrms,HEOTextureListReader textures)
         {
             _materials = new List<Material>();
-            foreach (var tempMaterial in vrms)
+            foreach (var materialProperties in vrms)
             {
-                var shader = Shader.Find(tempMaterial.shader);
+                var shader = Shader.Find(materialProperties.shader);
                 // Falls back to VRM/MToon when the named shader is not present in the project.
                 if (shader == null)
                     shader = Shader.Find("VRM/MToon");
                 var copyMaterial = new Material(shader);
-                tempMaterial.SetMaterial(copyMaterial, textures.Textures.ToArray());
+                materialProperties.SetMaterial(copyMaterial, textures.Textures.ToArray());
                 var material = new Material(copyMaterial);
                 Material.DestroyImmediate(copyMaterial);
                 _materials.Add(material);
