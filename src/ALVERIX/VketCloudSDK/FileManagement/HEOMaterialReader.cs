@@ -819,11 +819,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var color = GetColor(matProps, "baseColorFactor");
                 data.MainColor = color;
 
-                var baseTexColor = matProps["baseColorTexture"];
+                var baseColorTexture = matProps["baseColorTexture"];
 
-                if (baseTexColor != null)
+                if (baseColorTexture != null)
                 {
-                    var textureTransform = baseTexColor["extensions"]?["KHR_texture_transform"];
+                    var textureTransform = baseColorTexture["extensions"]?["KHR_texture_transform"];
                     if (textureTransform != null)
                     {
                         var offset = GetVector2(textureTransform, "offset");
@@ -834,7 +834,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         data.Texture0Scale = tiling;
                     }
 
-                    var index = baseTexColor["index"];
+                    var index = baseColorTexture["index"];
                     if (index != null)
                     {
                         data.TextureIndex0 = index.Value<int>();
