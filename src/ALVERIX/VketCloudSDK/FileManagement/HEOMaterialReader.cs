@@ -247,8 +247,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         data.StepUVList = new List<Vector2>();
                         for (var u = 0; u < uvCount; u++)
                         {
-                            var uv = BinaryHelper.ReadVector2(reader);
-                            data.StepUVList.Add(uv);
+                            data.StepUVList.Add(BinaryHelper.ReadVector2(reader));
                         }
                     }
                 }
@@ -803,11 +802,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     Type = ShaderType.Unlit
                 };
-                var name = t["name"].Value<string>();
-                data.Name = name;
+                data.Name = t["name"].Value<string>();
 
-                var alphaModeType = GetModeType(t["alphaMode"]);
-                data.BlendMode = alphaModeType;
+                data.BlendMode = GetModeType(t["alphaMode"]);
 
                 var doubleSided = t["doubleSided"]?.Value<bool>();
                 // A missing "doubleSided" is treated as false.
@@ -816,8 +813,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // A missing "pbrMetallicRoughness" (it is optional) reads as an empty block.
                 var matProps = t["pbrMetallicRoughness"] ?? new JObject();
 
-                var color = GetColor(matProps, "baseColorFactor");
-                data.MainColor = color;
+                data.MainColor = GetColor(matProps, "baseColorFactor");
 
                 var baseColorTexture = matProps["baseColorTexture"];
 
@@ -896,8 +892,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             foreach (var t in vrmMaterials)
             {
-                var toonMaterial = t.ToObject<MaterialPropertiesVRM>();
-                toonMats.Add(toonMaterial);
+                toonMats.Add(t.ToObject<MaterialPropertiesVRM>());
             }
             materials = toonMats.ToArray();
             return true;
