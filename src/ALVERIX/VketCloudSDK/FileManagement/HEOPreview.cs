@@ -97,7 +97,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 var headerChar = reader.ReadChars(4);
                 var headerString = new string(headerChar);
-                var diff = HEOObjectPreviewType.Unsupport;
+                var previewType = HEOObjectPreviewType.Unsupport;
                 // Stays zero for non-HEO headers, so the unsupported-type message then shows a
                 // zero version.
                 var verRaw = 0;
@@ -107,24 +107,24 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     // enum. The second int is read only to move the stream forward.
                     verRaw = reader.ReadInt32();
                     var version = reader.ReadInt32();
-                    diff = (HEOObjectPreviewType) verRaw;
+                    previewType = (HEOObjectPreviewType) verRaw;
                 }
                 else if (headerString == s_vrm)
                 {
-                    diff = HEOObjectPreviewType.glTF;
+                    previewType = HEOObjectPreviewType.glTF;
                 }
                 else if (headerString == s_hltf)
                 {
-                    diff = HEOObjectPreviewType.HLTF;
+                    previewType = HEOObjectPreviewType.HLTF;
                 }
                 else if (headerString == s_hrm)
                 {
-                    diff = HEOObjectPreviewType.HRM;
+                    previewType = HEOObjectPreviewType.HRM;
                 }
 
                 // Only the listed HEO values are accepted. Any other value read from the file
                 // falls through to the error branch.
-                switch (diff)
+                switch (previewType)
                 {
                     case HEOObjectPreviewType.HEO_320:
                     case HEOObjectPreviewType.HEO_330:
@@ -132,7 +132,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     case HEOObjectPreviewType.HEO_350:
                     case HEOObjectPreviewType.HEO_370:
                     case HEOObjectPreviewType.HEO_390:
-                        LoadHEO(reader, srcPath, parentObject, diff, path);
+                        LoadHEO(reader, srcPath, parentObject, previewType, path);
                         break;
                     case HEOObjectPreviewType.glTF:
                         LoadVRMType(reader, parentObject);
