@@ -295,9 +295,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         private void OutputJson(JSONChunk chunk)
         {
-            var jsonDex = chunk.JSONText;
+            var jsonText = chunk.JSONText;
             var path = Path.Combine("D:\\", "VRM.json");
-            var json = JObject.Parse(jsonDex);
+            var json = JObject.Parse(jsonText);
             File.WriteAllText(path, json.ToString());
         }
 
