@@ -27,15 +27,15 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             get => _textures;
         }
 
-        public void Read(BinaryReader _reader, string srcPath)
+        public void Read(BinaryReader reader, string srcPath)
         {
             _textures = new List<Texture2D>();
             _sampleTextureFolder = Path.Combine(srcPath, "tex");
 
-            var texCount = _reader.ReadInt32();
+            var texCount = reader.ReadInt32();
             for (int i = 0; i < texCount; i++)
             {
-                var name = StreamHelper.ReadNullTerminatedString(_reader);
+                var name = StreamHelper.ReadNullTerminatedString(reader);
                 var path = Path.Combine(_sampleTextureFolder, name);
 
                 // The 1x1 placeholder is used when the file is missing, so later textures keep
@@ -49,10 +49,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 _textures.Add(tex);
 
                 // Wrap mode 1 means clamp. Every other value means repeat.
-                var wType = _reader.ReadInt32();
+                var wType = reader.ReadInt32();
                 tex.wrapMode = wType == 1 ? TextureWrapMode.Clamp : TextureWrapMode.Repeat;
                 // Four bytes per entry are skipped to keep the record stride.
-                _reader.ReadBytes(4);
+                reader.ReadBytes(4);
             }
         }
 
