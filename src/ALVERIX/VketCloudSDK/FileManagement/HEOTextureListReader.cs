@@ -15,7 +15,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         private readonly HEOObjectPreviewType _type;
         private List<Texture2D> _textures;
 
-        private string _sampleTextureFolder;
+        private string _textureFolder;
 
         public HEOTextureListReader(HEOObjectPreviewType type)
         {
@@ -30,13 +30,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public void Read(BinaryReader reader, string srcPath)
         {
             _textures = new List<Texture2D>();
-            _sampleTextureFolder = Path.Combine(srcPath, "tex");
+            _textureFolder = Path.Combine(srcPath, "tex");
 
             var texCount = reader.ReadInt32();
             for (int i = 0; i < texCount; i++)
             {
                 var name = StreamHelper.ReadNullTerminatedString(reader);
-                var path = Path.Combine(_sampleTextureFolder, name);
+                var path = Path.Combine(_textureFolder, name);
 
                 // The 1x1 placeholder is used when the file is missing, so later textures keep
                 // their indices.
