@@ -49,8 +49,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 _textures.Add(tex);
 
                 // Wrap mode 1 means clamp. Every other value means repeat.
-                var wType = reader.ReadInt32();
-                tex.wrapMode = wType == 1 ? TextureWrapMode.Clamp : TextureWrapMode.Repeat;
+                var wrapType = reader.ReadInt32();
+                tex.wrapMode = wrapType == 1 ? TextureWrapMode.Clamp : TextureWrapMode.Repeat;
                 // Four bytes per entry are skipped to keep the record stride.
                 reader.ReadBytes(4);
             }
