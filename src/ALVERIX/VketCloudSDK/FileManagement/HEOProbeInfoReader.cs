@@ -43,28 +43,28 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             _texs = new List<Texture2D>();
             _cubes = new List<Cubemap>();
             var probeCount = reader.ReadInt32();
-            for (int probIndex = 0; probIndex < probeCount; probIndex++)
+            for (int probeIndex = 0; probeIndex < probeCount; probeIndex++)
             {
-                var gObj = new GameObject(string.Format("Prob_{0}", probIndex));
-                gObj.transform.SetParent(parent.transform);
-                gObj.transform.localPosition = Vector3.zero;
+                var probeObject = new GameObject(string.Format("Prob_{0}", probeIndex));
+                probeObject.transform.SetParent(parent.transform);
+                probeObject.transform.localPosition = Vector3.zero;
                 // DontSave keeps the probes out of the saved scene, but they stay visible in the
                 // hierarchy.
-                gObj.hideFlags = HideFlags.DontSave;
+                probeObject.hideFlags = HideFlags.DontSave;
 
-                var prob = gObj.AddComponent<ReflectionProbe>();
-                prob.boxProjection = reader.ReadInt32() == 1;
-                prob.center = StreamHelper.ReadVector3(reader);
-                prob.size = StreamHelper.ReadVector3(reader);
+                var probe = probeObject.AddComponent<ReflectionProbe>();
+                probe.boxProjection = reader.ReadInt32() == 1;
+                probe.center = StreamHelper.ReadVector3(reader);
+                probe.size = StreamHelper.ReadVector3(reader);
 
                 var resolution = reader.ReadInt32();
                 reader.ReadBytes(4);
-                var pNameRaw = StreamHelper.ReadNullTerminatedString(reader);
+                var probeName = StreamHelper.ReadNullTerminatedString(reader);
                 // The list keeps every probe's faces for Dispose; this probe's start at first.
                 var first = _texs.Count;
                 for (CubemapFace i = 0; i <= CubemapFace.NegativeZ; i++)
                 {
-                    _texs.Add(GetCubeMap(srcFolder, pNameRaw, i));
+                    _texs.Add(GetCubeMap(srcFolder, probeName, i));
                 }
 
                 // The face size comes from the first PNG. The resolution value from the file goes
@@ -79,9 +79,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
 
                 cube.Apply();
-                prob.bakedTexture = cube;
+                probe.bakedTexture = cube;
                 _cubes.Add(cube);
-                _refObjs.Add(gObj);
+                _refObjs.Add(probeObject);
             }
         }
 
