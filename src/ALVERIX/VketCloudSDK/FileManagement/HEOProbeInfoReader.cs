@@ -64,7 +64,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var first = _texs.Count;
                 for (CubemapFace i = 0; i <= CubemapFace.NegativeZ; i++)
                 {
-                    _texs.Add(GetCubeMap(srcFolder, probeName, i));
+                    _texs.Add(GetCubeFace(srcFolder, probeName, i));
                 }
 
                 // The face size comes from the first PNG. The resolution value from the file goes
@@ -85,13 +85,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             }
         }
 
-        private static Texture2D GetCubeMap(string folder, string pName, CubemapFace index)
+        private static Texture2D GetCubeFace(string folder, string probeName, CubemapFace face)
         {
-            var path = Path.Combine(folder, "tex_reflection_cube", pName,
-                string.Format("reflection_cube_{0}.png", (int) index));
-            var tex = BinaryHelper.GetTexture(path);
-
-            return tex;
+            var path = Path.Combine(folder, "tex_reflection_cube", probeName,
+                string.Format("reflection_cube_{0}.png", (int) face));
+            return BinaryHelper.GetTexture(path);
         }
 
         /// <summary>
