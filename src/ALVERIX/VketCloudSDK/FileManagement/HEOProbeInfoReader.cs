@@ -72,8 +72,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var cube = new Cubemap(_texs[first].width, TextureFormat.RGBA32, resolution);
                 for (CubemapFace i = 0; i <= CubemapFace.NegativeZ; i++)
                 {
-                    var ind = first + (int) i;
-                    var tex = _texs[ind];
+                    var tex = _texs[first + (int) i];
                     var colors = GetColors(tex);
                     cube.SetPixels(colors, i);
                 }
