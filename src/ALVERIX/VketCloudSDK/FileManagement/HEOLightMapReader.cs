@@ -24,8 +24,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         {
             _lightMap = new List<LightmapData>();
             var texDir = Path.GetFullPath(Path.Combine(srcPath, "tex"));
-            var count2 = reader.ReadInt32();
-            for (var idx = 0; idx < count2; idx++)
+            var lightMapCount = reader.ReadInt32();
+            for (var idx = 0; idx < lightMapCount; idx++)
             {
                 var lightmap = new LightmapData();
 
