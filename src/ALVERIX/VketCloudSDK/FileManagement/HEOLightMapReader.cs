@@ -42,7 +42,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 _lightMap.Add(lightmap);
             }
 
-            var lightMapTexModeCountener = reader.ReadInt32();
+            var lightMapTexModeCount = reader.ReadInt32();
             var lightMapTexModeIndex = reader.ReadInt32();
         }
 
