@@ -14,7 +14,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         public void AdjustTransform(HEORedire dire)
         {
-            var redire = dire.transform;
+            var redireTransform = dire.transform;
             using (var stream = File.OpenWrite(HEOPath))
             {
                 var cTransform = transform;
@@ -22,9 +22,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     // Position combines the local offsets of both transforms. Rotation turns the
                     // redirect's world rotation into this object's local space.
-                    var p = cTransform.localPosition + redire.localPosition;
-                    var s = redire.localScale;
-                    var q = Quaternion.Inverse(cTransform.rotation) * redire.rotation;
+                    var p = cTransform.localPosition + redireTransform.localPosition;
+                    var s = redireTransform.localScale;
+                    var q = Quaternion.Inverse(cTransform.rotation) * redireTransform.rotation;
                     writer.BaseStream.Position = dire.PositionDataOffset;
                     BinaryHelper.WriteVector3(writer, p);
                     BinaryHelper.WriteQuaternion(writer, q);
