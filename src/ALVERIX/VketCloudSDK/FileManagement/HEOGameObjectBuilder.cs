@@ -14,8 +14,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             if (gameObject.GetComponent<Animator>() != null || gameObject.GetComponent<Animation>() != null)
             {
-                var anim = new HEOAnimator(rootHEOGameObject, gameObject);
-                rootHEOGameObject.AddHEOComponent(anim);
+                rootHEOGameObject.AddHEOComponent(new HEOAnimator(rootHEOGameObject, gameObject));
             }
 
             return rootHEOGameObject;
