@@ -169,7 +169,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         private static string _ColorPropertyName = "_Color";
         private static readonly string _MetallicPropertyName = "_Metallic";
         private static readonly string _GlossinessPropertyName = "_Glossiness";
-        private List<MaterialData> _materiaDatas;
+        private List<MaterialData> _materialDatas;
         private List<Material> _materials = new List<Material>();
         private List<int> _needHEOUVScroller = new List<int>();
 
@@ -178,7 +178,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             _type = type;
         }
 
-        public int MaterialCount => _materiaDatas.Count;
+        public int MaterialCount => _materialDatas.Count;
         public List<Material> Materials => _materials;
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         public void Read(BinaryReader reader)
         {
-            _materiaDatas = new List<MaterialData>();
+            _materialDatas = new List<MaterialData>();
             // The count comes straight from the stream; a count of 0 leaves an empty list, and a
             // count of 0 or less skips the loop.
             var materialCount = reader.ReadInt32();
@@ -209,7 +209,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     TextureIndex1 = reader.ReadInt32(),
                     TextureIndex2 = reader.ReadInt32(),
                 };
-                _materiaDatas.Add(data);
+                _materialDatas.Add(data);
 
                 if (data.Type == ShaderType.AutodeskInteractive ||
                     data.Type == ShaderType.Standard)
@@ -247,8 +247,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         data.StepUVList = new List<Vector2>();
                         for (var u = 0; u < uvCount; u++)
                         {
-                            var uv = BinaryHelper.ReadVector2(reader);
-                            data.StepUVList.Add(uv);
+                            data.StepUVList.Add(BinaryHelper.ReadVector2(reader));
                         }
                     }
                 }
@@ -342,14 +341,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public void SetMToonMaterial(MaterialPropertiesVRM[] vrms,HEOTextureListReader textures)
         {
             _materials = new List<Material>();
-            foreach (var tempMaterial in vrms)
+            foreach (var materialProperties in vrms)
             {
-                var shader = Shader.Find(tempMaterial.shader);
+                var shader = Shader.Find(materialProperties.shader);
                 // Falls back to VRM/MToon when the named shader is not present in the project.
                 if (shader == null)
                     shader = Shader.Find("VRM/MToon");
                 var copyMaterial = new Material(shader);
-                tempMaterial.SetMaterial(copyMaterial, textures.Textures.ToArray());
+                materialProperties.SetMaterial(copyMaterial, textures.Textures.ToArray());
                 var material = new Material(copyMaterial);
                 Material.DestroyImmediate(copyMaterial);
                 _materials.Add(material);
@@ -366,7 +365,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             _needHEOUVScroller = new List<int>();
             _materials = new List<Material>();
             var index = 0;
-            foreach (var data in _materiaDatas)
+            foreach (var data in _materialDatas)
             {
                 // Must run before the texture calls below, because CreateMaterial sets the static
                 // property names those calls use.
@@ -384,17 +383,15 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 switch (data.BlendMode)
                 {
                     case BlendMode.Opaque:
-                        // The queue values match Unity's built-in queues: 2000 Geometry, 2450
-                        // AlphaTest, 3000 Transparent.
-                        mat.renderQueue = 2000;
+                        mat.renderQueue = (int)RenderQueue.Geometry;
                         break;
                     case BlendMode.Cutout:
-                        mat.renderQueue = 2450;
+                        mat.renderQueue = (int)RenderQueue.AlphaTest;
                         mat.EnableKeyword("_ALPHATEST_ON");
                         break;
                     case BlendMode.Fade:
                     case BlendMode.Transparent:
-                        mat.renderQueue = 3000;
+                        mat.renderQueue = (int)RenderQueue.Transparent;
                         break;
                 }
                 if (mat.HasProperty("_Cutoff"))
@@ -547,7 +544,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
                 // Runs last, so the normal-map and gloss-map keywords reflect the textures
                 // assigned above.
-                SetKeywork(mat);
+                SetKeywords(mat);
                 index++;
             }
         }
@@ -677,13 +674,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     _useMaterialColor = true;
                     return utsMat;
                 case ShaderType.AutodeskInteractive:
-                    var ausMat = new Material(Shader.Find("Autodesk Interactive"))
+                    var autodeskMat = new Material(Shader.Find("Autodesk Interactive"))
                     {
                         name = name
                     };
                     _tex3Name = "_SpecGlossMap";
                     _useMaterialColor = true;
-                    return ausMat;
+                    return autodeskMat;
                 case ShaderType.WaterPlane:
                     var water = new Material(Shader.Find("ALVERIX/WaterPanel"))
                     {
@@ -692,7 +689,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     _useMaterialColor = true;
                     return water;
                 case ShaderType.Unlit:
-                    var unlitMat = GetUnlitShader(data);
+                    var unlitMat = GetUnlitMaterial(data);
                     unlitMat.name = name;
                     return unlitMat;
                 case ShaderType.UnlitWF:
@@ -718,7 +715,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// true selects the double-sided variants, matching how ReadVRM maps glTF doubleSided to
         /// it.
         /// </summary>
-        private Material GetUnlitShader(MaterialData data)
+        private Material GetUnlitMaterial(MaterialData data)
         {
             if (data.CullMode)
             {
@@ -775,7 +772,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public bool TryAddUVScroll(int index, GameObject go)
         {
             if (!_needHEOUVScroller.Contains(index)) return false;
-            var heoMatData = _materiaDatas[index];
+            var heoMatData = _materialDatas[index];
             var scroller = go.AddComponent<heliodor.HEOUVScroller>();
             scroller.WaitTime = heoMatData.WaitTime;
             scroller.ScrollTime = heoMatData.ScrollTime;
@@ -796,7 +793,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         public void ReadVRM(VRMParserCore core)
         {
-            _materiaDatas = new List<MaterialData>();
+            _materialDatas = new List<MaterialData>();
             var materials = core.GetJSONChunk().GetProperty("materials") as JArray;
 
             foreach (var t in materials)
@@ -805,11 +802,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     Type = ShaderType.Unlit
                 };
-                var name = t["name"].Value<string>();
-                data.Name = name;
+                data.Name = t["name"].Value<string>();
 
-                var alphaModeType = GetModeType(t["alphaMode"]);
-                data.BlendMode = alphaModeType;
+                data.BlendMode = GetModeType(t["alphaMode"]);
 
                 var doubleSided = t["doubleSided"]?.Value<bool>();
                 // A missing "doubleSided" is treated as false.
@@ -818,14 +813,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // A missing "pbrMetallicRoughness" (it is optional) reads as an empty block.
                 var matProps = t["pbrMetallicRoughness"] ?? new JObject();
 
-                var color = GetColor(matProps, "baseColorFactor");
-                data.MainColor = color;
+                data.MainColor = GetColor(matProps, "baseColorFactor");
 
-                var baseTexColor = matProps["baseColorTexture"];
+                var baseColorTexture = matProps["baseColorTexture"];
 
-                if (baseTexColor != null)
+                if (baseColorTexture != null)
                 {
-                    var textureTransform = baseTexColor["extensions"]?["KHR_texture_transform"];
+                    var textureTransform = baseColorTexture["extensions"]?["KHR_texture_transform"];
                     if (textureTransform != null)
                     {
                         var offset = GetVector2(textureTransform, "offset");
@@ -836,7 +830,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         data.Texture0Scale = tiling;
                     }
 
-                    var index = baseTexColor["index"];
+                    var index = baseColorTexture["index"];
                     if (index != null)
                     {
                         data.TextureIndex0 = index.Value<int>();
@@ -849,7 +843,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 data.MetallicFactor = metallicFactor.HasValue ? metallicFactor.Value : 0;
                 data.RoughnessFactor = roughnessFactor.HasValue ? roughnessFactor.Value : 0;
 
-                _materiaDatas.Add(data);
+                _materialDatas.Add(data);
             }
         }
 
@@ -898,8 +892,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             foreach (var t in vrmMaterials)
             {
-                var toonMaterial = t.ToObject<MaterialPropertiesVRM>();
-                toonMats.Add(toonMaterial);
+                toonMats.Add(t.ToObject<MaterialPropertiesVRM>());
             }
             materials = toonMats.ToArray();
             return true;
@@ -928,9 +921,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         public static Vector2 GetVector2(JToken token, string property)
         {
-            var offser = token[property] as JArray;
-            float x = offser[0].Value<float>();
-            float y = offser[1].Value<float>();
+            var values = token[property] as JArray;
+            float x = values[0].Value<float>();
+            float y = values[1].Value<float>();
             return new Vector2(x, y);
         }
 
@@ -1012,7 +1005,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     var tex = textures.GetTexture(t.Value);
                     mat.SetTexture(t.Key, tex);
                 }
-                SetKeywork(mat);
+                SetKeywords(mat);
                 _materials.Add(mat);
             }
         }
@@ -1023,7 +1016,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// keywords according to whether the matching texture is assigned, so the variant in use
         /// matches the textures.
         /// </summary>
-        private void SetKeywork(Material mat)
+        private void SetKeywords(Material mat)
         {
             if (mat.shader.name == "Standard")
             {

@@ -43,28 +43,28 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             _texs = new List<Texture2D>();
             _cubes = new List<Cubemap>();
             var probeCount = reader.ReadInt32();
-            for (int probIndex = 0; probIndex < probeCount; probIndex++)
+            for (int probeIndex = 0; probeIndex < probeCount; probeIndex++)
             {
-                var gObj = new GameObject(string.Format("Prob_{0}", probIndex));
-                gObj.transform.SetParent(parent.transform);
-                gObj.transform.localPosition = Vector3.zero;
+                var probeObject = new GameObject(string.Format("Prob_{0}", probeIndex));
+                probeObject.transform.SetParent(parent.transform);
+                probeObject.transform.localPosition = Vector3.zero;
                 // DontSave keeps the probes out of the saved scene, but they stay visible in the
                 // hierarchy.
-                gObj.hideFlags = HideFlags.DontSave;
+                probeObject.hideFlags = HideFlags.DontSave;
 
-                var prob = gObj.AddComponent<ReflectionProbe>();
-                prob.boxProjection = reader.ReadInt32() == 1;
-                prob.center = StreamHelper.ReadVector3(reader);
-                prob.size = StreamHelper.ReadVector3(reader);
+                var probe = probeObject.AddComponent<ReflectionProbe>();
+                probe.boxProjection = reader.ReadInt32() == 1;
+                probe.center = StreamHelper.ReadVector3(reader);
+                probe.size = StreamHelper.ReadVector3(reader);
 
                 var resolution = reader.ReadInt32();
                 reader.ReadBytes(4);
-                var pNameRaw = StreamHelper.ReadNullTerminatedString(reader);
+                var probeName = StreamHelper.ReadNullTerminatedString(reader);
                 // The list keeps every probe's faces for Dispose; this probe's start at first.
                 var first = _texs.Count;
                 for (CubemapFace i = 0; i <= CubemapFace.NegativeZ; i++)
                 {
-                    _texs.Add(GetCubeMap(srcFolder, pNameRaw, i));
+                    _texs.Add(GetCubeFace(srcFolder, probeName, i));
                 }
 
                 // The face size comes from the first PNG. The resolution value from the file goes
@@ -72,26 +72,23 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var cube = new Cubemap(_texs[first].width, TextureFormat.RGBA32, resolution);
                 for (CubemapFace i = 0; i <= CubemapFace.NegativeZ; i++)
                 {
-                    var ind = first + (int) i;
-                    var tex = _texs[ind];
+                    var tex = _texs[first + (int) i];
                     var colors = GetColors(tex);
                     cube.SetPixels(colors, i);
                 }
 
                 cube.Apply();
-                prob.bakedTexture = cube;
+                probe.bakedTexture = cube;
                 _cubes.Add(cube);
-                _refObjs.Add(gObj);
+                _refObjs.Add(probeObject);
             }
         }
 
-        private static Texture2D GetCubeMap(string folder, string pName, CubemapFace index)
+        private static Texture2D GetCubeFace(string folder, string probeName, CubemapFace face)
         {
-            var path = Path.Combine(folder, "tex_reflection_cube", pName,
-                string.Format("reflection_cube_{0}.png", (int) index));
-            var tex = BinaryHelper.GetTexture(path);
-
-            return tex;
+            var path = Path.Combine(folder, "tex_reflection_cube", probeName,
+                string.Format("reflection_cube_{0}.png", (int) face));
+            return BinaryHelper.GetTexture(path);
         }
 
         /// <summary>
