@@ -24,7 +24,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         public Animator SrcAnimator => _createdAnim;
         private AnimatorController _animCtrl;
-        private readonly GameObject _goes;
+        private readonly GameObject _root;
         private readonly Dictionary<Transform, TransformValue> _transformValues = new Dictionary<Transform, TransformValue>();
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         public DecodeHEM(GameObject go)
         {
-            _goes = go;
+            _root = go;
             foreach (var tr in go.GetComponentsInChildren<Transform>())
             {
                 _transformValues.Add(tr, new TransformValue()
@@ -449,9 +449,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (_animCtrl) Object.DestroyImmediate(_animCtrl);
 
             //Transform復元
-            if (_goes)
+            if (_root)
             {
-                foreach (var trans in _goes.GetComponentsInChildren<Transform>())
+                foreach (var trans in _root.GetComponentsInChildren<Transform>())
                 {
                     // The indexer throws KeyNotFoundException for any transform that did not exist
                     // when the constructor ran.
