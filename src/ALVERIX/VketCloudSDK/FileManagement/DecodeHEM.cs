@@ -52,8 +52,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             _createdAnim = go.GetComponentInChildren<Animator>();
             if (!_createdAnim)
             {
-                var createdAnim = go.transform.GetChild(0).gameObject.AddComponent<Animator>();
-                _createdAnim = createdAnim;
+                _createdAnim = go.transform.GetChild(0).gameObject.AddComponent<Animator>();
             }
 
             var clips = GetAnimationClips(filePath, _createdAnim);
@@ -151,8 +150,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             for (int i = 0; i < shapeCount; i++)
             {
                 var data = new BlendShapeListData();
-                var name = sr.ReadNullTerminatedString();
-                data.Name = name;
+                data.Name = sr.ReadNullTerminatedString();
                 var keyCount = sr.ReadInt32();
                 for (int j = 0; j < keyCount; j++)
                 {
@@ -172,8 +170,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             for (int i = 0; i < pCount; i++)
             {
                 var data = new GenericVector3Data();
-                var name = sr.ReadNullTerminatedString();
-                data.Name = name;
+                data.Name = sr.ReadNullTerminatedString();
                 var keyCount = sr.ReadInt32();
                 for (int j = 0; j < keyCount; j++)
                 {
@@ -189,8 +186,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             for (int i = 0; i < rCount; i++)
             {
                 var data = new GenericQuaternionData();
-                var name = sr.ReadNullTerminatedString();
-                data.Name = name;
+                data.Name = sr.ReadNullTerminatedString();
                 var keyCount = sr.ReadInt32();
                 for (int j = 0; j < keyCount; j++)
                 {
@@ -206,8 +202,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             for (int i = 0; i < sCount; i++)
             {
                 var data = new GenericVector3Data();
-                var name = sr.ReadNullTerminatedString();
-                data.Name = name;
+                data.Name = sr.ReadNullTerminatedString();
                 var keyCount = sr.ReadInt32();
                 for (int j = 0; j < keyCount; j++)
                 {
