@@ -303,14 +303,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             foreach (var shape in info.ShapeList)
             {
                 string fieldName = BLEND_SHAPE_TYPE + shape.Name;
-                var posCurve = new AnimationCurve();
+                var weightCurve = new AnimationCurve();
                 foreach (var kvp in shape.BlendShapeValues)
                 {
-                    posCurve.AddKey(kvp.Key, kvp.Value);
+                    weightCurve.AddKey(kvp.Key, kvp.Value);
                 }
 
                 var renderer = anim == null ? null : System.Array.Find(anim.GetComponentsInChildren<SkinnedMeshRenderer>(true), r => r.sharedMesh != null && r.sharedMesh.GetBlendShapeIndex(shape.Name) >= 0);
-                clip.SetCurve(renderer == null ? "" : GetRelativePath(anim, renderer.transform), typeof(SkinnedMeshRenderer), fieldName, posCurve);
+                clip.SetCurve(renderer == null ? "" : GetRelativePath(anim, renderer.transform), typeof(SkinnedMeshRenderer), fieldName, weightCurve);
             }
         }
 
