@@ -188,7 +188,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var types = AppDomain.CurrentDomain.GetAssemblies().First(x => x.FullName == "Unity.Formats.Fbx.Editor, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null").GetTypes();
             // Taken by name from the assembly, since the ExportObject overload needs this type in
             // its parameter list.
-            var _inoAnim = types.First(x => x.Name == "IExportOptions");
+            var exportOptionsInterface = types.First(x => x.Name == "IExportOptions");
             var exportOptionType = types.First(x => x.Name == "ExportOptionsSettingsSerializeBase");
 
             // DefaultOptions is non-public, so it is read by reflection and its exportFormat
@@ -203,7 +203,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 .GetMethod("ExportObject",
                     BindingFlags.Static | BindingFlags.NonPublic,
                     Type.DefaultBinder,
-                    new Type[] { typeof(string), typeof(UnityEngine.Object), _inoAnim },
+                    new Type[] { typeof(string), typeof(UnityEngine.Object), exportOptionsInterface },
                     null);
 
             // Returns the exported path as a string, or null when the call does not return one.
