@@ -121,8 +121,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 return importer.animationType == animationType;
             });
 
-            UnityEngine.Object[] assets;
-            assets = AssetDatabase.LoadAllAssetRepresentationsAtPath(exportFBX);
+            UnityEngine.Object[] assets = AssetDatabase.LoadAllAssetRepresentationsAtPath(exportFBX);
 
             // FBX内からアニメーションクリップのみ保存する
             for (int i = 0; i < assets.Count(); i++)
