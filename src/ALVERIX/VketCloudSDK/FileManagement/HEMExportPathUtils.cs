@@ -28,13 +28,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (string.IsNullOrEmpty(absolutePath)) return null;
 
             var parentPath = GetPathWithAlternativeSeparator(Directory.GetCurrentDirectory() + "/Assets");
-            var childchPath = GetPathWithAlternativeSeparator(absolutePath);
+            var childPath = GetPathWithAlternativeSeparator(absolutePath);
 
             // The folder itself or a path below it; a sibling such as "Assets2/x" does not match.
-            if (childchPath == parentPath || childchPath.StartsWith(parentPath + "/"))
+            if (childPath == parentPath || childPath.StartsWith(parentPath + "/"))
             {
-                string property = childchPath.Substring(parentPath.Length);
-                return "Assets" + property;
+                return "Assets" + childPath.Substring(parentPath.Length);
             }
             else
             {
