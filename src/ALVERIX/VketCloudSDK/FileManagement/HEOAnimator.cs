@@ -75,9 +75,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             Animator animator = gameObject.GetComponent<Animator>();
             if (animator != null)
             {
-                // 55 covers HumanBodyBones values from 0 up to, but not including, LastBone. Bones
+                // Covers HumanBodyBones values from 0 up to, but not including, LastBone. Bones
                 // the avatar lacks are skipped.
-                for (int i = 0; i < 55; i++)
+                for (int i = 0; i < (int)HumanBodyBones.LastBone; i++)
                 {
                     Transform tr = animator.GetBoneTransform((HumanBodyBones)i);
                     if (tr == null)
