@@ -64,10 +64,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 if (!string.IsNullOrEmpty(assetDeletePath)) UnityEditor.AssetDatabase.DeleteAsset(assetDeletePath);
 
                 // Assetパスからディレクトリパスを取得
-                var filePath = HEMExportPathUtils.GetDirectoryPathWithAlternativeSeparator(assetDeletePath);
+                var clipDirectoryPath = HEMExportPathUtils.GetDirectoryPathWithAlternativeSeparator(assetDeletePath);
 
                 // Assetディレクトリパスからフルフレームディレクトリパスに差し替え
-                var dirPath = HEMExportPathUtils.GetDirectoryPathWithAlternativeSeparator(filePath) + "/" + s_replottedClipDirectoryName;
+                var dirPath = HEMExportPathUtils.GetDirectoryPathWithAlternativeSeparator(clipDirectoryPath) + "/" + s_replottedClipDirectoryName;
 
                 // フルフレームアニメーション格納用のディレクトリを削除する
                 if (UnityEditor.AssetDatabase.IsValidFolder(dirPath)) UnityEditor.AssetDatabase.DeleteAsset(dirPath);
