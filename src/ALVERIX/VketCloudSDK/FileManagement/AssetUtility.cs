@@ -80,13 +80,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         public static string AddPrefixSuffix(string fileName, string prefix = "", string suffix = "", string splitter = "_")
         {
-            string rc = fileName;
+            string result = fileName;
             // An empty name falls back to "FileName" so the prefix and suffix always have
             // something to join.
-            if (string.IsNullOrEmpty(fileName)) rc = "FileName";
-            if (!string.IsNullOrEmpty(prefix)) rc = prefix + splitter + rc;
-            if (!string.IsNullOrEmpty(suffix)) rc += splitter + suffix;
-            return rc;
+            if (string.IsNullOrEmpty(fileName)) result = "FileName";
+            if (!string.IsNullOrEmpty(prefix)) result = prefix + splitter + result;
+            if (!string.IsNullOrEmpty(suffix)) result += splitter + suffix;
+            return result;
         }
 
 
