@@ -35,9 +35,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement {
             var builder = new StringBuilder("HEM Information\n");
 
             foreach (var animationClip in animationClips) {
-                var animationClipName = animationClip.name;
-                var length = animationClip.length;
-                builder.Append($"{animationClipName}: {length}\n");
+                builder.Append($"{animationClip.name}: {animationClip.length}\n");
             }
 
             return builder.ToString();
