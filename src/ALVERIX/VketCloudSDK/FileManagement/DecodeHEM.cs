@@ -24,7 +24,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         public Animator SrcAnimator => _createdAnim;
         private AnimatorController _animCtrl;
-        private readonly GameObject _goes;
+        private readonly GameObject _root;
         private readonly Dictionary<Transform, TransformValue> _transformValues = new Dictionary<Transform, TransformValue>();
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         public DecodeHEM(GameObject go)
         {
-            _goes = go;
+            _root = go;
             foreach (var tr in go.GetComponentsInChildren<Transform>())
             {
                 _transformValues.Add(tr, new TransformValue()
@@ -52,8 +52,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             _createdAnim = go.GetComponentInChildren<Animator>();
             if (!_createdAnim)
             {
-                var createdAnim = go.transform.GetChild(0).gameObject.AddComponent<Animator>();
-                _createdAnim = createdAnim;
+                _createdAnim = go.transform.GetChild(0).gameObject.AddComponent<Animator>();
             }
 
             var clips = GetAnimationClips(filePath, _createdAnim);
@@ -151,8 +150,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             for (int i = 0; i < shapeCount; i++)
             {
                 var data = new BlendShapeListData();
-                var name = sr.ReadNullTerminatedString();
-                data.Name = name;
+                data.Name = sr.ReadNullTerminatedString();
                 var keyCount = sr.ReadInt32();
                 for (int j = 0; j < keyCount; j++)
                 {
@@ -172,8 +170,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             for (int i = 0; i < pCount; i++)
             {
                 var data = new GenericVector3Data();
-                var name = sr.ReadNullTerminatedString();
-                data.Name = name;
+                data.Name = sr.ReadNullTerminatedString();
                 var keyCount = sr.ReadInt32();
                 for (int j = 0; j < keyCount; j++)
                 {
@@ -189,8 +186,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             for (int i = 0; i < rCount; i++)
             {
                 var data = new GenericQuaternionData();
-                var name = sr.ReadNullTerminatedString();
-                data.Name = name;
+                data.Name = sr.ReadNullTerminatedString();
                 var keyCount = sr.ReadInt32();
                 for (int j = 0; j < keyCount; j++)
                 {
@@ -206,8 +202,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             for (int i = 0; i < sCount; i++)
             {
                 var data = new GenericVector3Data();
-                var name = sr.ReadNullTerminatedString();
-                data.Name = name;
+                data.Name = sr.ReadNullTerminatedString();
                 var keyCount = sr.ReadInt32();
                 for (int j = 0; j < keyCount; j++)
                 {
@@ -308,14 +303,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             foreach (var shape in info.ShapeList)
             {
                 string fieldName = BLEND_SHAPE_TYPE + shape.Name;
-                var posCurve = new AnimationCurve();
+                var weightCurve = new AnimationCurve();
                 foreach (var kvp in shape.BlendShapeValues)
                 {
-                    posCurve.AddKey(kvp.Key, kvp.Value);
+                    weightCurve.AddKey(kvp.Key, kvp.Value);
                 }
 
                 var renderer = anim == null ? null : System.Array.Find(anim.GetComponentsInChildren<SkinnedMeshRenderer>(true), r => r.sharedMesh != null && r.sharedMesh.GetBlendShapeIndex(shape.Name) >= 0);
-                clip.SetCurve(renderer == null ? "" : GetRelativePath(anim, renderer.transform), typeof(SkinnedMeshRenderer), fieldName, posCurve);
+                clip.SetCurve(renderer == null ? "" : GetRelativePath(anim, renderer.transform), typeof(SkinnedMeshRenderer), fieldName, weightCurve);
             }
         }
 
@@ -449,9 +444,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (_animCtrl) Object.DestroyImmediate(_animCtrl);
 
             //Transform復元
-            if (_goes)
+            if (_root)
             {
-                foreach (var trans in _goes.GetComponentsInChildren<Transform>())
+                foreach (var trans in _root.GetComponentsInChildren<Transform>())
                 {
                     // The indexer throws KeyNotFoundException for any transform that did not exist
                     // when the constructor ran.
