@@ -96,11 +96,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var mesh = new Mesh();
             var vertexCount = reader.ReadInt32();
             var normalsFlag = reader.ReadByte() == 1;
+            var tangentFlag = reader.ReadByte() == 1;
             var uv0Flag = reader.ReadByte() == 1;
             var uv1Flag = reader.ReadByte() == 1;
-            var colFlag = reader.ReadByte() == 1;
-            var boneFlag = reader.ReadByte() == 1;
-            var vertFlag = reader.ReadByte() == 1;
+            var colorFlag = reader.ReadByte() == 1;
+            var boneWeightFlag = reader.ReadByte() == 1;
 
             var vertices = new List<Vector3>();
             var normalsList = new List<Vector3>();
@@ -115,9 +115,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     normalsList.Add(reader.ReadVector3());
                 }
 
-                if (uv0Flag)
+                if (tangentFlag)
                 {
                     tangents.Add(reader.ReadVector3());
+                }
+
+                if (uv0Flag)
+                {
+                    reader.ReadVector2();
                 }
 
                 if (uv1Flag)
@@ -125,17 +130,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     reader.ReadVector2();
                 }
 
-                if (colFlag)
-                {
-                    reader.ReadVector2();
-                }
-
-                if (boneFlag)
+                if (colorFlag)
                 {
                     reader.ReadColor32();
                 }
 
-                if (vertFlag)
+                if (boneWeightFlag)
                 {
                     reader.ReadBoneWeight();
                 }
@@ -202,11 +202,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             materialIndexs = new List<int>();
             var vertexCount = reader.ReadInt32();
             var normalsFlag = reader.ReadByte() == 1;
+            var tangentFlag = reader.ReadByte() == 1;
             var uv0Flag = reader.ReadByte() == 1;
             var uv1Flag = reader.ReadByte() == 1;
-            var colFlag = reader.ReadByte() == 1;
-            var boneFlag = reader.ReadByte() == 1;
-            var vertFlag = reader.ReadByte() == 1;
+            var colorFlag = reader.ReadByte() == 1;
+            var boneWeightFlag = reader.ReadByte() == 1;
 
             var vertices = new List<Vector3>();
 
@@ -227,12 +227,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     normalsList.Add(reader.ReadVector3());
                 }
 
-                if (uv0Flag)
+                if (tangentFlag)
                 {
                     tangents.Add(reader.ReadVector3());
                 }
 
-                if (uv1Flag)
+                if (uv0Flag)
                 {
                     var vector2 = ReadVector2(reader);
                     
@@ -241,7 +241,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     uvList.Add(vector2);
                 }
 
-                if (colFlag)
+                if (uv1Flag)
                 {
                     var vector2 = ReadVector2(reader);
                     vector2.y = 1.0f - vector2.y;
@@ -249,13 +249,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     
                 }
 
-                if (boneFlag)
+                if (colorFlag)
                 {
                     var v4 = reader.ReadColor32();
                     colors.Add(v4);
                 }
 
-                if (vertFlag)
+                if (boneWeightFlag)
                 {
                     reader.ReadBoneWeight();
                 }
