@@ -73,11 +73,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         public static Texture2D GetTexture(string filePath)
         {
-            var ft = new Texture2D(1, 1)
+            var texture = new Texture2D(1, 1)
             {
                 name = Path.GetFileNameWithoutExtension(filePath)
             };
-            var texture = ft;
             //ファイルストリームを開く
             using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
@@ -251,8 +250,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                 if (colorFlag)
                 {
-                    var v4 = reader.ReadColor32();
-                    colors.Add(v4);
+                    colors.Add(reader.ReadColor32());
                 }
 
                 if (boneWeightFlag)
