@@ -349,7 +349,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         {
             var json = core.GetJSONChunk();
 
-            var buffer = accessor.bufferView;
+            var bufferViewIndex = accessor.bufferView;
             var byteOffset = accessor.byteOffset;
             var byteLength = accessor.count;
             type = accessor.type;
@@ -357,19 +357,19 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             compType = (WebComponentType)componentType;
             var elementLength = TypeLength(type) * ComponentTypeLength(compType);
             byteLength *= elementLength;
-            var bufferView = (json.GetProperty("bufferViews") as Newtonsoft.Json.Linq.JArray)[buffer];
+            var bufferView = (json.GetProperty("bufferViews") as Newtonsoft.Json.Linq.JArray)[bufferViewIndex];
             var bufferByteOffset = bufferView["byteOffset"]?.Value<int>() ?? 0;
             var byteStride = bufferView["byteStride"]?.Value<int>() ?? elementLength;
-            var bufferBuffer = bufferView["buffer"].Value<int>();
-            var binaryChunk = core.GetChunk<BinaryChunk>(bufferBuffer + 1);
-            var goalBytes = binaryChunk.binaryData;
+            var bufferIndex = bufferView["buffer"].Value<int>();
+            var binaryChunk = core.GetChunk<BinaryChunk>(bufferIndex + 1);
+            var binaryData = binaryChunk.binaryData;
             var offset = bufferByteOffset + byteOffset;
 
 
             var ret = new byte[byteLength];
             for (var i = 0; i < accessor.count; i++)
             {
-                Array.Copy(goalBytes, offset + i * byteStride, ret, i * elementLength, elementLength);
+                Array.Copy(binaryData, offset + i * byteStride, ret, i * elementLength, elementLength);
             }
             return ret;
         }
@@ -384,10 +384,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var byteLength = bufferView["byteLength"].Value<int>();
 
             var binaryChunk = core.GetChunk<BinaryChunk>(buffer + 1);
-            var goalBytes = binaryChunk.binaryData;
+            var binaryData = binaryChunk.binaryData;
 
             var ret = new byte[byteLength];
-            Array.Copy(goalBytes, byteOffset, ret, 0, byteLength);
+            Array.Copy(binaryData, byteOffset, ret, 0, byteLength);
             return ret;
         }
 
@@ -398,10 +398,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var byteLength = bufferView.byteLength;
 
             var binaryChunk = core.GetChunk<BinaryChunk>(buffer + 1);
-            var goalBytes = binaryChunk.binaryData;
+            var binaryData = binaryChunk.binaryData;
 
             var ret = new byte[byteLength];
-            Array.Copy(goalBytes, byteOffset, ret, 0, byteLength);
+            Array.Copy(binaryData, byteOffset, ret, 0, byteLength);
             return ret;
         }
 
