@@ -568,39 +568,37 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public static List<int> ToInt32List(this byte[] bytes)
         {
             var count = bytes.Length / (sizeof(int));
-            var vector4s = new List<int>();
+            var values = new List<int>();
             using (var ms = new MemoryStream(bytes))
             {
                 using (var bReader = new BinaryReader(ms))
                 {
                     for (var i = 0; i < count; ++i)
                     {
-                        var vector4 = bReader.ReadInt32();
-                        vector4s.Add(vector4);
+                        values.Add(bReader.ReadInt32());
                     }
                 }
             }
 
-            return vector4s;
+            return values;
         }
 
         public static List<int> ToUInt32List(this byte[] bytes)
         {
             var count = bytes.Length / (sizeof(int));
-            var vector4s = new List<int>();
+            var values = new List<int>();
             using (var ms = new MemoryStream(bytes))
             {
                 using (var bReader = new BinaryReader(ms))
                 {
                     for (var i = 0; i < count; ++i)
                     {
-                        var vector4 = bReader.ReadUInt32();
-                        vector4s.Add((int)vector4);
+                        values.Add((int)bReader.ReadUInt32());
                     }
                 }
             }
 
-            return vector4s;
+            return values;
         }
 
         public static List<UInt16> ToUInt16List(this byte[] bytes)
@@ -613,8 +611,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     for (var i = 0; i < count; ++i)
                     {
-                        var vector4 = bReader.ReadUInt16();
-                        uint16s.Add(vector4);
+                        uint16s.Add(bReader.ReadUInt16());
                     }
                 }
             }
