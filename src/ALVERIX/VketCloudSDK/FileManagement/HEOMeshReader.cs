@@ -34,8 +34,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 			_mesh2Materials = new Dictionary<Mesh, List<int>>();
 			// The stream begins with an Int32 mesh count. Each mesh that throws is logged and
 			// skipped, so later meshes move down one position in _meshes.
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++) {
+			int meshCount = reader.ReadInt32();
+			for (int i = 0; i < meshCount; i++) {
 				try {
 					List<int> materials;
 					Mesh mesh = BinaryHelper.ReadMesh(reader, out materials, _type);
