@@ -92,15 +92,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 					
 						if (attribute.TEXCOORD_0 != -1)
 						{
-							int TEXCOORD_0 = attribute.TEXCOORD_0;
-							var uVBytes = BinaryHelper.GetBytesByAccessors(core, TEXCOORD_0);
+							var uVBytes = BinaryHelper.GetBytesByAccessors(core, attribute.TEXCOORD_0);
 							var uvs = BinaryHelper.ToUVList(uVBytes);
 							mesh.SetUVs(0, uvs);
 						}
 						if (attribute.TEXCOORD_1 != -1)
 						{
-							int TEXCOORD_0 = attribute.TEXCOORD_1;
-							var uVBytes = BinaryHelper.GetBytesByAccessors(core, TEXCOORD_0);
+							var uVBytes = BinaryHelper.GetBytesByAccessors(core, attribute.TEXCOORD_1);
 							var uvs = BinaryHelper.ToUVList(uVBytes);
 							mesh.SetUVs(1, uvs);
 						}
@@ -108,8 +106,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 						mesh.RecalculateBounds();
 					}
 				
-					int indices = primitiveChunk.indices;
-					var indicesList = GetIndices(core, indices, 0);
+					var indicesList = GetIndices(core, primitiveChunk.indices, 0);
 					indicesList = InversTriangle(indicesList);
 					// The indices are used as read, with no offset, so they refer to the first
 					// primitive's vertices.
@@ -241,15 +238,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 				{
 					var weight = BinaryHelper.ToVector4List(BinaryHelper.GetBytesByAccessors(core, attribute.WEIGHTS_0));
 					var joint = GetJoint(BinaryHelper.GetBytesByAccessors(core, attribute.JOINTS_0, out var _, out var type), type);
-					var boneWeight = ReadWeights(joint, weight);
-					boneWeights.AddRange(boneWeight);
+					boneWeights.AddRange(ReadWeights(joint, weight));
 				}
 				
-				string TEXCOORD_ = "TEXCOORD_";
 				// Eight slots, matching the uvs array and the UV channels set below.
 				for (int i = 0; i < 8; i++)
 				{
-					var v = attributes[$"{TEXCOORD_}{i}"];
+					var v = attributes[$"TEXCOORD_{i}"];
 					// Slots are read in order and stop at the first absent TEXCOORD_n. A value of
 					// -1 skips only that slot.
 					if(v == null) break;
@@ -313,10 +308,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 				mesh.boneWeights = ReadWeights(joints, weights).ToArray();
 			}
 			
-			string TEXCOORD_ = "TEXCOORD_";
 			for (int i = 0; i < 8 ; i++)
 			{
-				var v = attributes[$"{TEXCOORD_}{i}"];
+				var v = attributes[$"TEXCOORD_{i}"];
 				if(v == null)return;
 				int index = v.Value<int>();
 				if(index == -1) continue;
