@@ -151,7 +151,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                 // The stream position before the node's record is kept so the byte offsets of its
                 // transform fields can be worked out after the name is read.
-                long dataCount = reader.BaseStream.Position;
+                long dataOffset = reader.BaseStream.Position;
                 var data = new NodeData
                 {
                     Name = StreamHelper.ReadNullTerminatedString(reader),
@@ -168,10 +168,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // Name.Length plus one skips the null terminator, which counts one byte per
                 // character. For example, a node that starts at stream position 100 and is named
                 // "Cube" gives a position offset of 105.
-                dataCount += data.Name.Length + 1;
-                data.LocalPositionDataOffet = dataCount;
-                data.LocalRotationDataOffset = dataCount + sizeof(float) * 3;
-                data.LocalScaleDataOffset = dataCount + sizeof(float) * 7;
+                dataOffset += data.Name.Length + 1;
+                data.LocalPositionDataOffet = dataOffset;
+                data.LocalRotationDataOffset = dataOffset + sizeof(float) * 3;
+                data.LocalScaleDataOffset = dataOffset + sizeof(float) * 7;
 
                 go.name = data.Name;
 
