@@ -169,7 +169,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // character. For example, a node that starts at stream position 100 and is named
                 // "Cube" gives a position offset of 105.
                 dataOffset += data.Name.Length + 1;
-                data.LocalPositionDataOffet = dataOffset;
+                data.LocalPositionDataOffset = dataOffset;
                 data.LocalRotationDataOffset = dataOffset + sizeof(float) * 3;
                 data.LocalScaleDataOffset = dataOffset + sizeof(float) * 7;
 
@@ -890,7 +890,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             public int SkinIndex;
 
-            public long LocalPositionDataOffet;
+            public long LocalPositionDataOffset;
 
             public long LocalRotationDataOffset;
 
