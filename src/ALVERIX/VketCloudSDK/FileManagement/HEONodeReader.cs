@@ -345,11 +345,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var heliodorIndex = reader.ReadInt32();
                 var lightmapIndex = reader.ReadInt32();
                 var lightmapScaleOffset = BinaryHelper.ReadVector4(reader);
-                var useProxy = reader.ReadInt32();
+                var probeUsage = reader.ReadInt32();
                 data.ReflectionProbeIndex = heliodorIndex;
                 data.LightMap.LightMapIndex = lightmapIndex;
                 data.LightMap.LightMapTileScale = lightmapScaleOffset;
-                data.ReflectionProbeType = useProxy;
+                data.ReflectionProbeType = probeUsage;
 
                 // The && short-circuits, so older types never read these fields. The stream layout
                 // therefore depends on _type.
