@@ -368,9 +368,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // reuses it through TryGetComponent instead of adding a second one.
                 if (castShadowInV33 || receiveShadow || lightProbeInV34)
                 {
-                    var mesh = go.AddComponent<MeshRenderer>();
-                    mesh.receiveShadows = receiveShadow;
-                    mesh.shadowCastingMode = castShadowInV33 ? ShadowCastingMode.On : ShadowCastingMode.Off;
+                    var meshRenderer = go.AddComponent<MeshRenderer>();
+                    meshRenderer.receiveShadows = receiveShadow;
+                    meshRenderer.shadowCastingMode = castShadowInV33 ? ShadowCastingMode.On : ShadowCastingMode.Off;
                 }
 
                 _nodes.Add(data);
