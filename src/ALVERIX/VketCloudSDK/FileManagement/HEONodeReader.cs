@@ -653,7 +653,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             };
 
             var skeleton = new List<SkeletonBone>();
-            var humanBone = new List<HumanBone>();
+            var humanBones = new List<HumanBone>();
 
             foreach (var boneMap in _humanBoneData.BoneName2Index)
             {
@@ -685,7 +685,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         // Default limits are used because the JSON gives no per-bone limits.
                         hb.limit.useDefaultValues = true;
 
-                        humanBone.Add(hb);
+                        humanBones.Add(hb);
                     }
                     catch (KeyNotFoundException e)
                     {
@@ -709,7 +709,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 skeleton.Add(sb);
             }
 
-            humanDescription.human = humanBone.ToArray();
+            humanDescription.human = humanBones.ToArray();
             humanDescription.skeleton = skeleton.ToArray();
 
             // This must run after the hierarchy has been parented and posed, which SetupJson does
