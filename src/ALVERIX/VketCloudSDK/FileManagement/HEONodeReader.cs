@@ -852,9 +852,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// When the property is absent, the default -1 matches the "none" marker used for the node
         /// indices.
         /// </summary>
-        private static int TryGetJsonInt(JToken token, string p, int defaultValue = -1)
+        private static int TryGetJsonInt(JToken token, string propertyName, int defaultValue = -1)
         {
-            var value = token[p];
+            var value = token[propertyName];
             if (value is null)
             {
                 return defaultValue;
