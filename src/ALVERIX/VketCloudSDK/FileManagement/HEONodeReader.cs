@@ -474,7 +474,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var data = new NodeData
                 {
                     Name = node.name,
-                    LocalPosition = node.Transform,
+                    LocalPosition = node.Translation,
                     LocalRotation = node.Rotation,
                     LocalScale = node.Scale,
                     MeshIndex = node.mesh,

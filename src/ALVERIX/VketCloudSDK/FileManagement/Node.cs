@@ -73,7 +73,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public float[] translation = new float[] {0, 0, 0};
         public int skin = -1;
         public int[] children = new int[0];
-        public Vector3 Transform => new Vector3(translation[0], translation[1], translation[2]);
+        public Vector3 Translation => new Vector3(translation[0], translation[1], translation[2]);
         public Quaternion Rotation => new Quaternion(rotation[0], rotation[1], rotation[2], rotation[3]);
         public Vector3 Scale => new Vector3(scale[0], scale[1], scale[2]);
     }
