@@ -92,15 +92,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var chunk = GetJSONChunk();
             if (chunk != null)
             {
-                var JToken = chunk.GetProperty("images");
+                var token = chunk.GetProperty("images");
                 int imgIndex = -1;
-                if (JToken is JArray images)
+                if (token is JArray images)
                 {
-                    int num = images.Count;
-                    for (int i = 0; i < num; i++)
+                    for (int i = 0; i < images.Count; i++)
                     {
-                        JToken ArrayJToken = JToken[i];
-                        if (ArrayJToken is JObject ThumbnailCandidate)
+                        JToken imageToken = token[i];
+                        if (imageToken is JObject ThumbnailCandidate)
                         {
                             if (ThumbnailCandidate.TryGetValue("name", out var nameJToken))
                             {
@@ -124,8 +123,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                 if (imgIndex >= 0)
                 {
-                    JToken = chunk.GetProperty("bufferViews");
-                    if (JToken is JArray bufferViews)
+                    token = chunk.GetProperty("bufferViews");
+                    if (token is JArray bufferViews)
                     {
                         if (imgIndex < bufferViews.Count)
                         {
