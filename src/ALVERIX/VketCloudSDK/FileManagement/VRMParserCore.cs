@@ -141,9 +141,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                                 // The binary buffer index is offset by one because chunk 0 is
                                 // taken to be the JSON chunk.
-                                var chunk2 = chunks[binaryChunkIndex + 1];
+                                var bufferChunk = chunks[binaryChunkIndex + 1];
 
-                                if(chunk2 is BinaryChunk binaryChunk)
+                                if(bufferChunk is BinaryChunk binaryChunk)
                                 {
                                     var originalImageData = binaryChunk.binaryData;
                                     byte[] ImageData = new byte[binaryLength];
