@@ -22,8 +22,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 JSONText = sr.ReadToEnd();
             }
 
-            var tmp = JsonConvert.DeserializeObject(JSONText);
-            if(tmp is JObject o)
+            var parsed = JsonConvert.DeserializeObject(JSONText);
+            if(parsed is JObject o)
             {
                 JsonObject = o;
             }
@@ -45,11 +45,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 if (currentObject is JObject jObject)
                 {
-                    if (jObject.TryGetValue(jPathArray[i], out var type))
+                    if (jObject.TryGetValue(jPathArray[i], out var value))
                     {
-                        if (type != null)
+                        if (value != null)
                         {
-                            currentObject = type;
+                            currentObject = value;
                         }
                         else
                         {
