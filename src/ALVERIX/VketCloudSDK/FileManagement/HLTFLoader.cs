@@ -90,10 +90,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public byte[] GetData()
         {
             // Returns an empty array if no writer was created.
-            var bw = _writer.BaseStream as MemoryStream;
-            if (bw != null)
+            var stream = _writer.BaseStream as MemoryStream;
+            if (stream != null)
             {
-                return bw.ToArray();
+                return stream.ToArray();
             }
 
             return new byte[0];
