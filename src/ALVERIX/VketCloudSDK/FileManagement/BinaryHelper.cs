@@ -353,8 +353,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var byteOffset = accessor.byteOffset;
             var byteLength = accessor.count;
             type = accessor.type;
-            var componentType = accessor.componentType;
-            compType = (WebComponentType)componentType;
+            compType = (WebComponentType)accessor.componentType;
             var elementLength = TypeLength(type) * ComponentTypeLength(compType);
             byteLength *= elementLength;
             var bufferView = (json.GetProperty("bufferViews") as Newtonsoft.Json.Linq.JArray)[bufferViewIndex];

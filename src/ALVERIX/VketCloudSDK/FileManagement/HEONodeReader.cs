@@ -463,8 +463,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             //nodesを解析する
             var nodeCounter = 0;
-            var nodes = json.GetProperty("nodes");
-            var nodeTokens = nodes as JArray;
+            var nodeTokens = json.GetProperty("nodes") as JArray;
             foreach (var nodeToken in nodeTokens)
             {
                 var go = new GameObject { hideFlags = _hideFlags };
