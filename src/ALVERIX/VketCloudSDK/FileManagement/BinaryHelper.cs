@@ -73,11 +73,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         public static Texture2D GetTexture(string filePath)
         {
-            var ft = new Texture2D(1, 1)
+            var texture = new Texture2D(1, 1)
             {
                 name = Path.GetFileNameWithoutExtension(filePath)
             };
-            var texture = ft;
             //ファイルストリームを開く
             using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
@@ -96,11 +95,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var mesh = new Mesh();
             var vertexCount = reader.ReadInt32();
             var normalsFlag = reader.ReadByte() == 1;
+            var tangentFlag = reader.ReadByte() == 1;
             var uv0Flag = reader.ReadByte() == 1;
             var uv1Flag = reader.ReadByte() == 1;
-            var colFlag = reader.ReadByte() == 1;
-            var boneFlag = reader.ReadByte() == 1;
-            var vertFlag = reader.ReadByte() == 1;
+            var colorFlag = reader.ReadByte() == 1;
+            var boneWeightFlag = reader.ReadByte() == 1;
 
             var vertices = new List<Vector3>();
             var normalsList = new List<Vector3>();
@@ -115,9 +114,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     normalsList.Add(reader.ReadVector3());
                 }
 
-                if (uv0Flag)
+                if (tangentFlag)
                 {
                     tangents.Add(reader.ReadVector3());
+                }
+
+                if (uv0Flag)
+                {
+                    reader.ReadVector2();
                 }
 
                 if (uv1Flag)
@@ -125,17 +129,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     reader.ReadVector2();
                 }
 
-                if (colFlag)
-                {
-                    reader.ReadVector2();
-                }
-
-                if (boneFlag)
+                if (colorFlag)
                 {
                     reader.ReadColor32();
                 }
 
-                if (vertFlag)
+                if (boneWeightFlag)
                 {
                     reader.ReadBoneWeight();
                 }
@@ -202,11 +201,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             materialIndexs = new List<int>();
             var vertexCount = reader.ReadInt32();
             var normalsFlag = reader.ReadByte() == 1;
+            var tangentFlag = reader.ReadByte() == 1;
             var uv0Flag = reader.ReadByte() == 1;
             var uv1Flag = reader.ReadByte() == 1;
-            var colFlag = reader.ReadByte() == 1;
-            var boneFlag = reader.ReadByte() == 1;
-            var vertFlag = reader.ReadByte() == 1;
+            var colorFlag = reader.ReadByte() == 1;
+            var boneWeightFlag = reader.ReadByte() == 1;
 
             var vertices = new List<Vector3>();
 
@@ -227,12 +226,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     normalsList.Add(reader.ReadVector3());
                 }
 
-                if (uv0Flag)
+                if (tangentFlag)
                 {
                     tangents.Add(reader.ReadVector3());
                 }
 
-                if (uv1Flag)
+                if (uv0Flag)
                 {
                     var vector2 = ReadVector2(reader);
                     
@@ -241,7 +240,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     uvList.Add(vector2);
                 }
 
-                if (colFlag)
+                if (uv1Flag)
                 {
                     var vector2 = ReadVector2(reader);
                     vector2.y = 1.0f - vector2.y;
@@ -249,13 +248,12 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     
                 }
 
-                if (boneFlag)
+                if (colorFlag)
                 {
-                    var v4 = reader.ReadColor32();
-                    colors.Add(v4);
+                    colors.Add(reader.ReadColor32());
                 }
 
-                if (vertFlag)
+                if (boneWeightFlag)
                 {
                     reader.ReadBoneWeight();
                 }
@@ -351,27 +349,26 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         {
             var json = core.GetJSONChunk();
 
-            var buffer = accessor.bufferView;
+            var bufferViewIndex = accessor.bufferView;
             var byteOffset = accessor.byteOffset;
             var byteLength = accessor.count;
             type = accessor.type;
-            var componentType = accessor.componentType;
-            compType = (WebComponentType)componentType;
+            compType = (WebComponentType)accessor.componentType;
             var elementLength = TypeLength(type) * ComponentTypeLength(compType);
             byteLength *= elementLength;
-            var bufferView = (json.GetProperty("bufferViews") as Newtonsoft.Json.Linq.JArray)[buffer];
+            var bufferView = (json.GetProperty("bufferViews") as Newtonsoft.Json.Linq.JArray)[bufferViewIndex];
             var bufferByteOffset = bufferView["byteOffset"]?.Value<int>() ?? 0;
             var byteStride = bufferView["byteStride"]?.Value<int>() ?? elementLength;
-            var bufferBuffer = bufferView["buffer"].Value<int>();
-            var binaryChunk = core.GetChunk<BinaryChunk>(bufferBuffer + 1);
-            var goalBytes = binaryChunk.binaryData;
+            var bufferIndex = bufferView["buffer"].Value<int>();
+            var binaryChunk = core.GetChunk<BinaryChunk>(bufferIndex + 1);
+            var binaryData = binaryChunk.binaryData;
             var offset = bufferByteOffset + byteOffset;
 
 
             var ret = new byte[byteLength];
             for (var i = 0; i < accessor.count; i++)
             {
-                Array.Copy(goalBytes, offset + i * byteStride, ret, i * elementLength, elementLength);
+                Array.Copy(binaryData, offset + i * byteStride, ret, i * elementLength, elementLength);
             }
             return ret;
         }
@@ -386,10 +383,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var byteLength = bufferView["byteLength"].Value<int>();
 
             var binaryChunk = core.GetChunk<BinaryChunk>(buffer + 1);
-            var goalBytes = binaryChunk.binaryData;
+            var binaryData = binaryChunk.binaryData;
 
             var ret = new byte[byteLength];
-            Array.Copy(goalBytes, byteOffset, ret, 0, byteLength);
+            Array.Copy(binaryData, byteOffset, ret, 0, byteLength);
             return ret;
         }
 
@@ -400,10 +397,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             var byteLength = bufferView.byteLength;
 
             var binaryChunk = core.GetChunk<BinaryChunk>(buffer + 1);
-            var goalBytes = binaryChunk.binaryData;
+            var binaryData = binaryChunk.binaryData;
 
             var ret = new byte[byteLength];
-            Array.Copy(goalBytes, byteOffset, ret, 0, byteLength);
+            Array.Copy(binaryData, byteOffset, ret, 0, byteLength);
             return ret;
         }
 
@@ -570,39 +567,37 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         public static List<int> ToInt32List(this byte[] bytes)
         {
             var count = bytes.Length / (sizeof(int));
-            var vector4s = new List<int>();
+            var values = new List<int>();
             using (var ms = new MemoryStream(bytes))
             {
                 using (var bReader = new BinaryReader(ms))
                 {
                     for (var i = 0; i < count; ++i)
                     {
-                        var vector4 = bReader.ReadInt32();
-                        vector4s.Add(vector4);
+                        values.Add(bReader.ReadInt32());
                     }
                 }
             }
 
-            return vector4s;
+            return values;
         }
 
         public static List<int> ToUInt32List(this byte[] bytes)
         {
             var count = bytes.Length / (sizeof(int));
-            var vector4s = new List<int>();
+            var values = new List<int>();
             using (var ms = new MemoryStream(bytes))
             {
                 using (var bReader = new BinaryReader(ms))
                 {
                     for (var i = 0; i < count; ++i)
                     {
-                        var vector4 = bReader.ReadUInt32();
-                        vector4s.Add((int)vector4);
+                        values.Add((int)bReader.ReadUInt32());
                     }
                 }
             }
 
-            return vector4s;
+            return values;
         }
 
         public static List<UInt16> ToUInt16List(this byte[] bytes)
@@ -615,8 +610,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     for (var i = 0; i < count; ++i)
                     {
-                        var vector4 = bReader.ReadUInt16();
-                        uint16s.Add(vector4);
+                        uint16s.Add(bReader.ReadUInt16());
                     }
                 }
             }

@@ -151,7 +151,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                 // The stream position before the node's record is kept so the byte offsets of its
                 // transform fields can be worked out after the name is read.
-                long dataCount = reader.BaseStream.Position;
+                long dataOffset = reader.BaseStream.Position;
                 var data = new NodeData
                 {
                     Name = StreamHelper.ReadNullTerminatedString(reader),
@@ -168,10 +168,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // Name.Length plus one skips the null terminator, which counts one byte per
                 // character. For example, a node that starts at stream position 100 and is named
                 // "Cube" gives a position offset of 105.
-                dataCount += data.Name.Length + 1;
-                data.LocalPositionDataOffet = dataCount;
-                data.LocalRotationDataOffset = dataCount + sizeof(float) * 3;
-                data.LocalScaleDataOffset = dataCount + sizeof(float) * 7;
+                dataOffset += data.Name.Length + 1;
+                data.LocalPositionDataOffset = dataOffset;
+                data.LocalRotationDataOffset = dataOffset + sizeof(float) * 3;
+                data.LocalScaleDataOffset = dataOffset + sizeof(float) * 7;
 
                 go.name = data.Name;
 
@@ -345,11 +345,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var heliodorIndex = reader.ReadInt32();
                 var lightmapIndex = reader.ReadInt32();
                 var lightmapScaleOffset = BinaryHelper.ReadVector4(reader);
-                var useProxy = reader.ReadInt32();
+                var probeUsage = reader.ReadInt32();
                 data.ReflectionProbeIndex = heliodorIndex;
                 data.LightMap.LightMapIndex = lightmapIndex;
                 data.LightMap.LightMapTileScale = lightmapScaleOffset;
-                data.ReflectionProbeType = useProxy;
+                data.ReflectionProbeType = probeUsage;
 
                 // The && short-circuits, so older types never read these fields. The stream layout
                 // therefore depends on _type.
@@ -368,9 +368,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // reuses it through TryGetComponent instead of adding a second one.
                 if (castShadowInV33 || receiveShadow || lightProbeInV34)
                 {
-                    var mesh = go.AddComponent<MeshRenderer>();
-                    mesh.receiveShadows = receiveShadow;
-                    mesh.shadowCastingMode = castShadowInV33 ? ShadowCastingMode.On : ShadowCastingMode.Off;
+                    var meshRenderer = go.AddComponent<MeshRenderer>();
+                    meshRenderer.receiveShadows = receiveShadow;
+                    meshRenderer.shadowCastingMode = castShadowInV33 ? ShadowCastingMode.On : ShadowCastingMode.Off;
                 }
 
                 _nodes.Add(data);
@@ -463,8 +463,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             //nodesを解析する
             var nodeCounter = 0;
-            var nodes = json.GetProperty("nodes");
-            var nodeTokens = nodes as JArray;
+            var nodeTokens = json.GetProperty("nodes") as JArray;
             foreach (var nodeToken in nodeTokens)
             {
                 var go = new GameObject { hideFlags = _hideFlags };
@@ -474,7 +473,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 var data = new NodeData
                 {
                     Name = node.name,
-                    LocalPosition = node.Transform,
+                    LocalPosition = node.Translation,
                     LocalRotation = node.Rotation,
                     LocalScale = node.Scale,
                     MeshIndex = node.mesh,
@@ -653,7 +652,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             };
 
             var skeleton = new List<SkeletonBone>();
-            var humanBone = new List<HumanBone>();
+            var humanBones = new List<HumanBone>();
 
             foreach (var boneMap in _humanBoneData.BoneName2Index)
             {
@@ -685,7 +684,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                         // Default limits are used because the JSON gives no per-bone limits.
                         hb.limit.useDefaultValues = true;
 
-                        humanBone.Add(hb);
+                        humanBones.Add(hb);
                     }
                     catch (KeyNotFoundException e)
                     {
@@ -709,7 +708,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 skeleton.Add(sb);
             }
 
-            humanDescription.human = humanBone.ToArray();
+            humanDescription.human = humanBones.ToArray();
             humanDescription.skeleton = skeleton.ToArray();
 
             // This must run after the hierarchy has been parented and posed, which SetupJson does
@@ -852,9 +851,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// When the property is absent, the default -1 matches the "none" marker used for the node
         /// indices.
         /// </summary>
-        private static int TryGetJsonInt(JToken token, string p, int defaultValue = -1)
+        private static int TryGetJsonInt(JToken token, string propertyName, int defaultValue = -1)
         {
-            var value = token[p];
+            var value = token[propertyName];
             if (value is null)
             {
                 return defaultValue;
@@ -890,7 +889,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             public int SkinIndex;
 
-            public long LocalPositionDataOffet;
+            public long LocalPositionDataOffset;
 
             public long LocalRotationDataOffset;
 
