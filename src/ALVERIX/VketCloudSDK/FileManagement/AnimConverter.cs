@@ -324,17 +324,17 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 };
                 // This is the number of components to read for this root binding: 4 for a
                 // quaternion and 3 for a position.
-                var I = 0;
+                var componentCount = 0;
                 if (binds[i].propertyName.Contains("RootQ"))
                 {
                     motion.property = "RootQ";
-                    I = 4;
+                    componentCount = 4;
                 }else if (binds[i].propertyName.Contains("RootT"))
                 {
                     motion.property = "RootT";
-                    I = 3;
+                    componentCount = 3;
                 }
-                for (var j = 0; j < I; j++)
+                for (var j = 0; j < componentCount; j++)
                 {
                     var curve = AnimationUtility.GetEditorCurve(_targetAnimation, binds[i + j]);
 
@@ -390,7 +390,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
                 // The loop skips the remaining components of the same root value. This assumes its
                 // x, y, z and w bindings sit next to each other in the bindings array.
-                i += (I - 1);
+                i += componentCount - 1;
                 _motionPerFrame.Add(motion);
             }
 
