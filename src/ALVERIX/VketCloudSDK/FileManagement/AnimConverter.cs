@@ -525,14 +525,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             
 
             //Rootの動きを登録
-            foreach (var motion1 in _motionPerFrame)
+            foreach (var motion in _motionPerFrame)
             {
                 // Each motion is listed under every time it has a key for. The pose step therefore
                 // visits only the groups that have a key at that time.
-                foreach (var keyFrame in motion1.motion.Keys)
+                foreach (var keyFrame in motion.motion.Keys)
                 {
-                    if(_allMotions.ContainsKey(keyFrame)) _allMotions[keyFrame].Add(motion1);
-                    else _allMotions.Add(keyFrame, new List<Motion> { motion1 });
+                    if(_allMotions.ContainsKey(keyFrame)) _allMotions[keyFrame].Add(motion);
+                    else _allMotions.Add(keyFrame, new List<Motion> { motion });
                 }
             }
 
