@@ -627,7 +627,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // These flags turn false only when a root component had its own key at this time.
                 // A value taken by evaluating the curve leaves them true.
                 bool positionZero = true,rotationZero = true;
-                var x = new AnimationCurve();
+                var rootCurve = new AnimationCurve();
                 var w = 0f;
                 var fx = 0f;
                 var fy = 0f;
@@ -652,8 +652,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootQ.x"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fx = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fx = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -669,8 +669,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootQ.y"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fy = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fy = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -686,8 +686,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootQ.z"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fz = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fz = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -703,8 +703,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootQ.w"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    w = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    w = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -728,8 +728,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootT.x"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fx = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fx = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -745,8 +745,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootT.y"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fy = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fy = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -762,8 +762,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootT.z"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fz = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fz = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
