@@ -1730,9 +1730,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// <summary>
         /// Maps the first muscle index of each group to its bone. Any other index returns Hips.
         /// </summary>
-        private HumanBodyBones GetHumanBone(int muscleNum)
+        private HumanBodyBones GetHumanBone(int muscleIdx)
         {
-            switch (muscleNum)
+            switch (muscleIdx)
             {
                 case 0 : return HumanBodyBones.Spine;
                 case 3 : return HumanBodyBones.Chest;
