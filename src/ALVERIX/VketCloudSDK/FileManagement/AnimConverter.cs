@@ -398,7 +398,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             // Walks the groups from muscle 0, building one Motion per group.
             for (var Muscle = 0; Muscle < MusclesNum;)
             {
-                EditorUtility.DisplayProgressBar("Loading Animation", "Progress", progress / (float)55);
+                EditorUtility.DisplayProgressBar("Loading Animation", "Progress", progress / 55f);
 
                 progress++;
                 var HumanBone = GetHumanBone(Muscle);
@@ -936,7 +936,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             for (var i = 0; i < binds.Length; i++)
             {
                 var curve = AnimationUtility.GetEditorCurve(_convertedAnimation, binds[i]);
-                var newKeys = new Keyframe[(int)curve.keys.Length];
+                var newKeys = new Keyframe[curve.keys.Length];
                 var j = 0;
                 // The first key is the starting reference. This assumes every curve of the
                 // converted clip has at least one key, which holds because each list built from
