@@ -1338,7 +1338,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                                               $"/{chestPath}{upperChestPath}{leftShoulderPath}{anim.GetBoneTransform(HumanBodyBones.LeftUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftHand).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.LeftThumbProximal).name}"}";
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.LeftThumbProximal).name}";
                 pathAndHumanBodyBone = ($"{pathAndHumanBodyBone.Item1}", HumanBodyBones.LeftThumbProximal);
                 return pathAndHumanBodyBone;
             }
@@ -1346,7 +1346,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (propertyName.Contains("LeftThumbIntermediate"))
             {
                 pathAndHumanBodyBone.Item1 += $"{$"{anim.GetBoneTransform(HumanBodyBones.Hips).name}"}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.Spine).name}"}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{leftShoulderPath}{anim.GetBoneTransform(HumanBodyBones.LeftUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftHand).name}" +
@@ -1496,7 +1496,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                                               $"/{chestPath}{upperChestPath}{leftShoulderPath}{anim.GetBoneTransform(HumanBodyBones.LeftUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftHand).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.LeftLittleProximal).name}"}";
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.LeftLittleProximal).name}";
                 pathAndHumanBodyBone = ($"{pathAndHumanBodyBone.Item1}", HumanBodyBones.LeftLittleProximal);
                 return pathAndHumanBodyBone;
             }
@@ -1597,7 +1597,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (propertyName.Contains("RightIndexDistal"))
             {
                 pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.Spine).name}"}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{rightShoulderPath}{anim.GetBoneTransform(HumanBodyBones.RightUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightHand).name}" +
@@ -1636,7 +1636,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (propertyName.Contains("RightMiddleDistal"))
             {
                 pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.Spine).name}"}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{rightShoulderPath}{anim.GetBoneTransform(HumanBodyBones.RightUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightHand).name}" +
@@ -1650,7 +1650,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (propertyName.Contains("RightRingProximal"))
             {
                 pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.Spine).name}"}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{rightShoulderPath}{anim.GetBoneTransform(HumanBodyBones.RightUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightHand).name}" +
@@ -1675,7 +1675,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (propertyName.Contains("RightRingDistal"))
             {
                 pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.Spine).name}"}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{rightShoulderPath}{anim.GetBoneTransform(HumanBodyBones.RightUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightHand).name}" +
