@@ -1345,7 +1345,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             if (propertyName.Contains("LeftThumbIntermediate"))
             {
-                pathAndHumanBodyBone.Item1 += $"{$"{anim.GetBoneTransform(HumanBodyBones.Hips).name}"}" +
+                pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{leftShoulderPath}{anim.GetBoneTransform(HumanBodyBones.LeftUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftLowerArm).name}" +
