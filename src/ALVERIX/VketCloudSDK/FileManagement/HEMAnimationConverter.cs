@@ -190,9 +190,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
         private IEnumerator Convert(AnimationClip srcClip)
         {
-            const float progress = 0f;
-            var progressInfo = $"Start Initialize";
-            EditorUtility.DisplayProgressBar(Title, progressInfo ?? "", progress);
+            EditorUtility.DisplayProgressBar(Title, "Start Initialize", 0f);
             var binds = AnimationUtility.GetCurveBindings(srcClip);
             // Never used further; muscle curves are looked up directly by muscle index instead.
             var mCrvIdxOffset = binds.Length - HumanTrait.MuscleName.Length;
