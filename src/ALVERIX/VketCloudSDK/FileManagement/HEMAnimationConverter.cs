@@ -192,8 +192,6 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         {
             EditorUtility.DisplayProgressBar(Title, "Start Initialize", 0f);
             var binds = AnimationUtility.GetCurveBindings(srcClip);
-            // Never used further; muscle curves are looked up directly by muscle index instead.
-            var mCrvIdxOffset = binds.Length - HumanTrait.MuscleName.Length;
             var propTR = PropXYZ.Concat(PropXYZW).ToArray();
             var muscleCurves = new Dictionary<string, AnimationCurve[]>();
             var boneCurves = new Dictionary<string, AnimationCurve[]>();
