@@ -353,7 +353,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// </summary>
         private List<PoseInfo> GetCurrentPose(string path, Transform trans, string[] props)
         {
-            var curves = new List<PoseInfo>();
+            var poses = new List<PoseInfo>();
             for (var i = 0; i < props.Length; i++)
             {
                 float value;
@@ -370,11 +370,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                     name = $"localRotation{props[i]}";
                 }
             
-                var curve = new PoseInfo(name, path, typeof(Transform), value);
-                curves.Add(curve);
+                var pose = new PoseInfo(name, path, typeof(Transform), value);
+                poses.Add(pose);
             }
 
-            return curves;
+            return poses;
         }
 
 
