@@ -413,13 +413,13 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                 var unityName = _anim.avatar.humanDescription.human[uniBoneIdx].boneName;
                 var path = GetAnimationBonePath(_anim.GetBoneTransform((HumanBodyBones)boneIdx));
-                for (int restIdx = 0; restIdx < PropXYZ.Length; restIdx++)
+                for (int axisIdx = 0; axisIdx < PropXYZ.Length; axisIdx++)
                 {
                     // Gives -1 when the bone has no muscle on this axis or the clip does not animate
                     // it; that axis then gets an empty curve. The binding is found by the muscle's
                     // name, whose finger names read "Left Thumb 1 Stretched" where the binding reads
                     // "LeftHand.Thumb.1 Stretched".
-                    var muscleIdx = HumanTrait.MuscleFromBone(boneIdx, restIdx);
+                    var muscleIdx = HumanTrait.MuscleFromBone(boneIdx, axisIdx);
                     var bindIdx = muscleIdx == -1 ? -1 : Array.FindIndex(binds, b => b.propertyName.Replace("Hand.", " ").Replace('.', ' ') == HumanTrait.MuscleName[muscleIdx]);
                     if (!fkCurves.ContainsKey(HumanTrait.BoneName[boneIdx]))
                     {
@@ -429,11 +429,11 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
                     if (bindIdx == -1)
                     {
-                        fkCurves[HumanTrait.BoneName[boneIdx]].Curves[restIdx] = new AnimationCurve();
+                        fkCurves[HumanTrait.BoneName[boneIdx]].Curves[axisIdx] = new AnimationCurve();
                     }
                     else
                     {
-                        fkCurves[HumanTrait.BoneName[boneIdx]].Curves[restIdx] = AnimationUtility.GetEditorCurve(clip, binds[bindIdx]);
+                        fkCurves[HumanTrait.BoneName[boneIdx]].Curves[axisIdx] = AnimationUtility.GetEditorCurve(clip, binds[bindIdx]);
                     }
                 }
             }
