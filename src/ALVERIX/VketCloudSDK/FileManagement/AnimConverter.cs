@@ -324,17 +324,17 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 };
                 // This is the number of components to read for this root binding: 4 for a
                 // quaternion and 3 for a position.
-                var I = 0;
+                var componentCount = 0;
                 if (binds[i].propertyName.Contains("RootQ"))
                 {
                     motion.property = "RootQ";
-                    I = 4;
+                    componentCount = 4;
                 }else if (binds[i].propertyName.Contains("RootT"))
                 {
                     motion.property = "RootT";
-                    I = 3;
+                    componentCount = 3;
                 }
-                for (var j = 0; j < I; j++)
+                for (var j = 0; j < componentCount; j++)
                 {
                     var curve = AnimationUtility.GetEditorCurve(_targetAnimation, binds[i + j]);
 
@@ -390,7 +390,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 }
                 // The loop skips the remaining components of the same root value. This assumes its
                 // x, y, z and w bindings sit next to each other in the bindings array.
-                i += (I - 1);
+                i += componentCount - 1;
                 _motionPerFrame.Add(motion);
             }
 
@@ -398,7 +398,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             // Walks the groups from muscle 0, building one Motion per group.
             for (var Muscle = 0; Muscle < MusclesNum;)
             {
-                EditorUtility.DisplayProgressBar("Loading Animation", "Progress", progress / (float)55);
+                EditorUtility.DisplayProgressBar("Loading Animation", "Progress", progress / 55f);
 
                 progress++;
                 var HumanBone = GetHumanBone(Muscle);
@@ -525,14 +525,14 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             
 
             //Rootの動きを登録
-            foreach (var motion1 in _motionPerFrame)
+            foreach (var motion in _motionPerFrame)
             {
                 // Each motion is listed under every time it has a key for. The pose step therefore
                 // visits only the groups that have a key at that time.
-                foreach (var keyFrame in motion1.motion.Keys)
+                foreach (var keyFrame in motion.motion.Keys)
                 {
-                    if(_allMotions.ContainsKey(keyFrame)) _allMotions[keyFrame].Add(motion1);
-                    else _allMotions.Add(keyFrame, new List<Motion> { motion1 });
+                    if(_allMotions.ContainsKey(keyFrame)) _allMotions[keyFrame].Add(motion);
+                    else _allMotions.Add(keyFrame, new List<Motion> { motion });
                 }
             }
 
@@ -627,7 +627,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 // These flags turn false only when a root component had its own key at this time.
                 // A value taken by evaluating the curve leaves them true.
                 bool positionZero = true,rotationZero = true;
-                var x = new AnimationCurve();
+                var rootCurve = new AnimationCurve();
                 var w = 0f;
                 var fx = 0f;
                 var fy = 0f;
@@ -652,8 +652,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootQ.x"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fx = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fx = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -669,8 +669,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootQ.y"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fy = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fy = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -686,8 +686,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootQ.z"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fz = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fz = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -703,8 +703,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootQ.w"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    w = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    w = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -728,8 +728,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootT.x"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fx = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fx = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -745,8 +745,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootT.y"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fy = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fy = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -762,8 +762,8 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                             {
                                 if (bind.propertyName.Contains("RootT.z"))
                                 {
-                                    x = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
-                                    fz = x.Evaluate(allMotion.Key);
+                                    rootCurve = AnimationUtility.GetEditorCurve(_targetAnimation, bind);
+                                    fz = rootCurve.Evaluate(allMotion.Key);
                                 }
                             }
                         }
@@ -936,7 +936,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             for (var i = 0; i < binds.Length; i++)
             {
                 var curve = AnimationUtility.GetEditorCurve(_convertedAnimation, binds[i]);
-                var newKeys = new Keyframe[(int)curve.keys.Length];
+                var newKeys = new Keyframe[curve.keys.Length];
                 var j = 0;
                 // The first key is the starting reference. This assumes every curve of the
                 // converted clip has at least one key, which holds because each list built from
@@ -1338,15 +1338,15 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                                               $"/{chestPath}{upperChestPath}{leftShoulderPath}{anim.GetBoneTransform(HumanBodyBones.LeftUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftHand).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.LeftThumbProximal).name}"}";
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.LeftThumbProximal).name}";
                 pathAndHumanBodyBone = ($"{pathAndHumanBodyBone.Item1}", HumanBodyBones.LeftThumbProximal);
                 return pathAndHumanBodyBone;
             }
 
             if (propertyName.Contains("LeftThumbIntermediate"))
             {
-                pathAndHumanBodyBone.Item1 += $"{$"{anim.GetBoneTransform(HumanBodyBones.Hips).name}"}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.Spine).name}"}" +
+                pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{leftShoulderPath}{anim.GetBoneTransform(HumanBodyBones.LeftUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftHand).name}" +
@@ -1496,7 +1496,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                                               $"/{chestPath}{upperChestPath}{leftShoulderPath}{anim.GetBoneTransform(HumanBodyBones.LeftUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.LeftHand).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.LeftLittleProximal).name}"}";
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.LeftLittleProximal).name}";
                 pathAndHumanBodyBone = ($"{pathAndHumanBodyBone.Item1}", HumanBodyBones.LeftLittleProximal);
                 return pathAndHumanBodyBone;
             }
@@ -1597,7 +1597,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (propertyName.Contains("RightIndexDistal"))
             {
                 pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.Spine).name}"}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{rightShoulderPath}{anim.GetBoneTransform(HumanBodyBones.RightUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightHand).name}" +
@@ -1636,7 +1636,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (propertyName.Contains("RightMiddleDistal"))
             {
                 pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.Spine).name}"}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{rightShoulderPath}{anim.GetBoneTransform(HumanBodyBones.RightUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightHand).name}" +
@@ -1650,7 +1650,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (propertyName.Contains("RightRingProximal"))
             {
                 pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.Spine).name}"}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{rightShoulderPath}{anim.GetBoneTransform(HumanBodyBones.RightUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightHand).name}" +
@@ -1675,7 +1675,7 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             if (propertyName.Contains("RightRingDistal"))
             {
                 pathAndHumanBodyBone.Item1 += $"{anim.GetBoneTransform(HumanBodyBones.Hips).name}" +
-                                              $"/{$"{anim.GetBoneTransform(HumanBodyBones.Spine).name}"}" +
+                                              $"/{anim.GetBoneTransform(HumanBodyBones.Spine).name}" +
                                               $"/{chestPath}{upperChestPath}{rightShoulderPath}{anim.GetBoneTransform(HumanBodyBones.RightUpperArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightLowerArm).name}" +
                                               $"/{anim.GetBoneTransform(HumanBodyBones.RightHand).name}" +
@@ -1730,9 +1730,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
         /// <summary>
         /// Maps the first muscle index of each group to its bone. Any other index returns Hips.
         /// </summary>
-        private HumanBodyBones GetHumanBone(int muscleNum)
+        private HumanBodyBones GetHumanBone(int muscleIdx)
         {
-            switch (muscleNum)
+            switch (muscleIdx)
             {
                 case 0 : return HumanBodyBones.Spine;
                 case 3 : return HumanBodyBones.Chest;
