@@ -184,29 +184,29 @@ namespace ALVERIX.VketCloudSDK.FileManagement
             {
                 // heoCollider is read once above, so when several collider kinds are present each
                 // adds its own HEOCollider and the last one's type wins.
-                var test = gameObject.AddComponent<heliodor.HEOCollider>();
-                test.colliderType = EHEOColliderType.Box;
+                var collider = gameObject.AddComponent<heliodor.HEOCollider>();
+                collider.colliderType = EHEOColliderType.Box;
             }
 
-            var heoCollider2 = gameObject.GetComponent<heliodor.HEOMeshCollider>();
-            if (heoCollider2 != null && heoCollider == null)
+            var heoMeshCollider = gameObject.GetComponent<heliodor.HEOMeshCollider>();
+            if (heoMeshCollider != null && heoCollider == null)
             {
-                var test = gameObject.AddComponent<heliodor.HEOCollider>();
-                test.colliderType = EHEOColliderType.Box;
+                var collider = gameObject.AddComponent<heliodor.HEOCollider>();
+                collider.colliderType = EHEOColliderType.Box;
             }
 
-            var heoCollider3 = gameObject.GetComponent<heliodor.HEOCylinderCollider>();
-            if (heoCollider3 != null && heoCollider == null)
+            var heoCylinderCollider = gameObject.GetComponent<heliodor.HEOCylinderCollider>();
+            if (heoCylinderCollider != null && heoCollider == null)
             {
-                var test = gameObject.AddComponent<heliodor.HEOCollider>();
-                test.colliderType = EHEOColliderType.Box;
+                var collider = gameObject.AddComponent<heliodor.HEOCollider>();
+                collider.colliderType = EHEOColliderType.Box;
             }
 
             var sphereCollider = gameObject.GetComponent<SphereCollider>();
             if (sphereCollider != null && heoCollider == null)
             {
-                var test = gameObject.AddComponent<heliodor.HEOCollider>();
-                test.colliderType = EHEOColliderType.Sphere;
+                var collider = gameObject.AddComponent<heliodor.HEOCollider>();
+                collider.colliderType = EHEOColliderType.Sphere;
             }
 
             // HEOコンポーネント
