@@ -32,10 +32,10 @@ namespace ALVERIX.VketCloudSDK.FileManagement
 
             {
                 // HEOLightmap : Lightmapが設定されていない場合でも設定処理を行いたいので
-                heliodor.HEOLightmap hEOLightmap = new heliodor.HEOLightmap();
+                heliodor.HEOLightmap heoLightmap = new heliodor.HEOLightmap();
                 // Added unconditionally, so the root always carries a lightmap component even when
                 // the scene has no lightmap.
-                heliodor.CHEOGameObjectHelper.AddHEOComponentSafe(heoGameObject, hEOLightmap);
+                heliodor.CHEOGameObjectHelper.AddHEOComponentSafe(heoGameObject, heoLightmap);
             }
 
             // Only an Animator on the selected root is picked up; Animators on children are not
@@ -79,11 +79,9 @@ namespace ALVERIX.VketCloudSDK.FileManagement
                 {
                     Debug.LogFormat("[{0}]: {1}, {2}, {3}", info.result, info.name, info.param, info.original);
                 }
-                // Despite its name this is the absolute folder of the saved file; the next call
-                // turns it into an Assets-relative path.
-                var assetDirRelativePath = Path.GetDirectoryName(path);
+                var assetDirAbsolutePath = Path.GetDirectoryName(path);
                 // Null when the file was saved outside this project's Assets folder.
-                var assetDirPath = AbsoluteToRelativePath(assetDirRelativePath);
+                var assetDirPath = AbsoluteToRelativePath(assetDirAbsolutePath);
 
                 // These folder names must match the ones the exporter writes its textures into.
                 var texDir = Path.GetDirectoryName(path) + "/tex";
