@@ -150,7 +150,7 @@ namespace HEOExporter
                     if (probe != null) _probes.Add(probe);
 
                     var component = node.Get<IHEORendererComponent>();
-                    node.Renderer = component == null ? null : (CHEOMeshRenderer)component.m_HEOSkinnedMeshRenderer ?? component.m_HEOMeshRenderer;
+                    node.Renderer = component == null ? null : component.m_HEOSkinnedMeshRenderer ?? component.m_HEOMeshRenderer;
                     if (node.Renderer?.Mesh?.VertexBuffer == null) continue;
 
                     var mesh = node.Renderer.Mesh;
