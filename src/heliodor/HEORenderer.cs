@@ -72,7 +72,7 @@ namespace heliodor
 
                 // A lightmapIndex of -1 means no lightmap, so the flag is true for any other
                 // index.
-                CHEOMesh heoMesh = new CHEOMesh(helVertexBuffer, skinnedMeshRenderer.lightmapIndex != -1, helBoneList, heoMaterialList, m_GameObject.name, (IHEORendererComponent)this);
+                CHEOMesh heoMesh = new CHEOMesh(helVertexBuffer, skinnedMeshRenderer.lightmapIndex != -1, helBoneList, heoMaterialList, m_GameObject.name, this);
                 CHEOSkinnedMeshRenderer heoSkinnedMeshRenderer = new CHEOSkinnedMeshRenderer(heoMesh, heoMaterialList, reflectionProbeID, skinnedMeshRenderer.lightmapIndex,
                     new System.Numerics.Vector4(skinnedMeshRenderer.lightmapScaleOffset.x, skinnedMeshRenderer.lightmapScaleOffset.y, skinnedMeshRenderer.lightmapScaleOffset.z, skinnedMeshRenderer.lightmapScaleOffset.w), helBoneList);
 
@@ -98,7 +98,7 @@ namespace heliodor
                     HELVertexBuffer helVertexBuffer = CreateVertexBuffer(m_Mesh);
 
                     // Static meshes carry an empty bone array rather than null.
-                    CHEOMesh heoMesh = new CHEOMesh(helVertexBuffer, meshRenderer.lightmapIndex != -1, new HELTransform[0], heoMaterialList, m_GameObject.name, (IHEORendererComponent)this);
+                    CHEOMesh heoMesh = new CHEOMesh(helVertexBuffer, meshRenderer.lightmapIndex != -1, new HELTransform[0], heoMaterialList, m_GameObject.name, this);
                     CHEOMeshRenderer heoMeshRenderer = new CHEOMeshRenderer(heoMesh, heoMaterialList, reflectionProbeID, meshRenderer.lightmapIndex,
                                     new System.Numerics.Vector4(meshRenderer.lightmapScaleOffset.x, meshRenderer.lightmapScaleOffset.y, meshRenderer.lightmapScaleOffset.z, meshRenderer.lightmapScaleOffset.w));
 
@@ -206,8 +206,7 @@ namespace heliodor
                         // matching weight 0 to 3.
                         System.Numerics.Vector4 bi = new System.Numerics.Vector4(b.boneIndex0, b.boneIndex1, b.boneIndex2, b.boneIndex3);
                         System.Numerics.Vector4 bw = new System.Numerics.Vector4(b.weight0, b.weight1, b.weight2, b.weight3);
-                        HELBoneWeight helBoneWeight = new HELBoneWeight(bi, bw);
-                        boneWeights.Add(helBoneWeight);
+                        boneWeights.Add(new HELBoneWeight(bi, bw));
                     }
                 }
 
@@ -239,8 +238,7 @@ namespace heliodor
                     blendShapeNames = new List<string>();
                     for (int n = 0; n < blendShapeCount; n++)
                     {
-                        string blendShapeName = mesh.GetBlendShapeName(n);
-                        blendShapeNames.Add(blendShapeName);
+                        blendShapeNames.Add(mesh.GetBlendShapeName(n));
                     }
                 }
 
@@ -277,12 +275,10 @@ namespace heliodor
                             material.AddColorProperty(pName, new System.Numerics.Vector4(unityColor.r, unityColor.g, unityColor.b, unityColor.a));
                             break;
                         case ShaderPropertyType.Float:
-                            var unityFloat = unityMaterial.GetFloat(pName);
-                            material.AddFloatProperty(pName, unityFloat);
+                            material.AddFloatProperty(pName, unityMaterial.GetFloat(pName));
                             break;
                         case ShaderPropertyType.Range:
-                            var unityRange = unityMaterial.GetFloat(pName);
-                            material.AddFloatProperty(pName, unityRange);
+                            material.AddFloatProperty(pName, unityMaterial.GetFloat(pName));
                             break;
                         case ShaderPropertyType.Texture:
                             var unityTexture = unityMaterial.GetTexture(pName);
@@ -307,8 +303,7 @@ namespace heliodor
                             material.AddVectorProperty(pName, new System.Numerics.Vector4(unityVector.x, unityVector.y, unityVector.z, unityVector.w));
                             break;
                         default:
-                            int uInt = unityMaterial.GetInt(pName);
-                            material.AddIntProperty(pName, uInt);
+                            material.AddIntProperty(pName, unityMaterial.GetInt(pName));
                             break;
                     }
                 }
