@@ -35,7 +35,7 @@ namespace heliodor
         private Vector2 BeginScrollOffset = new Vector2(0.0f, 0.0f);
 
         [HideInInspector]
-        private float ParseTime = 0.0f;
+        private float ElapsedTime = 0.0f;
 
         // Self
         [HideInInspector]
@@ -86,7 +86,7 @@ namespace heliodor
         {
             MainTexID = -1;
             Scrolling = false;
-            ParseTime = 0.0f;
+            ElapsedTime = 0.0f;
             StepUVIndex = 0;
 
             MeshRenderer = GetComponent<MeshRenderer>();
@@ -100,12 +100,12 @@ namespace heliodor
 
             // Leftover time is carried over by subtraction instead of being reset, so steps keep
             // an even rhythm across frames.
-            ParseTime += Time.deltaTime;
+            ElapsedTime += Time.deltaTime;
             if (Scrolling)
             {
-                if (ParseTime >= ScrollTime)
+                if (ElapsedTime >= ScrollTime)
                 {
-                    ParseTime -= ScrollTime;
+                    ElapsedTime -= ScrollTime;
                     Vector2 NextOffset = BeginScrollOffset + StepUVList[StepUVIndex];
                     ClipScrollUV(ref NextOffset);
                     if (++StepUVIndex >= StepUVList.Count) StepUVIndex = 0;
@@ -119,15 +119,15 @@ namespace heliodor
                 else
                 {
                     // 補間移動
-                    Vector2 InterporlationOffset = BeginScrollOffset + (StepUVList[StepUVIndex] * (ParseTime / ScrollTime));
-                    MeshRenderer.material.SetTextureOffset(MainTexID, InterporlationOffset);
+                    Vector2 InterpolationOffset = BeginScrollOffset + (StepUVList[StepUVIndex] * (ElapsedTime / ScrollTime));
+                    MeshRenderer.material.SetTextureOffset(MainTexID, InterpolationOffset);
                 }
             }
             else
             {
-                if (ParseTime >= WaitTime)
+                if (ElapsedTime >= WaitTime)
                 {
-                    ParseTime -= WaitTime;
+                    ElapsedTime -= WaitTime;
                     if (ScrollTime > 0.0f)
                     {
                         BeginScrollOffset = MeshRenderer.material.GetTextureOffset(MainTexID);
@@ -151,12 +151,12 @@ namespace heliodor
         /// </summary>
         public void UpdateInEditMode()
         {
-            ParseTime += Time.deltaTime;
+            ElapsedTime += Time.deltaTime;
             if (Scrolling)
             {
-                if (ParseTime >= ScrollTime)
+                if (ElapsedTime >= ScrollTime)
                 {
-                    ParseTime -= ScrollTime;
+                    ElapsedTime -= ScrollTime;
                     Vector2 NextOffset = BeginScrollOffset + StepUVList[StepUVIndex];
                     ClipScrollUV(ref NextOffset);
                     if (++StepUVIndex >= StepUVList.Count) StepUVIndex = 0;
@@ -168,15 +168,15 @@ namespace heliodor
                 else
                 {
                     // 補間移動
-                    Vector2 InterporlationOffset = BeginScrollOffset + (StepUVList[StepUVIndex] * (ParseTime / ScrollTime));
-                    MeshRenderer.sharedMaterial.SetTextureOffset(MainTexID, InterporlationOffset);
+                    Vector2 InterpolationOffset = BeginScrollOffset + (StepUVList[StepUVIndex] * (ElapsedTime / ScrollTime));
+                    MeshRenderer.sharedMaterial.SetTextureOffset(MainTexID, InterpolationOffset);
                 }
             }
             else
             {
-                if (ParseTime >= WaitTime)
+                if (ElapsedTime >= WaitTime)
                 {
-                    ParseTime -= WaitTime;
+                    ElapsedTime -= WaitTime;
                     if (ScrollTime > 0.0f)
                     {
                         BeginScrollOffset = MeshRenderer.sharedMaterial.GetTextureOffset(MainTexID);
