@@ -63,14 +63,14 @@ namespace heliodor
             var lightmapData = LightmapSettings.lightmaps[lightmapIndex];
             var srcTex = lightmapData.lightmapColor;
 
-            var readableTexture = createReadableTexture2D(srcTex, m_LightMapEncoding);
+            var readableTexture = CreateReadableTexture2D(srcTex, m_LightMapEncoding);
             var pngBytes = readableTexture.EncodeToPNG();
             Object.DestroyImmediate(readableTexture);
 
             return pngBytes;
         }
 
-        private static Texture2D createReadableTexture2D(Texture2D texture2d, LightMapEncodeType EncodeType)
+        private static Texture2D CreateReadableTexture2D(Texture2D texture2d, LightMapEncodeType encodeType)
         {
             // The texture is blitted into a temporary render target so its pixels can be read
             // back, even if the source texture is not readable.
@@ -93,7 +93,7 @@ namespace heliodor
             // AbsMul blends each channel toward white by the missing alpha. For example, r=100
             // with a=0 gives 100+155*255/255=255, while a=255 leaves r unchanged. The result never
             // exceeds 255.
-            if(EncodeType == LightMapEncodeType.AbsMul)
+            if(encodeType == LightMapEncodeType.AbsMul)
             {
                 for (int i = 0; i < pixels.Length; i++)
                 {
