@@ -187,8 +187,8 @@ namespace heliodor
             if (meshcollider){
                 // The shared mesh is converted into a vertex buffer, so the collision shape
                 // follows the asset mesh.
-                HELVertexBuffer pMeshBuffer = HEORenderer.CreateVertexBuffer(meshcollider.sharedMesh);
-                m_HEOMeshCollider = new CHEOMeshCollider(meshcollider.enabled, pMeshBuffer);
+                HELVertexBuffer meshBuffer = HEORenderer.CreateVertexBuffer(meshcollider.sharedMesh);
+                m_HEOMeshCollider = new CHEOMeshCollider(meshcollider.enabled, meshBuffer);
             }
 
             if(capsulecollider){
