@@ -26,9 +26,9 @@ namespace heliodor
         public List<BlendShapeTransName> blendShapeTransNameTable = new List<BlendShapeTransName>();
 
         /// <summary>
-        /// The "_renameLabel" flag records whether the animation clip names have already been processed.
+        /// The "_clipsRenamed" flag records whether the animation clip names have already been processed.
         /// </summary>
-        private bool _renameLabel = false;
+        private bool _clipsRenamed = false;
 
         #region IHEOInfoComponent methodes
         /// <summary>
@@ -65,7 +65,7 @@ namespace heliodor
         public void Update()
         {
             // The renaming runs at most once per component instance.
-            if (_renameLabel) return;
+            if (_clipsRenamed) return;
             
             try
             {
@@ -88,7 +88,7 @@ namespace heliodor
             {
                 // The flag is set even after an exception, so a failed rename is logged once and
                 // never retried.
-                _renameLabel = true;
+                _clipsRenamed = true;
             }
         }
     }
