@@ -55,7 +55,7 @@ namespace heliodor
         /// </summary>
         public List<byte[]> GetPNGBinaryList()
         {
-            var ret = new List<byte[]>();
+            var pngList = new List<byte[]>();
 
             var cubemap = m_ReflectionProbe.bakedTexture as Cubemap;
             uint resolution = (uint)m_ReflectionProbe.resolution;
@@ -70,25 +70,25 @@ namespace heliodor
                 }else{
                     //Y軸だけ反転する。
                     //cubemapのデータは一次元配列に扱われるため、2次配列のデータをぶち込む
-                    Color[] tmpPixels = new Color[pixels.Length];
+                    Color[] flippedPixels = new Color[pixels.Length];
                     // Rows are flipped vertically. With resolution 4, source row 0 goes to row 3
                     // and row 3 goes to row 0, while columns stay in place.
                     for (int pixel_y = 0; pixel_y < resolution; pixel_y++) {
                         for (int pixel_x = 0; pixel_x < resolution; pixel_x++) {
-                            tmpPixels [(resolution - pixel_y - 1) * resolution + pixel_x] = pixels [pixel_y * resolution + pixel_x];
+                            flippedPixels [(resolution - pixel_y - 1) * resolution + pixel_x] = pixels [pixel_y * resolution + pixel_x];
                         }
                     }
                     var readableTexture = new Texture2D((int)resolution, (int)resolution);
-                    readableTexture.SetPixels(tmpPixels);
+                    readableTexture.SetPixels(flippedPixels);
                     readableTexture.Apply();
 
                     var pngBytes = readableTexture.EncodeToPNG();
                     UnityEngine.Object.DestroyImmediate(readableTexture);
-                    ret.Add(pngBytes);
+                    pngList.Add(pngBytes);
                 }
             }
 
-            return ret;
+            return pngList;
         }
     }
 }
